@@ -1,0 +1,15 @@
+namespace common.Communication.Gateway
+{
+    using DataFormat.PV;
+    using System;
+
+    public interface IAlarmRelevantetails
+    {
+        Int32 TimeSinceLastUpdateInt { get; }
+        float PvPropaneCompensated { get; }
+        float PvMethaneCompensated { get; }
+        string BatteryLeft { get; }
+        PvMethane PvMethane { get; }
+        PvPropane PvPropane { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace common.Communication
+{
+    using common.Communication.Profisafe.DataFormat;
+
+    public interface IHasFpar
+    {
+        FPar FPar { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace common.Communication.Profisafe.Interfaces
+{
+    public interface IPsBasic
+    {
+        bool check_ack(uint virtualNumber);
+   }
+
+}

@@ -1,0 +1,9 @@
+namespace common.Communication.Profisafe.Interfaces
+{
+    public interface IPsTimer
+    {
+        bool HasTimedOut();
+
+        bool Restart();
+    }
+}

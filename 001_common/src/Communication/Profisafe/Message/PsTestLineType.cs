@@ -1,0 +1,10 @@
+namespace common.Communication.Profisafe.Message
+{
+    public enum PsTestLineType : byte
+    {
+        SlaveReceive,
+        SlaveSend,
+        SlaveTimeout,
+        None
+    }
+}

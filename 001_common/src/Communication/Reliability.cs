@@ -1,0 +1,6 @@
+public enum Reliability
+{
+    Low,
+    Medium,
+    High
+}

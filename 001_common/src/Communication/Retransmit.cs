@@ -1,0 +1,5 @@
+public enum Retransmit : byte
+{
+    Retransmit,
+    NoRetransmit
+}

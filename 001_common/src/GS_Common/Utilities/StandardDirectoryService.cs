@@ -1,0 +1,11 @@
+using System.IO;
+
+namespace common.Utilities
+{
+    public class StandardDirectoryService : IDirectoryService
+    {
+        public string CurrentDirectory => Directory.GetCurrentDirectory();
+
+        public static IDirectoryService Instance { get; } = new StandardDirectoryService();
+    }
+}

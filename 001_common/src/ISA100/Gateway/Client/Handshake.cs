@@ -1,0 +1,11 @@
+namespace common.Communication.Gateway
+{
+    public class PublishHandler
+    {
+        public PublishHandler()
+        {
+        }
+    }
+
+       
+}

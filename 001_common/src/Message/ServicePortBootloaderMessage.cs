@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+using common.Utilities;
+
+namespace common.ServicePort.Messages
+{
+    class ServicePortBootloaderMessage : ServicePortLogMessage
+    {
+        public ServicePortBootloaderMessage( string text ) : base( null )
+        {
+            ObjectId = eModuleId.MODULE_ID_BOOTLOADER;
+            Data.Add( 0x02 );
+            Data.AddRange( System.Text.Encoding.ASCII.GetBytes( text ) );
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace common.ServicePort
+{
+    public class SerialTextReceivedEventArgs : EventArgs
+    {
+        public SerialTextReceivedEventArgs(string newData)
+        {
+            NewData = newData;
+        }
+
+        public string NewData { get; private set; }
+    }
+}

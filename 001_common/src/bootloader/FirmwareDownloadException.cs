@@ -1,0 +1,11 @@
+using System;
+
+namespace common.Bootloader
+{
+    public class FirmwareDownloadException : Exception
+    {
+        public FirmwareDownloadException(string message) : base(message)
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace common.GasSimulator
+{
+    public enum eGas
+    {
+        Undefined,
+        Gas,
+        Block,
+        Dirty,
+        Air,
+    }
+}

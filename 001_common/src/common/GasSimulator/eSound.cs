@@ -1,0 +1,10 @@
+namespace common.GasSimulator
+{
+    public enum eSound
+    {
+        Undefined,
+        Open,
+        Blocked,
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace common.ServicePort
+{
+    public interface IResourceLocker
+    {
+        IResourceLock Lock(ILockableResource resource);
+    }
+}

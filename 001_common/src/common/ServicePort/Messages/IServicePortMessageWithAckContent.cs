@@ -1,0 +1,7 @@
+namespace common.ServicePort.Messages
+{
+    public interface IServicePortMessageWithAckContent 
+    {
+        int ByteCount { get; }
+    }
+}

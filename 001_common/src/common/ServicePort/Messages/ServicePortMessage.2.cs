@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace common.ServicePort.Messages
+{
+    public delegate ServicePortMessage ServicePortMessageCreator(ServicePortAttribute attribute, 
+        eServicePortOperation operation, 
+        IEnumerable<byte> payLoad);
+}

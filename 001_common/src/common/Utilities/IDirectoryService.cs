@@ -1,0 +1,7 @@
+namespace common.Utilities
+{
+    public interface IDirectoryService
+    {
+        string CurrentDirectory { get; }
+    }
+}

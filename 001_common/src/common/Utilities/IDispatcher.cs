@@ -1,0 +1,10 @@
+using System.Windows.Threading;
+
+namespace common.Utilities
+{
+    public interface IDispatcher
+    {
+        void CheckBeginInvokeOnUI(System.Action action);
+        DispatcherOperation RunOnUIAsync(System.Action action);
+    }
+}

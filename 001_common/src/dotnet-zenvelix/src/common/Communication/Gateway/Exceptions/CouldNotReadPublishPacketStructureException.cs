@@ -1,0 +1,9 @@
+namespace common.Communication.Gateway
+{
+    public class CouldNotReadPublishPacketStructureException : CommunicationException
+    {
+        public CouldNotReadPublishPacketStructureException(string message) : base(message)
+        {
+        }
+    }
+}

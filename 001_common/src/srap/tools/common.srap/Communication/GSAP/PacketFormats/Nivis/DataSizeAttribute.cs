@@ -1,0 +1,7 @@
+namespace common.Communication.GSAP.PacketFormats.Nivis
+{
+    using System;
+
+    public class DataSizeAttribute : Attribute
+    { }
+}

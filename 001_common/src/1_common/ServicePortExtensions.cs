@@ -223,7 +223,7 @@ namespace common.ServicePort
                             return Task.FromResult(true);
                         });
 
-                    tasks.AddRange(new []
+                    tasks.AddRange(new Task[]
                     {
                         tWaitForBootMsg,
                         tWaitForRev2CmdPrompt

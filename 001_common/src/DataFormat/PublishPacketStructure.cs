@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using common.Communication.DataFormat.PV;
 using common.Communication.GSAP.PacketFormats.Common;
-using common.Communication.Profisafe.DataFormat.IPar;
+using static common.Communication.Profisafe.DataFormat.IPar;
 using common.Properties;
 using common.Utilities;
 

@@ -90,7 +90,7 @@ namespace common.ServicePort
                 { "float",              (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(pr =>
                     { 
                         var ix = payloadIx;
-                        var val = (data == null ? 0.0f : data.AsFloat(ref payloadIx, isBigEndian: false)); 
+                        var val = (data == null ? 0.0f : data.AsFloat(ref payloadIx, reverseBytes: false)); 
                         pr.SizeOfParsedValue = payloadIx - ix;
                         pr.ParsedValue = val;
                     })  
@@ -109,7 +109,7 @@ namespace common.ServicePort
                             elementCount = (data.Count - payloadIx) / 4;
                         for (var i = 0; i < elementCount; i++)
                         {
-                            var tmp = data.AsFloat(ref payloadIx, isBigEndian: false);
+                            var tmp = data.AsFloat(ref payloadIx, reverseBytes: false);
                             if (singleElements)
                                 ((float[]) ret)[i] = tmp;
                             else ((List<float>) ret).Add(tmp);
@@ -300,7 +300,7 @@ namespace common.ServicePort
                 var structDict = new ObservableDictionary<string, object>();
                 var startIx = ix;
                 for (var i = 0; i < (elementcount ?? 1); i++)
-                    CodeParser.ParseSchema(data, schema, structDict, ref ix);
+                    CodeParser.ParseSchema(data, schema, structDict, ref ix, "");
                 return new ParseResult(structDict, ix - startIx);
             };
         }

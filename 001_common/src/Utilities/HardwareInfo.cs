@@ -4,7 +4,6 @@ using common;
 using common.ServicePort;
 using common.ServicePort.common;
 using common.ServicePort.Messages;
-using common.ServicePort.Messages.GsGeneric;
 
 namespace common.Utilities {
     public class HardwareInfo {

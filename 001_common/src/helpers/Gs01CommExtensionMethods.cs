@@ -9,12 +9,9 @@ using common.Communication.ISA100.Generic;
 using common.Communication.Profisafe.DataFormat;
 using common.Communication.Profisafe.Interfaces;
 using common.Communication.Profisafe.Message;
-using common.Monitoring;
 using common.Properties;
 using common.ServicePort;
-using common.ServicePort.Attributes;
 using common.ServicePort.Messages;
-using common.ServicePort.parameter_ps;
 using common.Utilities;
 
 // ReSharper disable once CheckNamespace

@@ -1,5 +1,5 @@
 using System.ComponentModel.Composition;
-using common.Communication.GSAP.eGsap;
+using static common.Communication.GSAP.eGsap;
 using common.Communication.GSAP.MessageFactories;
 using common.Properties;
 

@@ -10,7 +10,7 @@ using common.GsProg;
 using common.Properties;
 using common.ServicePort;
 using common.ServicePort.common;
-using GS01Base;
+using static common.GS01Base;
 
 namespace common.Utilities
 {

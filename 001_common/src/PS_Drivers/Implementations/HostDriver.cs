@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
-using common.Communication.DataFormat.Generic;
 using common.Communication.DataFormat.PV;
 using common.Communication.ISA100.Generic;
 using common.Communication.Profisafe.Auxiliary;

@@ -353,7 +353,7 @@ namespace common.ServicePort
 
         public void Write(ServicePortMessage msg)
         {
-            if (msg.Operation == ServicePortOperation.Undefined)
+            if (msg.Operation == eServicePortOperation.Unkown)
                 throw new NotSupportedException("Operation must be set!");
 
             var bytes = ServicePortCodec.Encode(msg);

@@ -15,7 +15,6 @@ using common.Diagnostics;
 using common.Properties;
 using common.ServicePort;
 using common.ServicePort.common;
-using common.ServicePort.enum_types;
 using common.ServicePort.Messages;
 using common.ServicePort.sensor;
 using common.Utilities;
@@ -168,7 +167,7 @@ namespace common
                 await ServicePort.WriteAndWaitForAckAsync(subscribeAttr).ConfigureAwait(false);
             }
             var timeout = joinTimeout ?? TimeSpan.FromMinutes(15);
-            var waitForJoinStatusTask = ServicePort.WriteAndWaitForResponseAsync(msg: default(ServicePortCommJoinStatus), retryCount: 1, condition: response =>
+            var waitForJoinStatusTask = ServicePort.WriteAndWaitForResponseAsync(msg: default(ServicePortCommJoinStatus), maxRetries: 1, condition: response =>
             {
                 LastReceivedJoinStatus = response;
                 return response.IsJoined;
@@ -398,7 +397,7 @@ namespace common
             {
                 if (Equals(value, _lastSensorOutput))
                     return;
-                var msgLevel = value?.DiagStatus == eWciDiag.WCI_DIAG_SUCCESS ? eLogLevel.Debug : eLogLevel.Log;
+                var msgLevel = value?.DiagStatus == eWciDiag.WCI_DIAG_NULL ? eLogLevel.Debug : eLogLevel.Log;
                 Log.Log(msgLevel, $"{nameof(LastSensorOutput)} changed:{_lastSensorOutput}=>{value}");
                 _lastSensorOutput = value;
                 OnPropertyChanged();
@@ -442,13 +441,13 @@ namespace common
                 if (!(calDataSource.Value is null) && calDataSource.Value == (SafeEnum)(ushort)0xFC03)
                 {
                     var firstPage = await ServicePort.WriteAndWaitForResponseAsync(
-                        new ServicePortEepromMessage(eEepromPages.EEPROM_PAGE_0F_CALIB, 0, null));
+                        new ServicePortEepromMessage(eEepromPages.Rev2Calibration, 0, null));
                     var currentFirstPart = firstPage.Data.Select(b => (uint8_t)b).ToArray();
                     var defaultFirstPart = (await GetDefaultCalibrationDataAsync()).Take(currentFirstPart.Length);
                     if (currentFirstPart.SequenceEqual(defaultFirstPart))
                     {
                         var secondPage = await ServicePort.WriteAndWaitForResponseAsync(
-                            new ServicePortEepromMessage(eEepromPages.EEPROM_PAGE_10_CALIB, 0, null));
+                            new ServicePortEepromMessage(eEepromPages.Rev2CalibrationEnd, 0, null));
                         var currentSecondPart = secondPage.Data.Select(b => (uint8_t)b).ToArray();
                         var defaultSecondPart = (await GetDefaultCalibrationDataAsync()).Skip(currentFirstPart.Length);
                         if (currentSecondPart.SequenceEqual(defaultSecondPart))
@@ -580,7 +579,7 @@ Please create new calibration data by:
         private async Task WriteOldCalibrationDataAndResetAsync(uint8_t[] value, bool skipReset)
         {
             await ServicePort.WriteAndWaitForAckAsync(
-                new ServicePortEepromMessage(eEepromPages.EEPROM_PAGE_0F_CALIB, 0, value.Take(32)))
+                new ServicePortEepromMessage(eEepromPages.Rev2Calibration, 0, value.Take(32)))
                              .ConfigureAwait(false);
 
             //The second part of the calibration data is very dependent not only on the MAC address but also the range that the unit is
@@ -588,7 +587,7 @@ Please create new calibration data by:
             //is expected to be written which does not work in well documented and well described general procedure. There by we don't provide
             //the rest of this and it is trusted and expected that the calibration data shall not be dependent in the range parameters and be general
             await ServicePort.WriteAndWaitForAckAsync(
-                new ServicePortEepromMessage(eEepromPages.EEPROM_PAGE_10_CALIB, 0, value.Skip(32))).ConfigureAwait(false);
+                new ServicePortEepromMessage(eEepromPages.Rev2CalibrationEnd, 0, value.Skip(32))).ConfigureAwait(false);
             if (!skipReset)
             {
                 await WaitForRebootAsync(() => ServicePort.WriteAndWaitForAckAsync(
@@ -661,8 +660,8 @@ Please create new calibration data by:
             bool resubscribed = false;
 
             await this.ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage>(
-                    ackRequired: true,
-                    retryCount: 2,
+                    failOnNack: true,
+                    retries: 2,
                     condition: msg =>
                     {
                         if (msg is ServicePortTickMessage tickMessage && tickMessage.IsEndOfTick == true)
@@ -739,7 +738,7 @@ Please create new calibration data by:
 
             foreach (var message in new[] { stopMessage, startMessage })
             {
-                await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage>(message, ackRequired: true).ConfigureAwait(false);
+                await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage>(message, failOnNack: true).ConfigureAwait(false);
             }
 
             _isSubscribedToSensorAttributes = true;
@@ -761,7 +760,8 @@ Please create new calibration data by:
                     h => OpticalOutputChanged -= h,
                     Log,
                     token ?? TimeSpan.FromSeconds(90).AsCancellationToken(),
-                        moreConditions: moreConditions, 
+                    null,
+                        condition: moreConditions, 
                             eventName: nameof(OpticalOutputChanged),
                             conditionMsg: conditionMsg
                 );

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace common.ServicePort
 {
@@ -150,6 +151,18 @@ namespace common.ServicePort
         /// Gets the map of attributes that are applicable for this FW version
         /// </summary>
         public HashSet<ServicePortAttribute> KnownAttributes { get; } = new HashSet<ServicePortAttribute>();
+
+        /// <summary>
+        /// Gets the attributes of the modules of a subsystem; the sensor modules are numbered from MODULE_ID_CALDATA up to the production modules.
+        /// </summary>
+        public IEnumerable<ServicePortAttribute> SubsystemAttributes(string subsystem)
+        {
+            if (subsystem != "sensor")
+            {
+                return new List<ServicePortAttribute>();
+            }
+            return KnownAttributes.Where(a => a.ObjectId >= eModuleId.MODULE_ID_CALDATA && a.ObjectId < eModuleId.MODULE_ID_PRODUCTION);
+        }
 
         public ServicePortAttributeRegistry350()
         {

@@ -133,7 +133,8 @@ namespace common.Communication.Profisafe.Auxiliary
         {
             return Task.Run(() =>
                 {
-                    while (!_uplinkBuffer.TryDequeue(out var msg))
+                    IProfisafeMessage msg;
+                    while (!_uplinkBuffer.TryDequeue(out msg))
                     {
                         ct.ThrowIfCancellationRequested();
                         Thread.Sleep(100);
@@ -154,7 +155,8 @@ namespace common.Communication.Profisafe.Auxiliary
             ct.ThrowIfCancellationRequested();
             return await Task.Run(() =>
                 {
-                    while (!_downlinkBuffer.TryDequeue(out var msg))
+                    IProfisafeMessage msg;
+                    while (!_downlinkBuffer.TryDequeue(out msg))
                     {
                         ct.ThrowIfCancellationRequested();
                         Thread.Sleep(100);

@@ -146,7 +146,7 @@ namespace common.Communication.DataFormat
             var diagStr = "";
             if (TypeExists(typeof(WciDiagStatus)))
             {
-                var diagStatus = PickSpecificType(eIsaZalleNoObjectIds.UAPMO, (ushort)eCustomAttr.Diagstatus);
+                var diagStatus = PickSpecificType(eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.DiagStatus);
                 if (diagStatus != null)
                 {
                     diagStr = ((WciDiagStatus) diagStatus).Diag.ToString().Replace(",", "|");

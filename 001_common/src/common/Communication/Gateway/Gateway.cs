@@ -13,7 +13,7 @@ using common.Communication.GSAP.MessageFactories;
 using common.Communication.GSAP.PacketFormats;
 using common.Communication.GSAP.PacketFormats.Common;
 using common.Communication.GSAP.PacketFormats.Nivis;
-using common.Communication.GSAP.eGsap;
+using static common.Communication.GSAP.eGsap;
 using common.Properties;
 using common.Utilities;
 using GalaSoft.MvvmLight.Messaging;
@@ -326,7 +326,7 @@ namespace common.Communication.Gateway
 			{
 				var leaseRequest = new GLeaseRequest(dev, EnumGLeaseRequest.LeaseType.Subscriber, 0);
 				leaseResponse = await WriteAndWaitForResponseAsync<IGLeaseConfirm>(dev : null, genericRequest : leaseRequest, cancellationToken : token).ConfigureAwait(false);
-			} while(!token.IsCancellationRequested && leaseResponse.Status != EnumGLeaseConfirm.GLeaseConfirmStatus.Ok);
+			} while(!token.IsCancellationRequested && leaseResponse.Status != eLeaseResponseStatus.SuccessNewleaseCreatedRenewedOrDeleted);
 			if(token.IsCancellationRequested)
 			{
 				throw new TimeoutException("Timeout when trying to get Subscriber lease");
@@ -408,7 +408,7 @@ namespace common.Communication.Gateway
 			{
 				IGLeaseConfirm leaseResponse = await WriteAndWaitForResponseAsync<IGLeaseConfirm>(dev : null, genericRequest : new GLeaseRequest {LeaseType = leaseType, Device = device}, cancellationToken : token)
 					.ConfigureAwait(false);
-				if(leaseResponse.Status != EnumGLeaseConfirm.GLeaseConfirmStatus.Ok)
+				if(leaseResponse.Status != eLeaseResponseStatus.SuccessNewleaseCreatedRenewedOrDeleted)
 				{
 					await Task.Delay(TimeSpan.FromSeconds(20), token);
 					continue;

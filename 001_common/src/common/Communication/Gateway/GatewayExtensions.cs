@@ -1,6 +1,4 @@
 using common.Communication.DataFormat;
-using common.Communication.WirelessHart;
-using common.Communication.WirelessHart.Generic;
 using common.Diagnostics;
 using common.Properties;
 using common.Utilities;
@@ -10,9 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using common.Communication.GSAP.PacketFormats.Common;
-using common.Extensions;
 using common.Communication.ISA100.Generic;
-using common.Communication.Ulm;
 using common.Communication.GSAP;
 using common.Communication.GSAP.PacketFormats.Yokogawa;
 
@@ -24,7 +20,7 @@ namespace common.Communication.Gateway
 
         static readonly Logger Logger = new Logger("GatewayExtensions");
 
-        static readonly List<eUapmoAttr> DiagAllowedAttributed = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.SIGNED_ALARM_THRESHOLD_DIAG_REQUIRED, eUapmoAttr.ENUMERATED_ALARM_THRESHOLD_DIAG_REQUIRED, eUapmoAttr.SIGNED_ALARM_THRESHOLD_DIAG_OPTIONAL, eUapmoAttr.ENUMERATED_ALARM_THRESHOLD_DIAG_OPTIONAL });
+        static readonly List<eUapmoAttr> DiagAllowedAttributed = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly });
 
         public static async Task<IDevice> GetDeviceAsync(this IGateway gw, string tagName, int tries = 3)
         {
@@ -285,7 +281,7 @@ namespace common.Communication.Gateway
                 // Get response from first fetch. It contains the count of bytes in total.
                 var response = await gw.IsaReadDiagnosticsItemAsync(device, eIsaZalleNoObjectIds.UAPMO, attribute, entryOffset, 0, token, ignoreBypassedEx).ConfigureAwait(false);
                 bytes.AddRange(response.Data);
-                var diagInfo = new DiagnosticInfo(bytes, isInitialHeader: true);
+                var diagInfo = new DiagnosticInfo(bytes, decode: false);
                 bytesCnt = diagInfo.ByteCount;
             }
             catch (ArgumentException ex)
@@ -336,7 +332,7 @@ namespace common.Communication.Gateway
 
         public static async Task<DiagnosticCount> IsaReadDiagnosticsCountAsync(this IGateway gw, IDevice device, CancellationToken? token = null, bool ignoreBypassedEx = true)
         {
-            var response = await gw.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.NUM_OF_DIAG_SUPPORTED, 0, 0, token, ignoreBypassedEx).ConfigureAwait(false);
+            var response = await gw.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.GS01DiagCount, 0, 0, token, ignoreBypassedEx).ConfigureAwait(false);
             return new DiagnosticCount(response.Data);
         }            
 

@@ -11,9 +11,9 @@ namespace common.ServicePort.Messages
 			: base( attribute, operation, payLoad ) {
 			int dataOffset = 0;
 			if ( Data.Any() ) {
-				count = Data.AsUint16( ref dataOffset, doNetToHost: false );
-				oldest_index = Data.AsUint16( ref dataOffset, doNetToHost: false );
-				latest_index = Data.AsUint16( ref dataOffset, doNetToHost: false );
+				count = Data.AsUint16( ref dataOffset, reverseBytes: false );
+				oldest_index = Data.AsUint16( ref dataOffset, reverseBytes: false );
+				latest_index = Data.AsUint16( ref dataOffset, reverseBytes: false );
 			}
 		}
 

@@ -33,9 +33,9 @@ namespace common.ServicePort.Messages
 			public ram_test( List<byte> data )
 			{
 				var dataOffset = 0;
-				ramTestCount = data.AsUint32( ref dataOffset, doNetToHost: false );
-				busTestCount = data.AsUint32( ref dataOffset, doNetToHost: false );
-				ram_test_end = data.AsUint16( ref dataOffset, doNetToHost: false );
+				ramTestCount = data.AsUint32( ref dataOffset, reverseBytes: false );
+				busTestCount = data.AsUint32( ref dataOffset, reverseBytes: false );
+				ram_test_end = data.AsUint16( ref dataOffset, reverseBytes: false );
 			}
 
 			#endregion
@@ -66,11 +66,11 @@ namespace common.ServicePort.Messages
 			public code_test( List<byte> data )
 			{
 				var dataOffset = 0;
-				count = data.AsUint32( ref dataOffset, doNetToHost: false );
-				part = data.AsSafeEnum<codecheck_t>( ref dataOffset, doNetToHost: false );
-				current = data.AsUint32( ref dataOffset, doNetToHost: false );
-				codeBytesToCheck = data.AsUint32( ref dataOffset, doNetToHost: false );
-				codeChkCrc = data.AsUint32( ref dataOffset, doNetToHost: false );
+				count = data.AsUint32( ref dataOffset, reverseBytes: false );
+				part = data.AsSafeEnum<codecheck_t>( ref dataOffset, reverseBytes: false );
+				current = data.AsUint32( ref dataOffset, reverseBytes: false );
+				codeBytesToCheck = data.AsUint32( ref dataOffset, reverseBytes: false );
+				codeChkCrc = data.AsUint32( ref dataOffset, reverseBytes: false );
 			}
 
 			#endregion

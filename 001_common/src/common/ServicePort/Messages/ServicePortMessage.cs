@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using common.AppComp;
 using common.Properties;
 using common.ServicePort.common;
 using common.Utilities;
@@ -23,12 +22,12 @@ namespace common.ServicePort.Messages
                 Data.AddRange(data);
         }
         public ServicePortMessage()
-            : this(null)
+            : this((IEnumerable<byte>)null)
         {
 
         }
         public ServicePortMessage(ServicePortAttribute attribute)
-            : this(null)
+            : this((IEnumerable<byte>)null)
         {
             _attribute = attribute;
         }

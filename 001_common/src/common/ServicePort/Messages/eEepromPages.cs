@@ -21,5 +21,6 @@ namespace common.ServicePort.Messages
         EEPROM_PAGE_PROVISION2 = 49, //!< provisioning UID list kept in 2 pages for size
         EEPROM_PAGE_METHANE_TAG = 50, //!< methane tagnameattribute
         EEPROM_PAGE_PROPANE_TAG = 51, //!< propane tagname attribute
+        Rev3Configuration = 51, //!< last of the configuration pages that follow the calibration
     }
 }

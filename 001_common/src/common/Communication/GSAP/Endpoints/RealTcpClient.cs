@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using common.Communication.GSAP.AppServices.Pubsub;
 using common.Communication.GSAP.MessageFactories;
 using common.Communication.GSAP.PacketFormats.Common;
 using common.Utilities;

@@ -1,5 +1,4 @@
 using System;
-using common.Communication.GSAP.AppServices.Pubsub;
 using common.Communication.GSAP.PacketFormats.Common;
 
 namespace common.Communication.Gateway

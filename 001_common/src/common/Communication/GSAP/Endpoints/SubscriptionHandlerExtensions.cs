@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using common.Communication.DataFormat;
 using common.Communication.DataFormat.PV;
-using common.Communication.GSAP.AppServices.Pubsub;
 using common.Utilities;
 
 namespace common.Communication.Gateway

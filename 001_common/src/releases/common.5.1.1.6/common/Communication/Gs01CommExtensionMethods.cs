@@ -219,7 +219,7 @@ namespace common.Communication
             dut.Log.LogDebug("Waiting up to {0} for contract...", timeout);
             var message = new ServicePortSubscribeMessage(ServicePortAttribute.CommContractStatus);
             await dut.ServicePort.WriteAndWaitForResponseAsync(message, timeout: timeout,
-                predicate: (ServicePortCommContractStatus response) => response.ContractPublishOk).ConfigureAwait(false);
+                condition: (ServicePortCommContractStatus response) => response.ContractPublishOk).ConfigureAwait(false);
         }
 
         public static async Task EnsureJoinAndContractStatusAsync(this GS01Base dut, ProvisioningObject p)
@@ -372,10 +372,10 @@ namespace common.Communication
                     new ServicePortSubscribeMessage(ServicePortAttribute.CommFactoryDefault));
 
                 var cts = new CancellationTokenSource(TimeSpan.FromSeconds(3));
-                await dut.ServicePort.WriteAndWaitForResponseAsync(
+                await dut.ServicePort.WriteAndWaitForResponseAsync<ServicePortCommFactoryDefaultMsg, ServicePortCommFactoryDefaultMsg>(
                     new ServicePortCommFactoryDefaultMsg(),
-                    predicate: (ServicePortCommFactoryDefaultMsg publishMsg) => publishMsg.Operation == eServicePortOperation.Publish,
-                    message: "waiting for Publish of FactDefault",
+                    condition: (ServicePortCommFactoryDefaultMsg publishMsg) => publishMsg.Operation == eServicePortOperation.Publish,
+                    conditionMsg: "waiting for Publish of FactDefault",
                     cancellationToken: cts.Token);
             }
             catch (TimeoutException te)
@@ -392,19 +392,19 @@ namespace common.Communication
 
         public static Task<ServicePortCommProvisionMsg> ProvisionAsync(this GS01Base dut, string tagAsString, uint8_t[] networkId, uint8_t[] joinKey, eGsap.eGatewayType gwType)
         {
-            var p = new ProvisioningObject(tagAsString, network_id:networkId.Select(ui8 => (byte)ui8).ToArray(), join_key: joinKey.Select(ui8 => (byte)ui8).ToArray(),gwType: gwType);
+            var p = new ProvisioningObject(tagAsString, networkId:networkId.Select(ui8 => (byte)ui8).ToArray(), joinKey: joinKey.Select(ui8 => (byte)ui8).ToArray(),gwType: gwType);
             return dut.ProvisionAsync(p);
         }
 
         public static Task<ServicePortCommProvisionMsg> ProvisionAsync(this GS01Base dut, string tagAsString, ushort networkId, uint8_t[] joinKey, eGatewayType gwType)
         {
-            var p = new ProvisioningObject(tagName: tagAsString, network_id: networkId.AsBytes(swapEndian:true).ToArray(),join_key: joinKey.Select(ui8 => (byte)ui8).ToArray(),gwType);
+            var p = new ProvisioningObject(tagName: tagAsString, networkId: networkId.AsBytes(reverseBytes:true).ToArray(),joinKey: joinKey.Select(ui8 => (byte)ui8).ToArray(),gwType);
             return dut.ProvisionAsync(p);
         }
 
         public static async Task ResetAllConfigurationParametersAsync(this GS01Base dut, bool forceReset = false, eGatewayType? gwType = null)
         {
-            var gatewayType = gwType ?? eGatewayType.ISA100Wireless;
+            var gatewayType = gwType ?? eGatewayType.YOKOGAWA;
             if (dut.FirmwareInfo != null)
             {
                 if (dut.FirmwareInfo.IsSIL2 == false 
@@ -441,7 +441,7 @@ namespace common.Communication
             return changed;
         }
 
-        public static async Task EnableCommunicationLogLevelAsync(this GS01Base dut, eLogLevel logLevel, bool subscribeToRadioUartData)
+        public static async Task EnableCommunicationLogLevelAsync(this GS01Base dut, eLogLevel logLevel, bool subscribeToRadioUartData = false)
         {
             var commLists = new eModuleId[] {eModuleId.MODULE_ID_COMMUNICATION,eModuleId.MODULE_ID_COMMUNICATION_CONFIG};
             foreach (var commList in commLists)

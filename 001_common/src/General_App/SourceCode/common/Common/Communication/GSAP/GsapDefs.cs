@@ -53,7 +53,8 @@ namespace common.Communication.GSAP
             SM_CONTRACT_JOIN_RESPONSE_SENT = 0x09,
             SEC_CONFIRM_RECEIVED = 0x0A,
             SEC_CONFIRM_RESPONSE_SENT = 0x0B,
-            JOINED_AND_CONFIGURED = 0x14
+            JOINED_AND_CONFIGURED = 0x14,
+            COMM_JOINSTATUS_ACK_NOT_SET = 0xFF //!< no join status in the message
         }
 
         public enum JoinStatusYokogawa : byte

@@ -41,7 +41,7 @@ namespace common.Communication.GSAP.Util
         public static uint ComputeData(this IGsapMessage gsapMessageNivis)
         {
             return Crc32cGS.ComputeCrcAndReverse(new GsapMessageFactoryNivis().Serialize(gsapMessageNivis).ToArray(),
-                GsapMessageNivis.MessageHeaderLength, (int) gsapMessageNivis.DataSize - 4);
+                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - 4);
         }
 
         public static uint ComputeHeader(this IGsapMessage gsapMessage)
@@ -52,7 +52,7 @@ namespace common.Communication.GSAP.Util
         public static uint ComputeData(this IGsapMessage gsapMessageNivis, List<byte> bytes)
         {
             return Crc32cGS.ComputeCrcAndReverse(bytes.ToArray(),
-                GsapMessageNivis.MessageHeaderLength, (int) gsapMessageNivis.DataSize - 4);
+                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - 4);
         }
 
         public static uint ComputeHeader(this IGsapMessage gsapMessageNivis, List<byte> bytes)

@@ -19,7 +19,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
 
         public GClientServerResponseYokogawa(List<byte> bytes) : base(bytes)
         {
-            int i = GsapMessageYokogawa.MessageHeaderLength;
+            int i = GsapMessageYokogawa.HeaderSize;
             Status = bytes[i++];
             RawData =  bytes.Skip(i).Take((int)DataSize-1).ToList();
         }

@@ -152,6 +152,7 @@ namespace common.Diagnostics
             if (stream.BaseStream.CanSeek)
             {
                 stream.BaseStream.Position = 0;
+                stream.DiscardBufferedData();
             }
         }
 

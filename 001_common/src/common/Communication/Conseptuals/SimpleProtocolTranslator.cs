@@ -86,7 +86,7 @@ namespace common.Communication.Conseptuals
 
         public SimpleProfisafeUnit(ushort address, bool isController)
         {
-            FPar = new FPar(address, IPar.eConfig.F_Dest);
+            FPar = new FPar(address);
             logger = new Logger($"{address.ToString("X")}");
             _isController = isController;
             InMsg = new List<byte>();

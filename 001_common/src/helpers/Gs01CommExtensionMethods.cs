@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using common.Communication.DataFormat;
+using common.Communication.Gateway;
 using common.Communication.GSAP.PacketFormats.Common;
 using common.Communication.ISA100.Generic;
 using common.Communication.Profisafe.DataFormat;
@@ -100,8 +101,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             await driver.WaitForProfiSafeOkAsync(ensurecorrectPv, token);
 
             // we must set port to subscribe to all sensOut attributes and wait for aknowledge
-            await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSubscribeMessage(dut.GetAllSensorAttributes()),
-                withIndentifierInCerr: true);
+            await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSubscribeMessage(dut.GetAllSensorAttributes()));
             return driver;
         }
 
@@ -149,7 +149,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
                 PublishPacketStructure config2Write = PublishPacketStructure.Default(IPar.GetDataFormat(config));
                 var pubResponse = await gw.WriteAttributeToDeviceAsync(dev, 3, 6,
                                           config2Write.AsBytes(), ct).ConfigureAwait(false);
-                if (pubResponse.Status != GSAP.eGsap.eResponseStatusCode.SUCCESS)
+                if ((GSAP.eGsap.eResponseStatusCode)pubResponse.Status != GSAP.eGsap.eResponseStatusCode.SUCCESS)
                 {
                     throw new CommunicationException(
                         $"Failed to write to Concentrator.ObjectAttributeIndexAndSize! Response was {pubResponse}");
@@ -250,7 +250,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
 
             CancellationTokenSource tokenSrc = new CancellationTokenSource(TimeSpan.FromMinutes(10));
             Logger.LogDebug("Make sure that FV is set first to assure that this step is not bypassed - Will now wait for Failsafe value");
-            await pshost.WaitForSpecificValueAsync(new Communication.DataFormat.PV.PvGeneric(Isa100StatusByte.eQuality.Bad), tokenSrc.Token).ConfigureAwait(false);
+            await pshost.WaitForSpecificValueAsync(new Communication.DataFormat.PV.PvGeneric(Isa100StatusByte.eQuality.Bad, float.NaN), tokenSrc.Token).ConfigureAwait(false);
 
             await dut.ForceSensorOnAsync(2, null, dut.GetAllSensorAttributes());
 

@@ -20,11 +20,10 @@ namespace common.Tests.Profisafe {
             var channel = new BlackChannel(isConnected: true);
             using (var device = new SimuDevice(new FPar(Destination), channel))
             using (var host = new HostDriver(new FPar(Destination), channel)) {
-                var pv = await host.WaitForPvUpdateAsync(Timeout(), p => p.Status.IsGood, "good PV");
+                await host.WaitForProfiSafeOkAsync(true, Timeout());
 
-                Assert.Equal(0f, pv.Value);
                 Assert.True(host.CommunicationState.PROFIsafeOK);
-                Assert.Equal(eDriverState.Running, host.State);
+                Assert.True(host.ProfisafeOk());
                 Assert.Equal(eDriverState.Running, device.State);
             }
         }

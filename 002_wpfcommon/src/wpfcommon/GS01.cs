@@ -1,7 +1,5 @@
-using common.ICR75;
 using common.ServicePort;
 using common.ServicePort.Messages;
-using common.ServicePort.Properties;
 using common.Utilities;
 using common.wpf.ViewModels;
 using MessageBox = System.Windows.MessageBox;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 using common.Properties;
 using common.Utilities;
 
@@ -16,7 +15,7 @@ namespace common.wpf.ViewModels
         public DebugLogViewModel()
         {
             LogMessages = new LargeTextViewerViewModel();
-            LogMessagesLogLevel = eLogLevel.Information;
+            LogMessagesLogLevel = eLogLevel.Log;
             WeakEventManager<Logger, Logger.LogEventArgs>.AddHandler(Logger.RootLogger, "Logged", LoggerOnLogged);
         }
 
@@ -58,10 +57,10 @@ namespace common.wpf.ViewModels
             {
                 DebugLogViewModel lvm = new DebugLogViewModel
                 {
-                    LogMessagesLogLevel = eLogLevel.Verbose,
+                    LogMessagesLogLevel = eLogLevel.Debug,
                 };
-                lvm.AddLogText(new Logger.LogEventArgs(eLogLevel.Information, "Debug Log goes here..."));
-                lvm.AddLogText(new Logger.LogEventArgs(eLogLevel.Verbose, "And here..."));
+                lvm.AddLogText(new Logger.LogEventArgs(eLogLevel.Log, "Debug Log goes here..."));
+                lvm.AddLogText(new Logger.LogEventArgs(eLogLevel.Debug, "And here..."));
                 return lvm;
             }
         }

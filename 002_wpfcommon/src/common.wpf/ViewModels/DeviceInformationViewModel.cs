@@ -1,12 +1,10 @@
 using System;
 using System.Windows;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using common.ServicePort;
 using common.ServicePort.Messages;
 using common.Utilities;
-using common.Widgets;
 using common.wpf.Commands;
 
 namespace common.wpf.ViewModels

@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using common.ServicePort.common;
 using common.ServicePort.Messages;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Views;
@@ -170,7 +169,7 @@ namespace common.wpf.ViewModels
         {
             get
             {
-                return new WriteToGs01Command(GS01, _ => GS01.ServicePort.WriteAndWaitForAckAsync( new ServicePortMessage(ServicePortAttribute.CalReset, eServicePortOperation.Set) ));
+                return new WriteToGs01Command(GS01, _ => GS01.ServicePort.WriteAndWaitForAckAsync( new ServicePortMessage(ServicePortAttribute.CalReset, eServicePortOperation.Write) ));
             }
         }
 
@@ -203,7 +202,7 @@ namespace common.wpf.ViewModels
                     {
                         try
                         {
-                            await device.GS01.ConnectAsync(false).ConfigureAwait(true);
+                            await device.GS01.ConnectAsync(false, false).ConfigureAwait(true);
                             device.FlashStatus = "Connected";
                             device.FlashProgress = 0; // makes flashing status/progress visible
                         }

@@ -20,7 +20,6 @@ using common.Communication.Profisafe.DataFormat;
 using common.Properties;
 using common.Utilities;
 using common.wpf.Commands;
-using common.wpf.Extensions;
 using common.wpf.Messages;
 using common.wpf.Services;
 using GalaSoft.MvvmLight.Messaging;
@@ -124,7 +123,7 @@ namespace common.wpf.ViewModels
                 _provisionInfo = value;
 
                 JoinKey = _provisionInfo.JoinKeyAsHexString;
-                NetworkId = _provisionInfo.NetworkIdDecimal;
+                NetworkId = _provisionInfo.NetworkId?.Length == 2 ? _provisionInfo.NetworkId.AsUint16(0, reverseBytes: true) : (int?)null; // big-endian, as the device holds it
 				DeviceTag = _provisionInfo.TagAsString;
                 RaisePropertyChanged(() => ProvisionInfo);
             }
@@ -472,7 +471,7 @@ namespace common.wpf.ViewModels
 					ServicePortCommProvisionMsg provisionInfoRequestMsg
 						= new ServicePortCommProvisionMsg()
 						{
-							Operation = eServicePortOperation.READ
+							Operation = eServicePortOperation.Read
 						};
 
 				    ProvisionInfo = (await GS01.ServicePort.WriteAndWaitForResponseAsync(provisionInfoRequestMsg))
@@ -485,7 +484,7 @@ namespace common.wpf.ViewModels
 					GatewayType = gatewayTypeMessage.GatewayType;
 					_gwTypeToSet = gatewayTypeMessage.GsapGatewayType;
 
-	                _fParResponse = await GS01.ServicePort.WriteAndWaitForResponseAsync(new ServicePortCommFParMsg { Operation = eServicePortOperation.READ });
+	                _fParResponse = await GS01.ServicePort.WriteAndWaitForResponseAsync(new ServicePortCommFParMsg { Operation = eServicePortOperation.Read });
 					UpdateGasConfigFromIPar0();
 				    RaisePropertyChanged(()=>FParam);
 					RaisePropertyChanged(() => WriteCommand);
@@ -548,7 +547,7 @@ namespace common.wpf.ViewModels
             {
 	            ServicePortEepromMessage response
 		            = await GS01.ServicePort.WriteAndWaitForResponseAsync(
-			            new ServicePortEepromMessage(eEepromPages.ENDPOINT));
+			            new ServicePortEepromMessage(eEepromPages.EndPointConfig));
                 EndPointConfig
                     = response.EepromData.Select(b => (uint8_t)b)
                               .ToArray();
@@ -617,12 +616,12 @@ namespace common.wpf.ViewModels
 
 		private async Task SetLogLevelAsync()
 		{
-			await GS01.EnableCommunicationLogLevelAsync(eLogLevel.INFO);
+			await GS01.EnableCommunicationLogLevelAsync(eLogLevel.Log);
 		}
 
 		private async Task WriteProfisafeConfigurationAsync()
 		{
-			_fParResponse.Operation = eServicePortOperation.WRITE;
+			_fParResponse.Operation = eServicePortOperation.Write;
 			_fParResponse.IPar0 = IPar0.Value;
 			await GS01.ServicePort.WriteAndWaitForAckAsync(_fParResponse).ConfigureAwait(false);
 		}
@@ -631,7 +630,7 @@ namespace common.wpf.ViewModels
 		{
 			ServicePortEepromMessage response
 				= await GS01.ServicePort.WriteAndWaitForResponseAsync(
-					new ServicePortEepromMessage(eEepromPages.ENDPOINT, null, EndPointConfig));
+					new ServicePortEepromMessage(eEepromPages.EndPointConfig, null, EndPointConfig));
 
 			// Add a delay to ensure that the reset happens after writing is complete
 			await Task.Delay(TimeSpan.FromSeconds(2));
@@ -650,7 +649,7 @@ namespace common.wpf.ViewModels
 			await WriteAttributeAsync("ATTRID_COMM_CONTRACT_FREQ", ContractFrequency);
 
 			// write communication fallback delay
-			var writeMsg = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(GS01, "ATTRID_COMM_TIMEOUT", "MODULE_ID_COMMUNICATION_CONFIG"), eServicePortOperation.WRITE).Add(CommunicationTimeout.AsBytes);
+			var writeMsg = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(GS01, "ATTRID_COMM_TIMEOUT", "MODULE_ID_COMMUNICATION_CONFIG"), eServicePortOperation.Write).Add(CommunicationTimeout.AsBytes);
 			await GS01.ServicePort.WriteAndWaitForAckAsync(writeMsg);
 
 			// write publish factor
@@ -669,7 +668,7 @@ namespace common.wpf.ViewModels
 			// write value
 			if (value != null)
 			{
-				var msg = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(GS01, attrid, "MODULE_ID_COMMUNICATION_CONFIG"), eServicePortOperation.WRITE).Add((byte)value);
+				var msg = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(GS01, attrid, "MODULE_ID_COMMUNICATION_CONFIG"), eServicePortOperation.Write).Add((byte)value);
 				await GS01.ServicePort.WriteAndWaitForAckAsync(msg);
 			}
 		}
@@ -794,7 +793,7 @@ namespace common.wpf.ViewModels
 				return;
 			}
 			RemoveError(() => NetworkId);
-			ProvisionInfo.NetworkIdDecimal = (ushort?)_networkId;
+			ProvisionInfo.NetworkId = ((ushort)_networkId).AsBytes(reverseBytes: true).Select(b => (uint8_t)b).ToArray();
 		}
 
 	    public void FillWithDesignTimeData()
@@ -805,7 +804,7 @@ namespace common.wpf.ViewModels
 				Joinkey = "C0C1C2C3C4C5C6C7C8C9CACBCCCDCECF".AsUint8Array(),
 				Tag = "GS01".ToCharArray()
 			};
-			GatewayType = ServicePortCommGatewayTypeMessage.eGatewayType.SubSystem;
+			GatewayType = ServicePortCommGatewayTypeMessage.eGatewayType.Nivis;
 			EndPointConfig = "ABCDEF010203040506070809".AsUint8Array();
 			
 		}

@@ -1,0 +1,28 @@
+// Stand-in for System.Windows.Interactivity's TriggerAction<T> (the Blend SDK assembly is not served by the package
+// registry): an action attached to one element of type T, run with a parameter when its trigger fires.
+namespace System.Windows.Interactivity
+{
+    public abstract class TriggerAction<T> : DependencyObject where T : DependencyObject
+    {
+        protected T AssociatedObject { get; private set; }
+
+        public void Attach(DependencyObject element)
+        {
+            AssociatedObject = (T)element;
+        }
+
+        public void Detach()
+        {
+            AssociatedObject = null;
+        }
+
+        /// <summary>Runs the action when it is attached, as its trigger does when it fires.</summary>
+        public void CallInvoke(object parameter)
+        {
+            if (AssociatedObject != null)
+                Invoke(parameter);
+        }
+
+        protected abstract void Invoke(object parameter);
+    }
+}

@@ -16,6 +16,8 @@ namespace common.wpf
 
         protected override void OnStartup(StartupEventArgs e)
         {
+            // the views bind to the view model locator under this key; the startup window is loaded after OnStartup
+            Resources["Locator"] = ViewModelLocator;
             base.OnStartup(e);
 
             AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;

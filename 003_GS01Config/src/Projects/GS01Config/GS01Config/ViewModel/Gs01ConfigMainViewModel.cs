@@ -31,8 +31,8 @@ namespace GS01Config.ViewModel
         private uint8_t[] _joinkey;
         public ObservableUICollection<DeviceViewModel> Devices { get; } = new ObservableUICollection<DeviceViewModel>();
 
-        private ServicePortCommGatewayTypeMessage.eGatewayType _gatewayTypeFactoryDefault = ServicePortCommGatewayTypeMessage.eGatewayType.Gateway;
-        public ServicePortCommGatewayTypeMessage.eGatewayType GatewayTypeProvisioning { get; set; } = ServicePortCommGatewayTypeMessage.eGatewayType.Gateway;
+        private ServicePortCommGatewayTypeMessage.eGatewayType _gatewayTypeFactoryDefault = ServicePortCommGatewayTypeMessage.eGatewayType.Other;
+        public ServicePortCommGatewayTypeMessage.eGatewayType GatewayTypeProvisioning { get; set; } = ServicePortCommGatewayTypeMessage.eGatewayType.Other;
 
         #endregion
 
@@ -127,7 +127,7 @@ namespace GS01Config.ViewModel
 
         private async Task EnsureSelectedDevicesAreConnectedAsync()
         {
-            var tasks = SelectedDevices.Where(dev => !dev.GS01.IsConnected).Select(dev => dev.GS01.ConnectAsync()).ToList();
+            var tasks = SelectedDevices.Where(dev => !dev.GS01.IsConnected).Select(dev => dev.GS01.ConnectAsync(true, false)).ToList();
 
             if (tasks.Any())
             {
@@ -163,7 +163,8 @@ namespace GS01Config.ViewModel
 
         private bool CanProvisionDevicesAsync(object arg)
         {
-            return _networkId.HasValue && Joinkey != null && Joinkey.Length == 16 && Devices.Any(dev => dev.Selected);
+            return _networkId.HasValue && Joinkey != null && Joinkey.Length == 16 && Devices.Any(dev => dev.Selected)
+                   && SelectedDevices.All(dev => dev.CanSetTagName); // a device keeps its tag or gets one from its serial number: both are known once it has been read
         }
 
 
@@ -174,12 +175,12 @@ namespace GS01Config.ViewModel
             foreach (var dev in Devices.Where(d => d.Selected))
             {
                 if (!dev.GS01.ServicePort.IsConnected)
-                    await dev.GS01.ConnectAsync(true);
+                    await dev.GS01.ConnectAsync(true, false);
 
                 var tagName = dev.GS01?.ProvisionInfo?.TagAsString;
                 if (string.IsNullOrWhiteSpace(tagName))
                     tagName = $"GS01-SN{dev.GS01?.HardwareInfo?.SerialNumber?.Value.ToString() ?? "??"}";
-                await dev.GS01.ProvisionAsync(tagName, NetworkId, Joinkey, GatewayTypeProvisioning);
+                await dev.GS01.ProvisionAsync(tagName, NetworkId, Joinkey, new ServicePortCommGatewayTypeMessage(GatewayTypeProvisioning).GsapGatewayType);
             }
         }
 

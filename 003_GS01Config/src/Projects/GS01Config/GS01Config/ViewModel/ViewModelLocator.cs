@@ -16,6 +16,7 @@ namespace GS01Config.ViewModel
 
         public static void Cleanup()
         {
+            IoC.Get<Gs01ConfigMainViewModel>().Dispose();
             SerialPortService.CleanUp();
         }
 

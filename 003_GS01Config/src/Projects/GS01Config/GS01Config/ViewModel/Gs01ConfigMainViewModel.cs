@@ -31,8 +31,8 @@ namespace GS01Config.ViewModel
         private uint8_t[] _joinkey;
         public ObservableUICollection<DeviceViewModel> Devices { get; } = new ObservableUICollection<DeviceViewModel>();
 
-        private ServicePortCommGatewayTypeMessage.eGatewayType _gatewayTypeFactoryDefault = ServicePortCommGatewayTypeMessage.eGatewayType.Gateway;
-        public ServicePortCommGatewayTypeMessage.eGatewayType GatewayTypeProvisioning { get; set; } = ServicePortCommGatewayTypeMessage.eGatewayType.Gateway;
+        private ServicePortCommGatewayTypeMessage.eGatewayType _gatewayTypeFactoryDefault = ServicePortCommGatewayTypeMessage.eGatewayType.Other;
+        public ServicePortCommGatewayTypeMessage.eGatewayType GatewayTypeProvisioning { get; set; } = ServicePortCommGatewayTypeMessage.eGatewayType.Other;
 
         #endregion
 
@@ -179,7 +179,7 @@ namespace GS01Config.ViewModel
                 var tagName = dev.GS01?.ProvisionInfo?.TagAsString;
                 if (string.IsNullOrWhiteSpace(tagName))
                     tagName = $"GS01-SN{dev.GS01?.HardwareInfo?.SerialNumber?.Value.ToString() ?? "??"}";
-                await dev.GS01.ProvisionAsync(tagName, NetworkId, Joinkey, GatewayTypeProvisioning);
+                await dev.GS01.ProvisionAsync(tagName, NetworkId, Joinkey, new ServicePortCommGatewayTypeMessage(GatewayTypeProvisioning).GsapGatewayType);
             }
         }
 

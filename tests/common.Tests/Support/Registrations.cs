@@ -1,3 +1,4 @@
+using common.Communication.Gateway;
 using common.ServicePort;
 using common.Utilities;
 using GalaSoft.MvvmLight.Messaging;
@@ -22,6 +23,7 @@ namespace common.Tests.Support {
                 IoC.Register<IGs01BootloaderHelper, Gs01BootloaderHelper>();
                 IoC.Register<IDispatcher>(() => new UIDispatcher(null));
                 IoC.Register<IMessenger>(() => Messenger.Default);
+                IoC.Register<ITcpClient>(() => new RealTcpClient()); // as a gateway user registers it
                 _done = true;
             }
         }

@@ -86,7 +86,8 @@ namespace common.Communication.Gateway
 				_transactionId = 0;
 			}
 
-			token.AsNonNullToken(TimeSpan.FromSeconds(15)).ThrowIfCancellationRequested();
+			token = token.AsNonNullToken(TimeSpan.FromSeconds(15));
+			token.Value.ThrowIfCancellationRequested();
 
 			await TcpClient.ConnectAsync(IpAddress, Port).ConfigureAwait(false);
 

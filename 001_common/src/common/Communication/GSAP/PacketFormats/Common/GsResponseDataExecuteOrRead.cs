@@ -46,7 +46,7 @@ namespace common.Communication.GSAP.PacketFormats.Common
         public GsResponseDataExecuteOrRead(List<byte> bytes, ref int i)
             : base(bytes, ref i)
         {
-            Length = bytes.AsUint16(ref i);
+            Length = bytes.AsUint16(ref i, true);
             Data = bytes.Skip(i).Take(Length).ToList();
         }
 

@@ -19,9 +19,9 @@ namespace common.Communication.GSAP.PacketFormats.Common
             // skip the ServiceType part:
             i++;
 
-            SessionId = tempBytes.AsUint32(ref i);
-            TransactionId = tempBytes.AsUint32(ref i);
-            DataSize = tempBytes.AsUint32(ref i);
+            SessionId = tempBytes.AsUint32(ref i, true);
+            TransactionId = tempBytes.AsUint32(ref i, true);
+            DataSize = tempBytes.AsUint32(ref i, true);
             Position = i;
         }
 

@@ -73,7 +73,7 @@ namespace common.Communication.Gateway
 				return;
 			}
 
-			BatteryLeft = BatteryParser.GetBatteryText(res.Data.AsUint16());
+			BatteryLeft = BatteryParser.GetBatteryText(res.Data.AsUint16(0, true));
 		}
 
 		public void Dispose()

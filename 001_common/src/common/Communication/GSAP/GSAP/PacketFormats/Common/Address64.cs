@@ -10,7 +10,7 @@ namespace common.Communication.GSAP.PacketFormats.Common
     {
         protected sealed override int NumberOfBytes { get { return 8; } }
         public Address64(IEnumerable<byte> bytes, ref int i) 
-            : base(bytes.Skip(i + 1).Take(8))
+            : base(bytes.Skip(i).Take(8))
         {
             i += Count;
         }

@@ -37,7 +37,7 @@ namespace common.Communication.ISA100.Generic
 
         public override string ToString()
         {
-            if (ResponseCode == eModemContractResponseCode.success)
+            if (ResponseCode == eModemContractResponseCode.success_with_immediate_effect)
             {
                 return String.Format("ReqID: {0}, ResponseCode:{1}, ", ContractRequestId, ResponseCode)
                    + String.Format("ContractId:{0}, SeviceType: {1},",ContractId, CommunicationServiceType)
@@ -70,7 +70,7 @@ namespace common.Communication.ISA100.Generic
             this.AssignedMaxTsduSize = payload.AsUint16(ref i);
             this.AssignedReliabilityAndPublishAutoRetransmit = new ReliabilityAndPublishAutoRetransmit(payload[i++]);                      
             
-            if (CommunicationServiceType == eCommunicationServiceType.periodic_stream)
+            if (CommunicationServiceType == eCommunicationServiceType.Periodic)
             {
                 this.AssignedPeriod = payload.AsInt16(ref i);
                 this.AssignedPhase = payload[i++];

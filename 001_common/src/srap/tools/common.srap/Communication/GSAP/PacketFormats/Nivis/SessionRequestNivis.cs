@@ -14,7 +14,7 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
     //  The SessionHandler in the peer user agent shall, after sending the SessionResponseMessage,
     //  generate a SessionIndicationMessage to notify the user application that a session has been activated.
     /// </summary>
-    internal class SessionRequestNivis : SessionRequest, IGsapMessageNivis
+    internal class SessionRequestNivis : SessionRequest, IGsapMessageNivis, IGSessionRequest
     {
 
         /// <summary>

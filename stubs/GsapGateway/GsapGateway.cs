@@ -75,7 +75,7 @@ namespace GsapGatewayStandIn
         public ConcurrentDictionary<byte, int> LeasesGranted { get; } = new ConcurrentDictionary<byte, int>();
 
         /// <summary>
-        /// Protocol errors seen; the gateway closes the connection that made one.
+        /// Protocol errors seen (and exceptions of plugged-in device behaviour); the gateway closes the connection that made one.
         /// </summary>
         public ConcurrentQueue<string> Faults { get; } = new ConcurrentQueue<string>();
 
@@ -423,13 +423,13 @@ namespace GsapGatewayStandIn
                         }
                     }
                 }
-                catch (InvalidDataException e)
-                {
-                    _gateway.Faults.Enqueue(e.Message);
-                }
                 catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is SocketException)
                 {
                     // the client closed the connection
+                }
+                catch (Exception e)
+                {
+                    _gateway.Faults.Enqueue(e.Message);
                 }
                 Client.Close();
             }

@@ -204,12 +204,4 @@ namespace common.Tests.Gateway {
             await Assert.ThrowsAsync<DeviceNotFoundException>(() => _gw.GetDeviceAsync("GS01-0009", tries: 1));
         }
     }
-
-    [CollectionDefinition(Name)]
-    public sealed class GatewayCollection {
-        /// <summary>
-        /// The collection of the tests that start a GSAP gateway stand-in on the gateway's fixed port.
-        /// </summary>
-        public const string Name = "GSAP gateway stand-in";
-    }
 }

@@ -12,7 +12,8 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
         /// <inheritdoc />
         public GSessionConfirmNivis(List<byte> bytes) : base(bytes)
         {
-            int pos = Position;
+            int pos = HeaderSize;
+            Status = bytes[pos++];
             SessionDuration = bytes.AsInt32(ref pos, true);
             Position = pos;
         }

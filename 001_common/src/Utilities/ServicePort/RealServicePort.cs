@@ -38,9 +38,7 @@ namespace common.ServicePort
             DataBits = 8,
             ReadTimeout = 5000,
             WriteTimeout = 1000,
-            Handshake = Handshake.None,
-            DiscardNull = false,
-            ReceivedBytesThreshold = 1
+            Handshake = Handshake.None
         };
 
         private CancellationTokenSource _serialPortReaderTokenSource;

@@ -186,6 +186,14 @@ namespace common.ServicePort
                     Thread.Sleep(250);
                     _port.Open();
                 }
+                finally
+                {
+                    if (!_port.IsOpen)
+                    {
+                        _resourceLock?.Dispose();
+                        _resourceLock = null;
+                    }
+                }
 
                 try
                 {
@@ -669,7 +677,18 @@ namespace common.ServicePort
                 SerialPortDebug($"OnMessageReceived-{_processCounter}-{_messageCounter} - raising ({SubscriberInfo})");
 
                 //TO make sure that event handlers are called in the order they're registered, we're calling them synchronously
-                MessageReceived?.Invoke(this, args);
+                //one by one, so that a failing handler does not keep the message from the others
+                foreach (EventHandler<GS01EventArgs> handler in MessageReceived?.GetInvocationList() ?? new Delegate[0])
+                {
+                    try
+                    {
+                        handler(this, args);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogWarning($"{nameof(this.MessageReceived)} handler {handler.Method.Name} failed: {e}");
+                    }
+                }
 
                 SerialPortDebug($"OnMessageReceived-{_processCounter}-{_messageCounter} - completed ({SubscriberInfo})");
 

@@ -133,12 +133,12 @@ namespace common.ServicePort.Messages
                 {
                     if (NetworkId == null || NetworkId.Length != NETWORK_INDEX_COUNT)
                         return null;
-                    return NetworkId.AsUint16(0);
+                    return NetworkId.AsUint16(0, reverseBytes: true);
                 }
                 set
                 {
                     if (Equals(value, this.networkID)) return;
-                    NetworkId = value == null ? null : value.Value.AsBytes().Select(b => (uint8_t)b).ToArray();
+                    NetworkId = value == null ? null : value.Value.AsBytes(reverseBytes: true).Select(b => (uint8_t)b).ToArray();
                     this.OnPropertyChanged();
                     this.OnPropertyChanged("NetworkId");
                 }

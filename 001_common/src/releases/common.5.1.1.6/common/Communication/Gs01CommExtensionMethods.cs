@@ -371,12 +371,11 @@ namespace common.Communication
                 await dut.ServicePort.WriteAndWaitForAckAsync(
                     new ServicePortSubscribeMessage(ServicePortAttribute.CommFactoryDefault));
 
-                var cts = new CancellationTokenSource(TimeSpan.FromSeconds(3));
                 await dut.ServicePort.WriteAndWaitForResponseAsync<ServicePortCommFactoryDefaultMsg, ServicePortCommFactoryDefaultMsg>(
                     new ServicePortCommFactoryDefaultMsg(),
                     condition: (ServicePortCommFactoryDefaultMsg publishMsg) => publishMsg.Operation == eServicePortOperation.Publish,
                     conditionMsg: "waiting for Publish of FactDefault",
-                    cancellationToken: cts.Token);
+                    timeout: TimeSpan.FromSeconds(3));
             }
             catch (TimeoutException te)
             {

@@ -38,9 +38,7 @@ namespace common.ServicePort
             DataBits = 8,
             ReadTimeout = 5000,
             WriteTimeout = 1000,
-            Handshake = Handshake.None,
-            DiscardNull = false,
-            ReceivedBytesThreshold = 1
+            Handshake = Handshake.None
         };
 
         private CancellationTokenSource _serialPortReaderTokenSource;
@@ -187,6 +185,14 @@ namespace common.ServicePort
                     this.Logger.LogWarning($"Failed to open port: {e.Message} - waiting 250ms then retry");
                     Thread.Sleep(250);
                     _port.Open();
+                }
+                finally
+                {
+                    if (!_port.IsOpen)
+                    {
+                        _resourceLock?.Dispose();
+                        _resourceLock = null;
+                    }
                 }
 
                 try
@@ -671,7 +677,18 @@ namespace common.ServicePort
                 SerialPortDebug($"OnMessageReceived-{_processCounter}-{_messageCounter} - raising ({SubscriberInfo})");
 
                 //TO make sure that event handlers are called in the order they're registered, we're calling them synchronously
-                MessageReceived?.Invoke(this, args);
+                //one by one, so that a failing handler does not keep the message from the others
+                foreach (EventHandler<GS01EventArgs> handler in MessageReceived?.GetInvocationList() ?? new Delegate[0])
+                {
+                    try
+                    {
+                        handler(this, args);
+                    }
+                    catch (Exception e)
+                    {
+                        _logger.LogWarning($"{nameof(this.MessageReceived)} handler {handler.Method.Name} failed: {e}");
+                    }
+                }
 
                 SerialPortDebug($"OnMessageReceived-{_processCounter}-{_messageCounter} - completed ({SubscriberInfo})");
 

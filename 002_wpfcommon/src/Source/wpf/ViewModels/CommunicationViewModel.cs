@@ -123,7 +123,7 @@ namespace common.wpf.ViewModels
                 _provisionInfo = value;
 
                 JoinKey = _provisionInfo.JoinKeyAsHexString;
-                NetworkId = _provisionInfo.NetworkId?.Length == 2 ? _provisionInfo.NetworkId.AsUint16(0, reverseBytes: true) : (int?)null; // big-endian, as the device holds it
+                NetworkId = _provisionInfo.NetworkIdDecimal;
 				DeviceTag = _provisionInfo.TagAsString;
                 RaisePropertyChanged(() => ProvisionInfo);
             }
@@ -793,7 +793,7 @@ namespace common.wpf.ViewModels
 				return;
 			}
 			RemoveError(() => NetworkId);
-			ProvisionInfo.NetworkId = ((ushort)_networkId).AsBytes(reverseBytes: true).Select(b => (uint8_t)b).ToArray();
+			ProvisionInfo.NetworkIdDecimal = (ushort?)_networkId;
 		}
 
 	    public void FillWithDesignTimeData()

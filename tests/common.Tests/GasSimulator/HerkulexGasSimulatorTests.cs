@@ -21,9 +21,11 @@ namespace common.Tests.GasSimulator {
 
         [Fact]
         public void GasAndBlockedSoundLeaveEachServoWhereTheSimulatorAsks() {
-            using (var pty = new PtyPair())
+            // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
+            var pty = new PtyPair();
+            using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (var bus = new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId, HerkulexServo.UltraSonicServoId))
-            using (var sim = new HerkulexGasSimulator(pty.HostPort)) {
+            using (pty) {
                 sim.InitAll();
                 AssertAt(170, sim.OpticalServo, bus, HerkulexServo.OpticalServoId);
                 AssertAt(70, sim.UltrasonicServo, bus, HerkulexServo.UltraSonicServoId);
@@ -40,9 +42,11 @@ namespace common.Tests.GasSimulator {
 
         [Fact]
         public void AServoThatDoesNotAnswerFailsItsCall() {
-            using (var pty = new PtyPair())
+            // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
+            var pty = new PtyPair();
+            using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId))
-            using (var sim = new HerkulexGasSimulator(pty.HostPort)) {
+            using (pty) {
                 sim.Connect();
 
                 Assert.Throws<TimeoutException>(() => sim.Simulate(eSound.Blocked));
@@ -52,9 +56,11 @@ namespace common.Tests.GasSimulator {
 
         [Fact]
         public void AnOverloadedServoFailsItsMoveUntilItIsReset() {
-            using (var pty = new PtyPair())
+            // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
+            var pty = new PtyPair();
+            using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (var bus = new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId, HerkulexServo.UltraSonicServoId))
-            using (var sim = new HerkulexGasSimulator(pty.HostPort)) {
+            using (pty) {
                 sim.Connect();
                 bus.Overload(HerkulexServo.OpticalServoId);
 

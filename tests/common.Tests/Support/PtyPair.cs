@@ -7,6 +7,9 @@ namespace common.Tests.Support {
     /// <summary>
     /// A pair of connected pseudo-terminals made by socat: the code under test opens <see cref="HostPort"/>, a device
     /// stand-in opens <see cref="DevicePort"/>. Each pair is fresh, so no bytes are left over from another test.
+    /// Dispose the pair before closing the ports on it: under Mono, a read pending on a serial port that is closed keeps
+    /// waiting and would then read from whichever port the process opens next on the same file descriptor; the hang-up
+    /// ends that read.
     /// </summary>
     public sealed class PtyPair : IDisposable {
         private readonly string _folder;

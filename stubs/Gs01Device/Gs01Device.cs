@@ -17,7 +17,7 @@ using common.Utilities;
 
 namespace Gs01Device
 {
-    public class Gs01Device : IDisposable
+    public partial class Gs01Device : IDisposable
     {
         public const byte ErrorAttributeId = 0xC1;  // SERVICEPORT_INTERFACE_ERR_ATTR_ID
         public const byte ErrorOperation = 0xC2;    // SERVICEPORT_INTERFACE_ERR_OPERATION
@@ -41,6 +41,7 @@ namespace Gs01Device
         public Gs01Device(string port)
         {
             SetUpFirmware351();
+            SetUpSensorAndLogs();
             Handle(ServicePortAttribute.UartSubscribe, OnSubscribe);
             Handle(ServicePortAttribute.CommFactoryDefault, OnCommunicationFactoryDefault);
             Handle(ServicePortAttribute.AppReset, OnReset);

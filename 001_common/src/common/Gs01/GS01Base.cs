@@ -225,7 +225,7 @@ namespace common
                 UpdateHwInfo(msg);
             else if (msg.Attribute == ServicePortAttribute.SensorOutput) //SENSOR_OUTPUT
                 this.LastSensorOutput = new sensor_output_t(msg.Data);
-            else if (msg.Attribute.AttributeIdString == "OPTICAL_ATTRID_OUT")
+            else if (msg.Attribute == ServicePortAttribute.OpticalOut)
             {
                 var startIndex = 0;
                 LastOpticalOutput = new optical_output_t(msg.Data.ToArray(), ref startIndex);
@@ -359,7 +359,7 @@ namespace common
             payload.AddRange(entryIndex.AsBytes());
             payload.AddRange(entryOffset.AsBytes());
 
-            var msgReq = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(this, "MODULE_ID_DIAGNOSTICS", "DIAGNOSTICS_ATTRID_READ"), eServicePortOperation.Read, payload);
+            var msgReq = new ServicePortMessage(ServicePortAttributeRegistry.GetAttribute(this, "DIAGNOSTICS_ATTRID_READ", "MODULE_ID_DIAGNOSTICS"), eServicePortOperation.Read, payload);
             var msgRep = await ServicePort.WriteAndWaitForAckAsync(msgReq);
 
             return msgRep.Data;
@@ -376,10 +376,9 @@ namespace common
 
             var cntRepMsg = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogCountMessage());
             var evLogCounters = cntRepMsg;
-            for (ushort index = (ushort)Math.Max(0, (ushort)evLogCounters.latest_index - maxRecordsToRead);
-                index <= evLogCounters.latest_index;
-                index++)
+            for (var i = Math.Min(maxRecordsToRead, (ushort)evLogCounters.count) - 1; i >= 0; i--)
             {
+                var index = (ushort)((ushort)evLogCounters.latest_index - i);
                 var msgRep = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogRecordMessage(index));
                 entries.Add(msgRep.Entry);
             }

@@ -271,7 +271,7 @@ namespace common.Utilities
             var calculatedCrc = common.GsProg.Crc32.Calculate(Bytes);
 
             if(FileCrc32 != calculatedCrc)
-                throw new FirmwareException($"Invalid CRC in file {Path.GetFullPath(FileName)}. Calculated CRC: 0x{calculatedCrc:X}, but gsbin content claim {FileCrc32:X}");
+                throw new FirmwareException($"Invalid CRC in file {(FileName == null ? "(downloaded)" : Path.GetFullPath(FileName))}. Calculated CRC: 0x{calculatedCrc:X}, but gsbin content claim {FileCrc32:X}");
             
             var crcInFw = BitConverter.ToUInt32(Bytes, CrcAddressInFirmware);
             _logger.LogDebug($"GSBin file has CRC 0x{calculatedCrc:X}, FW has encoded CRC 0x{crcInFw:X}.");

@@ -263,7 +263,7 @@ namespace common.Bootloader
                     }
 
                     int ix1 = ix;
-                    string firmwareReply = await ServicePort.ReadStringAsync(() => ServicePort.Write(firmware.Bytes, ix1, PAGE_SIZE),
+                    string firmwareReply = await ServicePort.ReadStringAsync(() => ServicePort.Write(firmware.Bytes, ix1, Math.Min(PAGE_SIZE, firmware.Bytes.Length - ix1)),
                         2.AsSeconds().AsCancellationToken(), null, null, true);
 
                     if (firmwareReply != FWD_RX_OK)

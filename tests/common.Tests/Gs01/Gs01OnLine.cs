@@ -11,10 +11,11 @@ namespace common.Tests.Gs01 {
 
         /// <param name="portSuffix">when given, the GS01's port is the pty's path with this suffix: a port that does
         /// not exist until the test links it to <see cref="HostPort"/></param>
-        public Gs01OnLine(string portSuffix = null) {
+        /// <param name="device">makes the device stand-in on the pty's device end (default: a plain Gs01Device)</param>
+        public Gs01OnLine(string portSuffix = null, Func<string, Gs01Device.Gs01Device> device = null) {
             Registrations.EnsureRegistered();
             _pty = new PtyPair();
-            Device = new Gs01Device.Gs01Device(_pty.DevicePort);
+            Device = device?.Invoke(_pty.DevicePort) ?? new Gs01Device.Gs01Device(_pty.DevicePort);
             Port = _pty.HostPort + portSuffix;
             Gs01 = new BareGs01(Port);
             Gs01.ServicePort.ComPort = Port;

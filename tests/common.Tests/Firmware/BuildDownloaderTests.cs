@@ -1,0 +1,46 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using BuildServerStandIn;
+using common.Utilities;
+using Xunit;
+
+namespace common.Tests.Firmware {
+    public class BuildDownloaderTests {
+        [Fact]
+        public async Task TheLastBuildsArtifactsAreListedAndAnImageFetched() {
+            using (var server = new BuildServer()) {
+                var image = GsBin.Image("GS01 SIL2-GS01-3.6.0.0-FullDiag", "3.6.0.0");
+                server.AddBuild("GS01", ("out/GS01-SIL2-FullDiag.gsbin", GsBin.File(GsBin.Image("old", "3.5.0.0"))));
+                server.AddBuild("GS01", ("out/GS01-SIL2.gsbin", GsBin.File(GsBin.Image("GS01 SIL2-GS01-3.6.0.0", "3.6.0.0"))),
+                    ("out/GS01-SIL2-FullDiag.gsbin", GsBin.File(image)), ("build.log", Encoding.ASCII.GetBytes("ok")));
+
+                var urls = await BuildDownloader.GetArtifactsAsync(server.JobUrl("GS01").ToString(), new Regex(@"\.gsbin$"));
+                Assert.Equal(new[] { "out/GS01-SIL2.gsbin", "out/GS01-SIL2-FullDiag.gsbin" },
+                    urls.Select(url => new Uri(server.JobUrl("GS01"), "lastSuccessfulBuild/artifact/").MakeRelativeUri(url).ToString()));
+
+                var firmware = new FirmwareInfo();
+                await firmware.DownloadFirmwareAsync(urls.Single(url => url.AbsolutePath.Contains("FullDiag")));
+                Assert.Equal("GS01 SIL2-GS01-3.6.0.0-FullDiag", firmware.Version);
+                Assert.Equal(image, firmware.Bytes);
+            }
+        }
+
+        [Fact]
+        public async Task APromotedBuildsArtifactsAreFound() {
+            using (var server = new BuildServer()) {
+                server.AddBuild("GS01", ("GS01-a.gsbin", new byte[1]));
+                server.AddBuild("GS01", ("GS01-b.gsbin", new byte[1]));
+                server.AddBuild("GS01", ("GS01-c.gsbin", new byte[1]));
+                server.Promote("GS01", "Release", 2);
+
+                var promotions = await BuildDownloader.ListPromotionsForJobAsync(server.JobUrl("GS01").ToString());
+                var urls = await BuildDownloader.GetArtifactsAsync(promotions.Single());
+
+                Assert.Equal(new[] { new Uri(server.BuildUrl("GS01", 2), "artifact/GS01-b.gsbin") }, urls);
+            }
+        }
+    }
+}

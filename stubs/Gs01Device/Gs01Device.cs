@@ -132,8 +132,8 @@ namespace Gs01Device
                 Send(request.Attribute, eServicePortOperation.Nack, ErrorPayload);
             else
             {
-                Send(request.Attribute, eServicePortOperation.Ack, request.Data.ToArray());
                 Set(request.Attribute, request.Data.ToArray());
+                Send(request.Attribute, eServicePortOperation.Ack, request.Data.ToArray());
             }
         }
 

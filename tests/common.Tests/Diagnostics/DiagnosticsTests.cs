@@ -41,12 +41,14 @@ namespace common.Tests.Diagnostics {
 
         private static void InTempFolder(Action<string> test) {
             Registrations.EnsureRegistered();
-            var folder = Path.Combine(Path.GetTempPath(), "diag_" + Guid.NewGuid().ToString("N"));
+            // the logs' own path may hold "output"; only the parser's own output files are left out
+            var root = Path.Combine(Path.GetTempPath(), "SiteOutput_" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(root, "diag");
             Directory.CreateDirectory(folder);
             try {
                 test(folder);
             } finally {
-                Directory.Delete(folder, true);
+                Directory.Delete(root, true);
             }
         }
 

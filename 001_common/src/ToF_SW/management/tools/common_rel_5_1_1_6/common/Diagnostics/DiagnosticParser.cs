@@ -351,7 +351,7 @@ namespace common.Diagnostics
             CreateAndCleanFolder(outputfolder);
 
             // create output files for for each file containing only diag_info logs
-            var inputFiles = Directory.EnumerateFiles(diagFolder, "*.csv", SearchOption.TopDirectoryOnly).Where(s => !Regex.IsMatch(s, @".*[Oo]utput.*"));
+            var inputFiles = Directory.EnumerateFiles(diagFolder, "*.csv", SearchOption.TopDirectoryOnly).Where(s => !Regex.IsMatch(Path.GetFileName(s), @".*[Oo]utput.*"));
 
             foreach (var inputFile in inputFiles)
             {

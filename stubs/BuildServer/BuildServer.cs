@@ -1,6 +1,6 @@
 // Stand-in for the Jenkins build server the firmware builds come from: an HttpListener on 127.0.0.1 (a free port)
-// holding jobs, their successful builds with artifacts, and promotions of builds. It serves Jenkins' XML API: each
-// build, promotion list, promotion process and promotion build is an XML document, and
+// holding jobs, their successful builds with artifacts, and promotions of builds. It serves Jenkins' XML API: the
+// server's job list, each build, promotion list, promotion process and promotion build is an XML document, and
 // <object>/api/xml?xpath=X&wrapper=W answers the nodes X selects in it (inside <W>, or the single node when no wrapper
 // is given); <build>/artifact/<relativePath> serves an artifact's bytes. A build is named by its number or by
 // lastSuccessfulBuild (the latest).
@@ -95,7 +95,7 @@ namespace BuildServerStandIn
             byte[] body = null;
             lock (_builds)
             {
-                if (n >= 3 && path[n - 2] == "api" && path[n - 1] == "xml")
+                if (n >= 2 && path[n - 2] == "api" && path[n - 1] == "xml")
                 {
                     var document = Document(path.Take(n - 2).ToArray());
                     if (document != null)
@@ -121,9 +121,11 @@ namespace BuildServerStandIn
             return number >= 1 && number <= builds.Count ? builds[number - 1] : null;
         }
 
-        // The XML document of the object at the path: a build, a job's promotion list, a promotion process or one of its builds.
+        // The XML document of the object at the path: the server's job list, a build, a job's promotion list, a promotion process or one of its builds.
         private string Document(string[] path)
         {
+            if (path.Length == 0)
+                return "<hudson>" + string.Concat(_builds.Keys.Select(j => $"<job><name>{Escape(j)}</name><url>{JobUrl(j)}</url></job>")) + "</hudson>";
             if (path.Length < 3 || path[0] != "job")
                 return null;
             var job = path[1];

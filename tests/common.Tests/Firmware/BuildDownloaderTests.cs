@@ -4,6 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using BuildServerStandIn;
+using common.Properties;
 using common.Utilities;
 using Xunit;
 
@@ -21,10 +22,24 @@ namespace common.Tests.Firmware {
                 Assert.Equal(new[] { "out/GS01-SIL2.gsbin", "out/GS01-SIL2-FullDiag.gsbin" },
                     urls.Select(url => new Uri(server.JobUrl("GS01"), "lastSuccessfulBuild/artifact/").MakeRelativeUri(url).ToString()));
 
-                var firmware = new FirmwareInfo();
-                await firmware.DownloadFirmwareAsync(urls.Single(url => url.AbsolutePath.Contains("FullDiag")));
-                Assert.Equal("GS01 SIL2-GS01-3.6.0.0-FullDiag", firmware.Version);
-                Assert.Equal(image, firmware.Bytes);
+                server.AddBuild("Tools");
+                var buildServer = CommonSettings.Default.BuildServer;
+                CommonSettings.Default.BuildServer = server.Url.ToString();
+                try {
+                    Assert.Equal(new[] { server.JobUrl("GS01").ToString() }, await BuildDownloader.ListJobsAsync(new Regex("/GS01/")));
+
+                    // a job's firmware found by its path on the server of the settings, by the default "FullDiag" selector
+                    var fullDiag = await BuildDownloader.GetDownloadUrlAsync("GS01/lastSuccessfulBuild/");
+                    Assert.Equal(urls.Single(url => url.AbsolutePath.Contains("FullDiag")), fullDiag);
+                    await Assert.ThrowsAsync<Exception>(() => BuildDownloader.GetDownloadUrlAsync("GS01/lastSuccessfulBuild/", "Rev2"));
+
+                    var firmware = new FirmwareInfo();
+                    await firmware.DownloadFirmwareAsync(fullDiag);
+                    Assert.Equal("GS01 SIL2-GS01-3.6.0.0-FullDiag", firmware.Version);
+                    Assert.Equal(image, firmware.Bytes);
+                } finally {
+                    CommonSettings.Default.BuildServer = buildServer;
+                }
             }
         }
 

@@ -11,7 +11,7 @@ namespace common.Utilities
 {
     public static class BuildDownloader
     {
-        private static Uri BuildServer => new Uri("http://build.example/");
+        private static Uri BuildServer => new Uri(Properties.CommonSettings.Default.BuildServer);
 
         public static Task<Uri> GetDownloadUrlAsync(string path, string artifactSelector = "FullDiag")
         {

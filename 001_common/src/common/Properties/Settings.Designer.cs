@@ -209,6 +209,18 @@ namespace common.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://build.example/")]
+        public string BuildServer {
+            get {
+                return ((string)(this["BuildServer"]));
+            }
+            set {
+                this["BuildServer"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool CheckForRev2xFirmware {
             get {

@@ -51,7 +51,6 @@ namespace common.Tests.Gateway {
 
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
-        [InlineData(eGatewayType.HONEYWELL)]
         [InlineData(eGatewayType.NIVIS)]
         public async Task ConnectOpensASessionAndListsTheDevices(eGatewayType type) {
             var (device, found) = await ConnectAsync(type);

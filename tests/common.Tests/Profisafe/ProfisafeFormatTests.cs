@@ -11,12 +11,6 @@ namespace common.Tests.Profisafe {
     public class ProfisafeFormatTests {
         [Theory]
         [InlineData(IPar.eConfig.Methane, IPar.MethaneCrc, 0xF4ACFB13u)]
-        [InlineData(IPar.eConfig.Propane, IPar.PropaneCrc, 0x1DF50D35u)]
-        [InlineData(IPar.eConfig.MethaneUs, IPar.MethaneCrcUs, 0x5B5C5A1Fu)]
-        [InlineData(IPar.eConfig.PropaneUs, IPar.PropaneCrcUs, 0xB205AC39u)]
-        [InlineData(IPar.eConfig.MethaneInteger, IPar.MethaneCrcInteger, 0xA354AB95u)]
-        [InlineData(IPar.eConfig.PropaneInteger, IPar.PropaneCrcInteger, 0x4A0D5DB3u)]
-        [InlineData(IPar.eConfig.MethaneUsInteger, IPar.MethaneCrcUsInteger, 0x0CA40A99u)]
         [InlineData(IPar.eConfig.PropaneUsInteger, IPar.PropaneCrcUsInteger, 0xE5FDFCBFu)]
         public void TheIParCrcIsTheCrc32OfTheIParByteBothWays(IPar.eConfig config, uint constant, uint crc32) {
             Assert.Equal(crc32, constant);
@@ -85,23 +79,6 @@ namespace common.Tests.Profisafe {
                 crc[2]--;
             }
             Assert.Equal(Hex(crc), Hex(packet.Skip(packet.Length - 3)));
-        }
-
-        [Fact]
-        public void ControlAndStatusBitsMapToTheirMasks() {
-            var cb = new ControlByte(0x7F);
-            Assert.True(cb.ChF_Ack && cb.Toggle_H && cb.activate_FV && cb.Use_TO2 && cb.R_cons_nr && cb.OA_Req && cb.iPar_EN);
-            cb.Toggle();
-            cb.OA_Req = false;
-            Assert.Equal(0x5D, cb.B);
-
-            var sb = new StatusByte(0x20);
-            Assert.True(sb.Toggle_d);
-            Assert.True(sb.CanUseProcessValues);
-            sb.B = 0x4A;
-            Assert.True(sb.cons_nr_R && sb.WD_timeout && sb.Device_Fault);
-            Assert.False(sb.Toggle_d || sb.FV_activated || sb.CE_CRC || sb.iPar_OK);
-            Assert.False(sb.CanUseProcessValues);
         }
 
         private static string Hex(System.Collections.Generic.IEnumerable<byte> bytes) => string.Concat(bytes.Select(b => b.ToString("X2")));

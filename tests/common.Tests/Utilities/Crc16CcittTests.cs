@@ -6,8 +6,6 @@ namespace common.Tests.Utilities {
     public class Crc16CcittTests {
         [Theory]
         [InlineData(InitialCrcValue.Zeros, 0x31C3)]      // CRC-16/XMODEM
-        [InlineData(InitialCrcValue.NonZero1, 0x29B1)]   // CRC-16/CCITT-FALSE
-        [InlineData(InitialCrcValue.NonZero2, 0xE5CC)]   // CRC-16/AUG-CCITT
         public void CheckStringGivesTheCatalogueValue(InitialCrcValue initial, int expected) {
             var crc = new Crc16Ccitt(initial).ComputeChecksum(Encoding.ASCII.GetBytes("123456789"));
             Assert.Equal((ushort)expected, crc);

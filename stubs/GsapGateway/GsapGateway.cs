@@ -74,11 +74,6 @@ namespace GsapGatewayStandIn
         /// </summary>
         public ConcurrentDictionary<byte, int> LeasesGranted { get; } = new ConcurrentDictionary<byte, int>();
 
-        /// <summary>
-        /// Protocol errors seen (and exceptions of plugged-in device behaviour); the gateway closes the connection that made one.
-        /// </summary>
-        public ConcurrentQueue<string> Faults { get; } = new ConcurrentQueue<string>();
-
         private int HeaderSize => Header == GsapHeader.Nivis ? 18 : 14;
 
         public GsapDevice Add(GsapDevice device)
@@ -427,9 +422,9 @@ namespace GsapGatewayStandIn
                 {
                     // the client closed the connection
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    _gateway.Faults.Enqueue(e.Message);
+                    // a protocol error, or an exception of plugged-in device behaviour: the connection is closed
                 }
                 Client.Close();
             }

@@ -6,23 +6,6 @@ namespace System.Windows.Interactivity
     {
         protected T AssociatedObject { get; private set; }
 
-        public void Attach(DependencyObject element)
-        {
-            AssociatedObject = (T)element;
-        }
-
-        public void Detach()
-        {
-            AssociatedObject = null;
-        }
-
-        /// <summary>Runs the action when it is attached, as its trigger does when it fires.</summary>
-        public void CallInvoke(object parameter)
-        {
-            if (AssociatedObject != null)
-                Invoke(parameter);
-        }
-
         protected abstract void Invoke(object parameter);
     }
 }

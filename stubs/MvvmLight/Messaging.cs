@@ -44,10 +44,6 @@ namespace GalaSoft.MvvmLight.Messaging
 
     public class MessageBase
     {
-        public MessageBase()
-        {
-        }
-
         public MessageBase(object sender)
         {
             Sender = sender;

@@ -23,8 +23,6 @@ namespace common.wpf.Commands
 
         public AsyncCommand(Func<object, Task> execute, Func<object, bool> canExecute = null)
         {
-            if (execute == null)
-                throw new ArgumentNullException(nameof(execute));
             _execute = execute;
             _canExecute = canExecute;
         }

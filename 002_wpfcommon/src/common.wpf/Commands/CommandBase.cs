@@ -12,8 +12,6 @@ namespace common.wpf.Commands
 
         public CommandBase(Action<object> execute)
         {
-            if (execute == null)
-                throw new ArgumentNullException(nameof(execute));
             _execute = execute;
         }
 

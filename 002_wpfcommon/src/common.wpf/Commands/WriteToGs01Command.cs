@@ -11,8 +11,6 @@ namespace common.wpf.Commands
         public WriteToGs01Command(GS01Base gs01, Func<object, Task> execute, Func<object, bool> canExecute = null)
             : base(execute, o => gs01.IsConnected && (canExecute?.Invoke(o) ?? true))
         {
-            if (gs01 == null)
-                throw new ArgumentNullException(nameof(gs01));
         }
     }
 }

@@ -19,8 +19,8 @@ namespace common.wpf.WpfUtils
 
         public static void CleanUp()
         {
-            _arrival?.Stop();
-            _removal?.Stop();
+            _arrival.Stop();
+            _removal.Stop();
         }
 
         public event EventHandler<PortsChangedArgs> PortsChanged;
@@ -43,7 +43,7 @@ namespace common.wpf.WpfUtils
                 _arrival.Start();
                 _removal.Start();
             }
-            catch (Exception err)
+            catch (ManagementException err)
             {
                 var logger = new Logger("SerialPortWatcher");
                 logger.LogWarning("Error starting ManagementEventWatcher: {0}", err);

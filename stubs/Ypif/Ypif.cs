@@ -1,3 +1,5 @@
+// Stand-in for Yokogawa's YPIF writer (_3rdParty.Yokogawa.Ypif, Yokogawa's code, which can't be had here): the file it
+// writes is a plain format of our own, not Yokogawa's.
 using System;
 using System.IO;
 using System.Linq;
@@ -18,15 +20,6 @@ namespace _3rdParty.Yokogawa
     {
         public static void Create(communication_provision_t provisionInfo, uint8_t[] mac, string path)
         {
-            if (provisionInfo == null)
-                throw new ArgumentNullException(nameof(provisionInfo));
-            if (mac == null || mac.Length != 8)
-                throw new ArgumentException("The MAC (EUI-64) must be 8 bytes", nameof(mac));
-            if (provisionInfo.NetworkId == null || provisionInfo.NetworkId.Length != 2)
-                throw new ArgumentException("The network id must be 2 bytes", nameof(provisionInfo));
-            if (provisionInfo.Joinkey == null || provisionInfo.Joinkey.Length != JOINKEY_COUNT)
-                throw new ArgumentException($"The join key must be {JOINKEY_COUNT} bytes", nameof(provisionInfo));
-
             var lines = new[]
             {
                 "[PROVISIONING]",

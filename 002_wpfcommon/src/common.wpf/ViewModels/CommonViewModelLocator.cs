@@ -10,9 +10,7 @@ namespace common.wpf.ViewModels
 {
     /// <summary>
     /// The one place where a program registers the library's classes in IoC: a program's ViewModelLocator derives from
-    /// it and calls <see cref="RegisterCommonClasses"/> before it registers its own view models. The registrations of
-    /// common's services are the ones tests/common.Tests/Support/Registrations.cs makes for the library tests (there
-    /// without a UI thread).
+    /// it and calls <see cref="RegisterCommonClasses"/> before it registers its own view models.
     /// </summary>
     public class CommonViewModelLocator
     {

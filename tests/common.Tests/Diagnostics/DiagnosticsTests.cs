@@ -9,29 +9,36 @@ using common.Utilities;
 using Xunit;
 using Reg = common.ServicePort.ServicePortAttributeRegistry350;
 
-namespace common.Tests.Diagnostics {
-    public class DiagnosticsTests {
+namespace common.Tests.Diagnostics
+{
+    public class DiagnosticsTests
+    {
         private const string DiagStatus = "COMMUNICATION(0x41):DIAG_STATUS(0x20)";
 
         // ModuleId, AttributeId, Size (LE), Data
-        private static byte[] Item(eModuleId module, byte attributeId, params byte[] data) {
+        private static byte[] Item(eModuleId module, byte attributeId, params byte[] data)
+        {
             return new[] { (byte)module, attributeId }.Concat(BitConverter.GetBytes((ushort)data.Length)).Concat(data).ToArray();
         }
 
         // EntryId, TAI, ByteCount (all LE), TotalItems, items
-        private static List<byte> Entry(uint entryId, uint tai, params byte[][] items) {
+        private static List<byte> Entry(uint entryId, uint tai, params byte[][] items)
+        {
             var body = items.SelectMany(i => i).ToList();
             return BitConverter.GetBytes(entryId).Concat(BitConverter.GetBytes(tai)).Concat(BitConverter.GetBytes((ushort)body.Count))
                 .Concat(new[] { (byte)items.Length }).Concat(body).ToList();
         }
 
         // A diagnostic_info log as DiagnosticInfo.ToStringPlain writes it (RawData last); "Hourly:" and "Daily:" start a group.
-        private static List<string> DiagFile(params uint[] entryIds) {
+        private static List<string> DiagFile(params uint[] entryIds)
+        {
             var lines = new List<string> { "EntryId,TAI,TaiAsDatetime,TotalItems,Items,RawData", "Hourly:" };
-            foreach (var id in entryIds) {
+            foreach (var id in entryIds)
+            {
                 var version = Item(eModuleId.MODULE_ID_CONFIG, Reg.ATTRID_CONFIG_DIAG_DATA, 2, 5, 1, (byte)id, 0, 0, 0, 0);
                 var status = Item(eModuleId.MODULE_ID_COMMUNICATION, Reg.ATTRID_COMM_DIAG_STATUS, 0x40, 0, 0, 0x80, 0, 0, 0, 0, 0, 0, 0, 0, 3);
-                if (id == 3) {
+                if (id == 3)
+                {
                     lines.Add("Daily:");
                 }
                 lines.Add($"{id}, {id * 100}, x, 2, items, {Entry(id, id * 100, version, status).AsHexString()}");
@@ -39,22 +46,28 @@ namespace common.Tests.Diagnostics {
             return lines;
         }
 
-        private static void InTempFolder(Action<string> test) {
+        private static void InTempFolder(Action<string> test)
+        {
             Registrations.EnsureRegistered();
             // the logs' own path may hold "output"; only the parser's own output files are left out
             var root = Path.Combine(Path.GetTempPath(), "SiteOutput_" + Guid.NewGuid().ToString("N"));
             var folder = Path.Combine(root, "diag");
             Directory.CreateDirectory(folder);
-            try {
+            try
+            {
                 test(folder);
-            } finally {
+            }
+            finally
+            {
                 Directory.Delete(root, true);
             }
         }
 
         [Fact]
-        public void AFolderOfDiagnosticLogsIsDecodedCombinedAndSplit() {
-            InTempFolder(folder => {
+        public void AFolderOfDiagnosticLogsIsDecodedCombinedAndSplit()
+        {
+            InTempFolder(folder =>
+            {
                 File.WriteAllLines(Path.Combine(folder, "GS01-A_2024_05_17.csv"), DiagFile(1, 2, 3));
                 File.WriteAllLines(Path.Combine(folder, "GS01-B_plain_636123456789012345.csv"), DiagFile(1, 2, 3));
 
@@ -77,8 +90,10 @@ namespace common.Tests.Diagnostics {
         }
 
         [Fact]
-        public void AnEntryShorterThanItsItemsSayIsRefused() {
-            InTempFolder(folder => {
+        public void AnEntryShorterThanItsItemsSayIsRefused()
+        {
+            InTempFolder(folder =>
+            {
                 var lines = DiagFile(1);
                 var cut = Entry(2, 200, Item(eModuleId.MODULE_ID_CONFIG, Reg.ATTRID_CONFIG_DIAG_DATA, 2, 5, 1, 2)).AsHexString().Substring(0, 30);
                 lines.Add($"2, 200, x, 1, items, {cut}");
@@ -90,7 +105,8 @@ namespace common.Tests.Diagnostics {
         }
 
         [Fact]
-        public void AnEntrysStatisticsArePrettyPrinted() {
+        public void AnEntrysStatisticsArePrettyPrinted()
+        {
             Registrations.EnsureRegistered();
             var floats = new[] { 21.5f, 0, 23.5f, 20f, 21.75f, 0, 24.5f, 19f, 21.25f };
             var data = floats.SelectMany(BitConverter.GetBytes).ToArray();
@@ -100,7 +116,8 @@ namespace common.Tests.Diagnostics {
             var entry = new DiagnosticInfo(Entry(9, 100, Item(eModuleId.MODULE_ID_SYSTEMP, Reg.SYSTEMP_ATTRID_STATISTICS, data)));
 
             var printed = entry.Items.Single().DecodedData.Select(kv => kv.Key + "=" + (string)PrettyPrinter.PrettyPrint((dynamic)kv.Value));
-            Assert.Equal(new[] {
+            Assert.Equal(new[]
+            {
                 "diag_current=Status:Good(0x80)|Value:21.5",
                 "diag_daily=#:7|max:23.50|min:20.00|avg:21.75",
                 "diag_monthly=#:210|max:24.50|min:19.00|avg:21.25"

@@ -2,10 +2,13 @@ using System.Collections.Generic;
 using common.Communication.DataFormat;
 using Xunit;
 
-namespace common.Tests.Diagnostics {
-    public class YokogawaStatusDecoderTests {
+namespace common.Tests.Diagnostics
+{
+    public class YokogawaStatusDecoderTests
+    {
         [Fact]
-        public void DeviceBbrAndGatewayStatusesAreDecoded() {
+        public void DeviceBbrAndGatewayStatusesAreDecoded()
+        {
             Assert.Equal("Device is connected, Expected battery Life: 730 days",
                          YokogawaDeviceStatus.DecodeBytes(new List<byte> { 0, 0, 0, 0, 0x02, 0xDA }));
             Assert.Equal("BBR is Not Connected", YokogawaBbrStatus.DecodeBytes(new List<byte> { 0, 0, 0, 1 }));

@@ -8,11 +8,15 @@ using common.Properties;
 using common.Utilities;
 using Xunit;
 
-namespace common.Tests.Firmware {
-    public class BuildDownloaderTests {
+namespace common.Tests.Firmware
+{
+    public class BuildDownloaderTests
+    {
         [Fact]
-        public async Task TheLastBuildsArtifactsAreListedAndAnImageFetched() {
-            using (var server = new BuildServer()) {
+        public async Task TheLastBuildsArtifactsAreListedAndAnImageFetched()
+        {
+            using (var server = new BuildServer())
+            {
                 var image = GsBin.Image("GS01 SIL2-GS01-3.6.0.0-FullDiag", "3.6.0.0");
                 server.AddBuild("GS01", ("out/GS01-SIL2-FullDiag.gsbin", GsBin.File(GsBin.Image("old", "3.5.0.0"))));
                 server.AddBuild("GS01", ("out/GS01-SIL2.gsbin", GsBin.File(GsBin.Image("GS01 SIL2-GS01-3.6.0.0", "3.6.0.0"))),
@@ -25,7 +29,8 @@ namespace common.Tests.Firmware {
                 server.AddBuild("Tools");
                 var buildServer = CommonSettings.Default.BuildServer;
                 CommonSettings.Default.BuildServer = server.Url.ToString();
-                try {
+                try
+                {
                     Assert.Equal(new[] { server.JobUrl("GS01").ToString() }, await BuildDownloader.ListJobsAsync(new Regex("/GS01/")));
 
                     // a job's firmware found by its path on the server of the settings, by the default "FullDiag" selector
@@ -37,15 +42,19 @@ namespace common.Tests.Firmware {
                     await firmware.DownloadFirmwareAsync(fullDiag);
                     Assert.Equal("GS01 SIL2-GS01-3.6.0.0-FullDiag", firmware.Version);
                     Assert.Equal(image, firmware.Bytes);
-                } finally {
+                }
+                finally
+                {
                     CommonSettings.Default.BuildServer = buildServer;
                 }
             }
         }
 
         [Fact]
-        public async Task APromotedBuildsArtifactsAreFound() {
-            using (var server = new BuildServer()) {
+        public async Task APromotedBuildsArtifactsAreFound()
+        {
+            using (var server = new BuildServer())
+            {
                 server.AddBuild("GS01", ("GS01-a.gsbin", new byte[1]));
                 server.AddBuild("GS01", ("GS01-b.gsbin", new byte[1]));
                 server.AddBuild("GS01", ("GS01-c.gsbin", new byte[1]));

@@ -7,17 +7,22 @@ using common.Utilities;
 using Gs01Device;
 using Xunit;
 
-namespace common.Tests.Firmware {
-    public class FirmwareDownloadTests {
+namespace common.Tests.Firmware
+{
+    public class FirmwareDownloadTests
+    {
         // The device boots a while after the last answer of a download, as the host only then starts to wait for it.
-        private static Gs01OnLine OnLine(string signature = Gs01DeviceWithBootloader.Rev3Signature) {
+        private static Gs01OnLine OnLine(string signature = Gs01DeviceWithBootloader.Rev3Signature)
+        {
             return new Gs01OnLine(device: port => new Gs01DeviceWithBootloader(port, signature) { BootTime = TimeSpan.FromMilliseconds(300) });
         }
 
         [Fact]
-        public async Task EnsureCorrectFirmwareLeavesTheSameFirmwareAndFlashesOther() {
+        public async Task EnsureCorrectFirmwareLeavesTheSameFirmwareAndFlashesOther()
+        {
             using (var gsBin = new GsBin())
-            using (var line = OnLine()) {
+            using (var line = OnLine())
+            {
                 var device = (Gs01DeviceWithBootloader)line.Device;
                 var running = GsBin.Image("GS01 SIL2-GS01-3.5.1.0 running", "3.5.1.0");
                 device.Install(running);
@@ -33,9 +38,11 @@ namespace common.Tests.Firmware {
         }
 
         [Fact]
-        public async Task AnImageIsDownloadedThroughARev2Bootloader() {
+        public async Task AnImageIsDownloadedThroughARev2Bootloader()
+        {
             using (var gsBin = new GsBin())
-            using (var line = OnLine(Gs01DeviceWithBootloader.Rev2Signature)) {
+            using (var line = OnLine(Gs01DeviceWithBootloader.Rev2Signature))
+            {
                 var device = (Gs01DeviceWithBootloader)line.Device;
                 device.BootloaderWait = TimeSpan.FromSeconds(30);
                 device.StartBootloader();
@@ -48,9 +55,11 @@ namespace common.Tests.Firmware {
         }
 
         [Fact]
-        public async Task ACrcFailureFailsTheDownload() {
+        public async Task ACrcFailureFailsTheDownload()
+        {
             using (var gsBin = new GsBin())
-            using (var line = OnLine()) {
+            using (var line = OnLine())
+            {
                 var device = (Gs01DeviceWithBootloader)line.Device;
                 device.BootloaderWait = TimeSpan.FromSeconds(30);
                 device.StartBootloader();

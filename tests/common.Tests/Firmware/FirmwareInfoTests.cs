@@ -4,11 +4,15 @@ using BuildServerStandIn;
 using common.Utilities;
 using Xunit;
 
-namespace common.Tests.Firmware {
-    public class FirmwareInfoTests {
+namespace common.Tests.Firmware
+{
+    public class FirmwareInfoTests
+    {
         [Fact]
-        public void AGsBinIsRead() {
-            using (var gsBin = new GsBin()) {
+        public void AGsBinIsRead()
+        {
+            using (var gsBin = new GsBin())
+            {
                 var image = GsBin.Image("GS01 SIL2-GS01-3.6.0.0 test", "3.6.0.0");
 
                 var firmware = FirmwareInfo.LoadFromFile(gsBin.Write("GS01-test.gsbin", GsBin.File(image)));
@@ -23,11 +27,13 @@ namespace common.Tests.Firmware {
         }
 
         [Fact]
-        public async Task ACorruptedGsBinIsRefused() {
+        public async Task ACorruptedGsBinIsRefused()
+        {
             var corrupted = GsBin.File(GsBin.Image("GS01 SIL2-GS01-3.6.0.0 test", "3.6.0.0"));
             corrupted[600] ^= 0xFF;
             using (var gsBin = new GsBin())
-            using (var server = new BuildServer()) {
+            using (var server = new BuildServer())
+            {
                 var inFile = Assert.ThrowsAny<Exception>(() => FirmwareInfo.LoadFromFile(gsBin.Write("GS01-test.gsbin", corrupted)));
                 Assert.Contains("Invalid CRC", inFile.Message);
 

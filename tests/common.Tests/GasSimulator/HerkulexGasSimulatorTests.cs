@@ -5,27 +5,33 @@ using common.Tests.Support;
 using HerkulexServos;
 using Xunit;
 
-namespace common.Tests.GasSimulator {
-    public class HerkulexGasSimulatorTests {
+namespace common.Tests.GasSimulator
+{
+    public class HerkulexGasSimulatorTests
+    {
         private const double DegreesPerStep = 0.325;
 
-        public HerkulexGasSimulatorTests() {
+        public HerkulexGasSimulatorTests()
+        {
             Registrations.EnsureRegistered();
         }
 
-        private static void AssertAt(double degrees, HerkulexServo servo, ServoBus bus, byte id) {
+        private static void AssertAt(double degrees, HerkulexServo servo, ServoBus bus, byte id)
+        {
             var position = servo.GetPosition();
             Assert.InRange(position, degrees - DegreesPerStep, degrees);
             Assert.Equal(bus.Position(id) * DegreesPerStep, position, 6);
         }
 
         [Fact]
-        public void GasAndBlockedSoundLeaveEachServoWhereTheSimulatorAsks() {
+        public void GasAndBlockedSoundLeaveEachServoWhereTheSimulatorAsks()
+        {
             // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
             var pty = new PtyPair();
             using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (var bus = new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId, HerkulexServo.UltraSonicServoId))
-            using (pty) {
+            using (pty)
+            {
                 sim.InitAll();
                 AssertAt(170, sim.OpticalServo, bus, HerkulexServo.OpticalServoId);
                 AssertAt(70, sim.UltrasonicServo, bus, HerkulexServo.UltraSonicServoId);
@@ -41,12 +47,14 @@ namespace common.Tests.GasSimulator {
         }
 
         [Fact]
-        public void AServoThatDoesNotAnswerFailsItsCall() {
+        public void AServoThatDoesNotAnswerFailsItsCall()
+        {
             // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
             var pty = new PtyPair();
             using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId))
-            using (pty) {
+            using (pty)
+            {
                 sim.Connect();
 
                 Assert.Throws<TimeoutException>(() => sim.Simulate(eSound.Blocked));
@@ -55,12 +63,14 @@ namespace common.Tests.GasSimulator {
         }
 
         [Fact]
-        public void AnOverloadedServoFailsItsMoveUntilItIsReset() {
+        public void AnOverloadedServoFailsItsMoveUntilItIsReset()
+        {
             // the line is cut first, so that no read stays pending on the closed port (see PtyPair)
             var pty = new PtyPair();
             using (var sim = new HerkulexGasSimulator(pty.HostPort))
             using (var bus = new ServoBus(pty.DevicePort, HerkulexServo.OpticalServoId, HerkulexServo.UltraSonicServoId))
-            using (pty) {
+            using (pty)
+            {
                 sim.Connect();
                 bus.Overload(HerkulexServo.OpticalServoId);
 

@@ -15,19 +15,22 @@ using GsapGatewayStandIn;
 using Xunit;
 using static common.Communication.GSAP.eGsap;
 
-namespace common.Tests.Gateway {
+namespace common.Tests.Gateway
+{
     /// <summary>
     /// The gateway client against the GSAP gateway stand-in. The stand-in listens on the gateway's fixed port, so every
     /// test that starts one belongs to the collection <see cref="GatewayCollection.Name"/>.
     /// </summary>
     [Collection(GatewayCollection.Name)]
-    public sealed class GatewayTests : IDisposable {
+    public sealed class GatewayTests : IDisposable
+    {
         private const string Tag = "GS01-0001";
         private readonly string _folder = Path.Combine(Path.GetTempPath(), "gateway-" + Guid.NewGuid().ToString("N"));
         private GsapGateway _standIn;
         private IGateway _gw;
 
-        private async Task<(GsapDevice, IDevice)> ConnectAsync(eGatewayType type) {
+        private async Task<(GsapDevice, IDevice)> ConnectAsync(eGatewayType type)
+        {
             Registrations.EnsureRegistered();
             _standIn = new GsapGateway(type == eGatewayType.NIVIS ? GsapHeader.Nivis : GsapHeader.Yokogawa);
             var device = _standIn.Add(new GsapDevice(Tag, 1));
@@ -37,10 +40,12 @@ namespace common.Tests.Gateway {
             return (device, await _gw.GetDeviceAsync(Tag));
         }
 
-        public void Dispose() {
+        public void Dispose()
+        {
             _gw?.Dispose();
             _standIn?.Dispose();
-            if (Directory.Exists(_folder)) {
+            if (Directory.Exists(_folder))
+            {
                 Directory.Delete(_folder, true);
             }
         }
@@ -52,7 +57,8 @@ namespace common.Tests.Gateway {
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
         [InlineData(eGatewayType.NIVIS)]
-        public async Task ConnectOpensASessionAndListsTheDevices(eGatewayType type) {
+        public async Task ConnectOpensASessionAndListsTheDevices(eGatewayType type)
+        {
             var (device, found) = await ConnectAsync(type);
             Assert.True(_gw.IsConnected);
             Assert.True(found.IsJoined && _gw.IsJoined(found) && found.IsZalleNoDevice);
@@ -68,7 +74,8 @@ namespace common.Tests.Gateway {
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
         [InlineData(eGatewayType.NIVIS)]
-        public async Task ALeaseThenAWriteAndAReadOfADeviceAttribute(eGatewayType type) {
+        public async Task ALeaseThenAWriteAndAReadOfADeviceAttribute(eGatewayType type)
+        {
             var (device, found) = await ConnectAsync(type);
 
             var written = await _gw.WriteAttributeToDeviceAsync(found, 5, 1, new List<byte> { 1, 2, 3 });
@@ -85,7 +92,8 @@ namespace common.Tests.Gateway {
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
         [InlineData(eGatewayType.NIVIS)]
-        public async Task SubscribeDecodesAPublicationAndLogsItToCsv(eGatewayType type) {
+        public async Task SubscribeDecodesAPublicationAndLogsItToCsv(eGatewayType type)
+        {
             var (device, found) = await ConnectAsync(type);
             device.Publishes((1, 67, 4), (6, 1, 5), (7, 1, 5));
             device.Set(1, 67, 0, 0, 0, 0x20); // the diag status
@@ -112,7 +120,8 @@ namespace common.Tests.Gateway {
         }
 
         [Fact]
-        public async Task APublishedValueOverTheHighHighLevelRaisesAnAlarm() {
+        public async Task APublishedValueOverTheHighHighLevelRaisesAnAlarm()
+        {
             var (device, _) = await ConnectAsync(eGatewayType.YOKOGAWA);
             device.Publishes((6, 1, 5));
             device.Set(6, 1, Pv(45f));
@@ -129,7 +138,8 @@ namespace common.Tests.Gateway {
         }
 
         [Fact]
-        public async Task AClientPublicationReachesTheDevice() {
+        public async Task AClientPublicationReachesTheDevice()
+        {
             var (device, found) = await ConnectAsync(eGatewayType.YOKOGAWA);
             var received = new TaskCompletionSource<byte[]>();
             device.OnPublish = data => received.TrySetResult(data);
@@ -142,12 +152,14 @@ namespace common.Tests.Gateway {
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
         [InlineData(eGatewayType.NIVIS)]
-        public async Task TheBatteryIsRead(eGatewayType type) {
+        public async Task TheBatteryIsRead(eGatewayType type)
+        {
             var (device, found) = await ConnectAsync(type);
             device.Set(1, (ushort)eUapmoAttr.EnergyLeftMirror, 0x01, 0x6D); // 365 days left
             var updated = new TaskCompletionSource<bool>();
 
-            using (var battery = new BatteryHandler(_gw, found, () => updated.TrySetResult(true))) {
+            using (var battery = new BatteryHandler(_gw, found, () => updated.TrySetResult(true)))
+            {
                 battery.Run();
                 Assert.Same(updated.Task, await Task.WhenAny(updated.Task, Task.Delay(10000)));
                 Assert.Equal("6", battery.BatteryLeft);
@@ -155,7 +167,8 @@ namespace common.Tests.Gateway {
         }
 
         [Fact]
-        public async Task DiagnosticsAreReadInChunks() {
+        public async Task DiagnosticsAreReadInChunks()
+        {
             var (device, found) = await ConnectAsync(eGatewayType.YOKOGAWA);
             var entry = new List<byte>();
             entry.AddRange(BitConverter.GetBytes(7u)); // entry id
@@ -176,7 +189,8 @@ namespace common.Tests.Gateway {
         }
 
         [Fact]
-        public async Task ABadResponseStatusFailsTheRead() {
+        public async Task ABadResponseStatusFailsTheRead()
+        {
             var (device, found) = await ConnectAsync(eGatewayType.YOKOGAWA);
             device.GatewayStatus = (byte)eResponseStatusCode.COMM_FAILED;
 
@@ -186,7 +200,8 @@ namespace common.Tests.Gateway {
         [Theory]
         [InlineData(eGatewayType.YOKOGAWA)]
         [InlineData(eGatewayType.NIVIS)]
-        public async Task AnExpiredLeaseIsRenewedAndTheReadRepeated(eGatewayType type) {
+        public async Task AnExpiredLeaseIsRenewedAndTheReadRepeated(eGatewayType type)
+        {
             var (device, found) = await ConnectAsync(type);
             device.Set(1, 1, 9);
             await _gw.IsaReadAsync(found, 1, 1);
@@ -197,7 +212,8 @@ namespace common.Tests.Gateway {
         }
 
         [Fact]
-        public async Task ADeviceThatIsNotThereIsNotFound() {
+        public async Task ADeviceThatIsNotThereIsNotFound()
+        {
             await ConnectAsync(eGatewayType.YOKOGAWA);
 
             await Assert.ThrowsAsync<DeviceNotFoundException>(() => _gw.GetDeviceAsync("GS01-0009", tries: 1));

@@ -5,11 +5,15 @@ using common.ServicePort;
 using common.ServicePort.common;
 using Xunit;
 
-namespace common.Tests.Gs01 {
-    public class Gs01DiagnosticsTests {
+namespace common.Tests.Gs01
+{
+    public class Gs01DiagnosticsTests
+    {
         [Fact]
-        public async Task ReadADiagnosticsEntryAndDecodeIt() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ReadADiagnosticsEntryAndDecodeIt()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var counters = ServicePortAttribute.Get("SENSOR_ATTRID_DIAG_COUNTERS");
                 var battery = ServicePortAttribute.Get("SERVICEPORT_ATTRID_BATTERY_INFO");
                 line.Device.Set(counters, 0xE8, 0x03, 0, 0, 2, 0, 0, 0, 3, 0, 0, 0);

@@ -5,15 +5,20 @@ using common.ServicePort;
 using common.ServicePort.Messages;
 using Xunit;
 
-namespace common.Tests.Gs01 {
-    public class Gs01EventLogTests {
+namespace common.Tests.Gs01
+{
+    public class Gs01EventLogTests
+    {
         private static readonly ServicePortAttribute Wipe = ServicePortAttribute.Get("EVENTLOG_ATTRID_WIPE");
 
         [Fact]
-        public async Task ReadTheLatestRecords() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ReadTheLatestRecords()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 // more events than the 16-bit record index counts: the latest indices run 65533..65535, 0..1
-                for (var i = 0; i < 65537; i++) {
+                for (var i = 0; i < 65537; i++)
+                {
                     line.Device.LogEvent(4, eModuleId.MODULE_ID_SENSOR, 0x01);
                 }
                 line.Device.LogEvent(3, eModuleId.MODULE_ID_HAL, 0x21, Encoding.ASCII.GetBytes("battery low"));
@@ -28,9 +33,12 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task WipeTheOldestRecords() {
-            using (var line = new Gs01OnLine()) {
-                for (var i = 0; i < 5; i++) {
+        public async Task WipeTheOldestRecords()
+        {
+            using (var line = new Gs01OnLine())
+            {
+                for (var i = 0; i < 5; i++)
+                {
                     line.Device.LogEvent(4, eModuleId.MODULE_ID_SENSOR, 0x01);
                 }
                 await line.Gs01.ConnectAsync(false, false);
@@ -42,8 +50,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task WipeIsRetriedOnNackUpToFiveTimes() {
-            using (var line = new Gs01OnLine()) {
+        public async Task WipeIsRetriedOnNackUpToFiveTimes()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var nacks = 2;
                 line.Device.Handle(Wipe, request => line.Device.Send(Wipe, nacks-- > 0 ? eServicePortOperation.Nack : eServicePortOperation.Ack, 0x05));
                 await line.Gs01.ConnectAsync(false, false);

@@ -8,13 +8,17 @@ using common.ServicePort.Messages;
 using common.Utilities;
 using Xunit;
 
-namespace common.Tests.Gs01 {
-    public class Gs01ProvisioningTests {
+namespace common.Tests.Gs01
+{
+    public class Gs01ProvisioningTests
+    {
         private static readonly ServicePortAttribute FactoryDefault = ServicePortAttribute.CommFactoryDefault;
 
         [Fact]
-        public async Task ProvisionThenReadBackWhatTheDeviceHolds() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ProvisionThenReadBackWhatTheDeviceHolds()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var gs01 = line.Gs01;
                 var joinKey = Enumerable.Range(0xA0, 16).Select(b => (uint8_t)(byte)b).ToArray();
                 await gs01.ConnectAsync(false, false);
@@ -31,8 +35,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task WriteGatewayType() {
-            using (var line = new Gs01OnLine()) {
+        public async Task WriteGatewayType()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 await line.Gs01.ConnectAsync(false, false);
 
                 await line.Gs01.ServicePort.WriteAndWaitForAckAsync(new ServicePortMessage("ATTRID_COMM_GATEWAY", eServicePortOperation.Write, new[] { (byte)ServicePortCommGatewayTypeMessage.eGatewayType.Nivis }), 1);
@@ -42,12 +48,16 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task CommunicationFactoryDefaultWaitsForItsPublish() {
-            using (var line = new Gs01OnLine()) {
+        public async Task CommunicationFactoryDefaultWaitsForItsPublish()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var published = false;
-                line.Device.Handle(FactoryDefault, request => {
+                line.Device.Handle(FactoryDefault, request =>
+                {
                     line.Device.Send(FactoryDefault, eServicePortOperation.Ack);
-                    Task.Delay(300).ContinueWith(_ => {
+                    Task.Delay(300).ContinueWith(_ =>
+                    {
                         published = true;
                         line.Device.Publish(FactoryDefault);
                     });
@@ -61,11 +71,15 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task CommunicationFactoryDefaultIsRetriedUntilPublished() {
-            using (var line = new Gs01OnLine()) {
+        public async Task CommunicationFactoryDefaultIsRetriedUntilPublished()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var writes = 0;
-                line.Device.Handle(FactoryDefault, request => {
-                    if (++writes > 1) {
+                line.Device.Handle(FactoryDefault, request =>
+                {
+                    if (++writes > 1)
+                    {
                         line.Device.Send(FactoryDefault, eServicePortOperation.Ack);
                         line.Device.Publish(FactoryDefault);
                     }

@@ -7,13 +7,17 @@ using common.ServicePort.Messages;
 using common.Utilities;
 using Xunit;
 
-namespace common.Tests.Gs01 {
-    public class Gs01SensorTests {
+namespace common.Tests.Gs01
+{
+    public class Gs01SensorTests
+    {
         private static readonly ServicePortAttribute Eeprom = ServicePortAttribute.Get("SERVICEPORT_ATTRID_EEPROM_ACCESS");
 
         [Fact]
-        public async Task ForceTheSensorOnThenReadItsOpticalOutput() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ForceTheSensorOnThenReadItsOpticalOutput()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 line.Device.MethaneLel = 12.5f;
                 await line.Gs01.ConnectAsync(false, false);
 
@@ -26,8 +30,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task WaitForAMeasureThatMeetsACondition() {
-            using (var line = new Gs01OnLine()) {
+        public async Task WaitForAMeasureThatMeetsACondition()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 await line.Gs01.ConnectAsync(false, false);
                 await line.Gs01.ForceSensorOnAsync();
 
@@ -39,8 +45,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task MeasureThatNeverMeetsItsConditionTimesOut() {
-            using (var line = new Gs01OnLine()) {
+        public async Task MeasureThatNeverMeetsItsConditionTimesOut()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 await line.Gs01.ConnectAsync(false, false);
                 await line.Gs01.ForceSensorOnAsync();
 
@@ -51,8 +59,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task EnsureDefaultCalibrationWritesItWhenItDiffersAndLeavesItWhenEqual() {
-            using (var line = UnitOfKnownCalibration()) {
+        public async Task EnsureDefaultCalibrationWritesItWhenItDiffersAndLeavesItWhenEqual()
+        {
+            using (var line = UnitOfKnownCalibration())
+            {
                 await line.Gs01.ConnectAsync(true, false);
 
                 Assert.False(await line.Gs01.EnsureDefaultCalibrationDataAsync());
@@ -65,8 +75,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task CalibrationOfAnUnknownUnitIsNotWritten() {
-            using (var line = UnitOfKnownCalibration()) {
+        public async Task CalibrationOfAnUnknownUnitIsNotWritten()
+        {
+            using (var line = UnitOfKnownCalibration())
+            {
                 line.Device.Set(ServicePortAttribute.GetMac(new Version(3, 5, 1, 0)), 0x00, 0x22, 0xFF, 0x00, 0x00, 0x02, 0x99, 0x99);
                 await line.Gs01.ConnectAsync(true, false);
 
@@ -77,7 +89,8 @@ namespace common.Tests.Gs01 {
         }
 
         /// <summary>A unit of full-diagnostics firmware whose default calibration data the library knows by its MAC.</summary>
-        private static Gs01OnLine UnitOfKnownCalibration() {
+        private static Gs01OnLine UnitOfKnownCalibration()
+        {
             var line = new Gs01OnLine();
             var version = line.Device.Get(ServicePortAttribute.VersionAttribute);
             Array.Clear(version, 0, 64);

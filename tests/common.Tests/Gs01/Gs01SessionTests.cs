@@ -9,15 +9,20 @@ using common.ServicePort;
 using common.ServicePort.Messages;
 using Xunit;
 
-namespace common.Tests.Gs01 {
-    public class Gs01SessionTests {
+namespace common.Tests.Gs01
+{
+    public class Gs01SessionTests
+    {
         [Fact]
-        public async Task ConnectThenReadVersionHardwareIdProvisioningAndMac() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ConnectThenReadVersionHardwareIdProvisioningAndMac()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 var gs01 = line.Gs01;
 
                 await gs01.ConnectAsync(false, false);
-                foreach (var attribute in new[] { ServicePortAttribute.VersionAttribute, ServicePortAttribute.HwId, ServicePortAttribute.CommunicationProvisionInfo }) {
+                foreach (var attribute in new[] { ServicePortAttribute.VersionAttribute, ServicePortAttribute.HwId, ServicePortAttribute.CommunicationProvisionInfo })
+                {
                     await gs01.ServicePort.WriteAndWaitForAckAsync(new ServicePortMessage(attribute, eServicePortOperation.Read, null), 1, true);
                 }
                 var mac = await gs01.ReadMacAsync();
@@ -31,8 +36,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task NackFailsTheReadWithoutRetry() {
-            using (var line = new Gs01OnLine()) {
+        public async Task NackFailsTheReadWithoutRetry()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 line.Device.Nack(ServicePortAttribute.HwId, 0x01);
                 await line.Gs01.ConnectAsync(false, false);
 
@@ -44,8 +51,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task UnansweredRequestTimesOutAfterItsRetries() {
-            using (var line = new Gs01OnLine()) {
+        public async Task UnansweredRequestTimesOutAfterItsRetries()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 line.Device.Ignore(ServicePortAttribute.HwId);
                 await line.Gs01.ConnectAsync(false, false);
 
@@ -57,8 +66,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task ReplyReachesTheWaiterWhenAnotherReceiverFails() {
-            using (var line = new Gs01OnLine()) {
+        public async Task ReplyReachesTheWaiterWhenAnotherReceiverFails()
+        {
+            using (var line = new Gs01OnLine())
+            {
                 // a bootloader the library does not know makes GS01Base's own receiver throw on the version reply
                 var version = line.Device.Get(ServicePortAttribute.VersionAttribute);
                 Encoding.ASCII.GetBytes("GS01 Bootloader 4.0.0\0").CopyTo(version, 72);
@@ -72,8 +83,10 @@ namespace common.Tests.Gs01 {
         }
 
         [Fact]
-        public async Task PortThatFailedToOpenCanBeConnectedOnceItExists() {
-            using (var line = new Gs01OnLine("-later")) {
+        public async Task PortThatFailedToOpenCanBeConnectedOnceItExists()
+        {
+            using (var line = new Gs01OnLine("-later"))
+            {
                 await Assert.ThrowsAnyAsync<IOException>(() => line.Gs01.ConnectAsync(false, false));
 
                 Process.Start("ln", $"-s {line.HostPort} {line.Port}").WaitForExit();

@@ -10,16 +10,20 @@ using common.Communication.Profisafe.PS_Drivers.Implementations;
 using common.Tests.Support;
 using Xunit;
 
-namespace common.Tests.Profisafe {
-    public class HostDriverTests {
+namespace common.Tests.Profisafe
+{
+    public class HostDriverTests
+    {
         private const ushort Destination = 0x2222;
 
         [Fact]
-        public async Task HostReachesOkWithTheSimulatedDeviceOnTheBlackChannel() {
+        public async Task HostReachesOkWithTheSimulatedDeviceOnTheBlackChannel()
+        {
             Registrations.EnsureRegistered();
             var channel = new BlackChannel(isConnected: true);
             using (var device = new SimuDevice(new FPar(Destination), channel))
-            using (var host = new HostDriver(new FPar(Destination), channel)) {
+            using (var host = new HostDriver(new FPar(Destination), channel))
+            {
                 await host.WaitForProfiSafeOkAsync(true, Timeout());
 
                 Assert.True(host.CommunicationState.PROFIsafeOK);
@@ -29,11 +33,13 @@ namespace common.Tests.Profisafe {
         }
 
         [Fact]
-        public async Task DeviceWithAnotherFParReportsACrcErrorAndTheHostStaysFailSafe() {
+        public async Task DeviceWithAnotherFParReportsACrcErrorAndTheHostStaysFailSafe()
+        {
             Registrations.EnsureRegistered();
             var channel = new BlackChannel(isConnected: true);
             using (new SimuDevice(new FPar(Destination, IPar.eConfig.Propane), channel))
-            using (var host = new HostDriver(new FPar(Destination), channel)) {
+            using (var host = new HostDriver(new FPar(Destination), channel))
+            {
                 await host.WaitForStateAsync(Timeout(), s => s.HasFlag(eDriverState.DeviceCrc | eDriverState.HostCrc));
 
                 Assert.False(host.CommunicationState.PROFIsafeOK);
@@ -42,10 +48,12 @@ namespace common.Tests.Profisafe {
         }
 
         [Fact]
-        public async Task ABadCrcSendsTheHostToFailSafeAndRestartsTheConsecutiveNumber() {
+        public async Task ABadCrcSendsTheHostToFailSafeAndRestartsTheConsecutiveNumber()
+        {
             var channel = new BlackChannel(isConnected: true);
             var fpar = new FPar(Destination);
-            using (var host = new HostDriver(fpar, channel)) {
+            using (var host = new HostDriver(fpar, channel))
+            {
                 var request = await AnswerUntilOkAsync(host, channel, fpar, new List<IProfisafeMessageDevice>());
 
                 var bad = Reply(request, fpar);
@@ -61,11 +69,13 @@ namespace common.Tests.Profisafe {
         }
 
         [Fact]
-        public async Task AStaleConsecutiveNumberSendsTheHostToFailSafeWhileARepeatedAnswerIsRequestedAgain() {
+        public async Task AStaleConsecutiveNumberSendsTheHostToFailSafeWhileARepeatedAnswerIsRequestedAgain()
+        {
             var channel = new BlackChannel(isConnected: true);
             var fpar = new FPar(Destination);
             var answers = new List<IProfisafeMessageDevice>();
-            using (var host = new HostDriver(fpar, channel)) {
+            using (var host = new HostDriver(fpar, channel))
+            {
                 var request = await AnswerUntilOkAsync(host, channel, fpar, answers);
                 var counter = request.VirtualNumber.Counter;
 
@@ -82,9 +92,11 @@ namespace common.Tests.Profisafe {
         }
 
         private static async Task<IProfisafeMessageHost> AnswerUntilOkAsync(HostDriver host, BlackChannel channel, FPar fpar,
-                                                                            List<IProfisafeMessageDevice> answers) {
+                                                                            List<IProfisafeMessageDevice> answers)
+        {
             var request = await channel.ReceiveAsync<IProfisafeMessageHost>(Timeout());
-            while (!host.CommunicationState.PROFIsafeOK || answers.Count < 4) {
+            while (!host.CommunicationState.PROFIsafeOK || answers.Count < 4)
+            {
                 answers.Add(Reply(request, fpar));
                 channel.Uplink.Enqueue(answers[answers.Count - 1]);
                 request = await channel.ReceiveAsync<IProfisafeMessageHost>(Timeout());
@@ -94,14 +106,16 @@ namespace common.Tests.Profisafe {
         }
 
         // The answer of a device in step with the host: its toggle bit, R_cons_nr and monitoring number.
-        private static IProfisafeMessageDevice Reply(IProfisafeMessageHost request, FPar fpar) {
+        private static IProfisafeMessageDevice Reply(IProfisafeMessageHost request, FPar fpar)
+        {
             var cb = request.ControlByte;
             var status = new StatusByte(0) { Toggle_d = cb.Toggle_H, cons_nr_R = cb.R_cons_nr, FV_activated = cb.activate_FV };
             return new ProfiSafeDeviceMessage(fpar, status, new MonitoringNumber(request.VirtualNumber.Counter),
                                               new byte[] { 0x80, 0x41, 0x20, 0, 0 });
         }
 
-        private static void AssertFailSafe(HostDriver host) {
+        private static void AssertFailSafe(HostDriver host)
+        {
             Assert.True(host.State.HasFlag(eDriverState.HostCrc));
             Assert.False(host.CommunicationState.PROFIsafeOK);
             Assert.True(host.PvFromDevice.Status.IsBad);

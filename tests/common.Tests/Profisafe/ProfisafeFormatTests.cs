@@ -5,14 +5,17 @@ using common.Communication.Profisafe.Message;
 using common.ServicePort.communication;
 using Xunit;
 
-namespace common.Tests.Profisafe {
+namespace common.Tests.Profisafe
+{
     // Known values: CRC tables of the PROFIsafe polynomials 0x4EAB (16 bit), 0x5D6DCB (24 bit) and 0xF4ACFB13 (32 bit),
     // computed bit by bit, MSB first, from a zero start value.
-    public class ProfisafeFormatTests {
+    public class ProfisafeFormatTests
+    {
         [Theory]
         [InlineData(IPar.eConfig.Methane, IPar.MethaneCrc, 0xF4ACFB13u)]
         [InlineData(IPar.eConfig.PropaneUsInteger, IPar.PropaneCrcUsInteger, 0xE5FDFCBFu)]
-        public void TheIParCrcIsTheCrc32OfTheIParByteBothWays(IPar.eConfig config, uint constant, uint crc32) {
+        public void TheIParCrcIsTheCrc32OfTheIParByteBothWays(IPar.eConfig config, uint constant, uint crc32)
+        {
             Assert.Equal(crc32, constant);
             Assert.Equal(crc32, ProfIsafeCrc.psd_CRC32((byte)config));
             Assert.Equal(crc32, (uint)new IPar { Config = config }.CRC);
@@ -26,7 +29,8 @@ namespace common.Tests.Profisafe {
         }
 
         [Fact]
-        public void FParSerializesForItsCrcAndTravelsInTheServicePortLayout() {
+        public void FParSerializesForItsCrcAndTravelsInTheServicePortLayout()
+        {
             var fpar = new FPar(0x2222, IPar.eConfig.PropaneInteger);
 
             Assert.Equal("4A0D5DB30448000122225DC0", Hex(fpar.Serialize()));
@@ -42,7 +46,8 @@ namespace common.Tests.Profisafe {
         }
 
         [Fact]
-        public void TelegramsCarryPayloadControlOrStatusByteAndTheCrc24OverFParCrcAndMonitoringNumber() {
+        public void TelegramsCarryPayloadControlOrStatusByteAndTheCrc24OverFParCrcAndMonitoringNumber()
+        {
             var fpar = new FPar(0x2222);
             Assert.Equal(0x1BE8, fpar.FParCrc);
 
@@ -64,7 +69,8 @@ namespace common.Tests.Profisafe {
         [InlineData("SLAVE_rcv[pv][1][1][7][0][ok]", 7u, "14", PsTestLineType.SlaveReceive)]
         [InlineData("SLAVE_rcv[pv][0][0][7][1][nok]", 7u, "20", PsTestLineType.SlaveReceive)]
         [InlineData("SLAVE_send[1][0][1][1][9][1]", 9u, "6C", PsTestLineType.SlaveSend)]
-        public void TestLinesBuildControlAndStatusBytes(string line, uint mnr, string controlOrStatus, PsTestLineType type) {
+        public void TestLinesBuildControlAndStatusBytes(string line, uint mnr, string controlOrStatus, PsTestLineType type)
+        {
             var fpar = new FPar(0x2222);
             Assert.Equal(type, ProfisafeMessage.GetLineType(line));
 
@@ -75,7 +81,8 @@ namespace common.Tests.Profisafe {
             Assert.Equal(controlOrStatus, cs.ToString("X2"));
             var payload = packet.Take(packet.Length - 4).ToArray();
             var crc = ProfIsafeCrc.psd_OutputDataCRC_AsList(fpar.FParCrc, mnr, payload, cs);
-            if (line.EndsWith("[nok]")) {
+            if (line.EndsWith("[nok]"))
+            {
                 crc[2]--;
             }
             Assert.Equal(Hex(crc), Hex(packet.Skip(packet.Length - 3)));

@@ -3,10 +3,13 @@ using common.ServicePort;
 using common.ServicePort.Messages;
 using Xunit;
 
-namespace common.Tests.ServicePort {
-    public class ServicePortCodecTests {
+namespace common.Tests.ServicePort
+{
+    public class ServicePortCodecTests
+    {
         [Fact]
-        public void StartAndEscapeBytesInThePayloadAreEscapedAndComeBack() {
+        public void StartAndEscapeBytesInThePayloadAreEscapedAndComeBack()
+        {
             var msg = new ServicePortMessage(eModuleId.MODULE_ID_COMMUNICATION_CONFIG, 0x0C, eServicePortOperation.Write, new byte[] { 0x01, 0xF1, 0xF2, 0x02 });
 
             var wire = ServicePortCodec.Encode(msg);

@@ -3,18 +3,23 @@ using common.ServicePort;
 using common.Utilities;
 using GalaSoft.MvvmLight.Messaging;
 
-namespace common.Tests.Support {
+namespace common.Tests.Support
+{
     /// <summary>
     /// Registers the library's services in IoC as the program does (common.wpf's CommonViewModelLocator), with no
     /// UI thread: the dispatcher runs every action at once.
     /// </summary>
-    public static class Registrations {
+    public static class Registrations
+    {
         private static readonly object Sync = new object();
         private static bool _done;
 
-        public static void EnsureRegistered() {
-            lock (Sync) {
-                if (_done) {
+        public static void EnsureRegistered()
+        {
+            lock (Sync)
+            {
+                if (_done)
+                {
                     return;
                 }
                 IoC.Register<IServicePort, RealServicePort>();

@@ -3,10 +3,13 @@ using System.Collections.Specialized;
 using common.Utilities;
 using Xunit;
 
-namespace common.Tests.Utilities {
-    public class CoreUtilitiesTests {
+namespace common.Tests.Utilities
+{
+    public class CoreUtilitiesTests
+    {
         [Fact]
-        public void ObservableDictionaryReportsEveryChangeAndKeepsInsertionOrder() {
+        public void ObservableDictionaryReportsEveryChangeAndKeepsInsertionOrder()
+        {
             var dict = new ObservableDictionary<string, object> { { "b", 1 }, { "a", 2 } };
             var changes = new List<NotifyCollectionChangedAction>();
             var properties = new List<string>();

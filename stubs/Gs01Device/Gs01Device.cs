@@ -36,6 +36,7 @@ namespace Gs01Device
         private readonly List<ServicePortMessage> _requests = new List<ServicePortMessage>();
         private byte[] _factoryProvision;
         private volatile bool _disposed;
+        private bool _cut;
 
         /// <summary>Opens the device end of the line (a pty path) and starts answering.</summary>
         public Gs01Device(string port)
@@ -269,10 +270,18 @@ namespace Gs01Device
         {
             lock (_output)
             {
-                if (_disposed)
+                if (_disposed || _cut)
                     return;
-                _output.Write(bytes, 0, bytes.Length);
-                _output.Flush();
+                try
+                {
+                    _output.Write(bytes, 0, bytes.Length);
+                    _output.Flush();
+                }
+                catch (IOException)
+                {
+                    // the line is cut: the output ends here, as the read loop does
+                    _cut = true;
+                }
             }
         }
 
@@ -286,7 +295,14 @@ namespace Gs01Device
             lock (_output)
             {
                 _disposed = true;
-                _output.Dispose();
+                try
+                {
+                    _output.Dispose();
+                }
+                catch (IOException) when (_cut)
+                {
+                    // the failed write's bytes are still buffered; the handle is closed all the same
+                }
             }
             _input.Dispose();
         }

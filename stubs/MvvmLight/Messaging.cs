@@ -1,5 +1,5 @@
 // Stand-in for GalaSoft.MvvmLight.Messaging (MvvmLight is not served by the package registry):
-// a messenger that hands each sent message to the actions registered for its type.
+// a messenger that hands each sent message to the actions registered for its type, until their recipient unregisters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,13 +10,15 @@ namespace GalaSoft.MvvmLight.Messaging
     {
         void Register<TMessage>(object recipient, Action<TMessage> action);
 
+        void Unregister<TMessage>(object recipient);
+
         void Send<TMessage>(TMessage message);
     }
 
     public class Messenger : IMessenger
     {
         private readonly object _sync = new object();
-        private readonly List<KeyValuePair<Type, Delegate>> _actions = new List<KeyValuePair<Type, Delegate>>();
+        private readonly List<Tuple<Type, object, Delegate>> _actions = new List<Tuple<Type, object, Delegate>>();
 
         public static Messenger Default { get; } = new Messenger();
 
@@ -24,7 +26,15 @@ namespace GalaSoft.MvvmLight.Messaging
         {
             lock (_sync)
             {
-                _actions.Add(new KeyValuePair<Type, Delegate>(typeof(TMessage), action));
+                _actions.Add(Tuple.Create(typeof(TMessage), recipient, (Delegate)action));
+            }
+        }
+
+        public void Unregister<TMessage>(object recipient)
+        {
+            lock (_sync)
+            {
+                _actions.RemoveAll(a => a.Item1 == typeof(TMessage) && a.Item2 == recipient);
             }
         }
 
@@ -33,7 +43,7 @@ namespace GalaSoft.MvvmLight.Messaging
             List<Action<TMessage>> receivers;
             lock (_sync)
             {
-                receivers = _actions.Where(a => a.Key == typeof(TMessage)).Select(a => (Action<TMessage>)a.Value).ToList();
+                receivers = _actions.Where(a => a.Item1 == typeof(TMessage)).Select(a => (Action<TMessage>)a.Item3).ToList();
             }
             foreach (var receive in receivers)
             {

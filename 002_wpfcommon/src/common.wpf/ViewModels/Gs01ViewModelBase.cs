@@ -121,6 +121,7 @@ namespace common.wpf.ViewModels
         {
             _serialPortService.PortsChanged -= SerialPortServiceOnPortsChanged;
             GS01.ServicePort.ConnectionStatusChanged -= OnConnectionStatusChanged;
+            MessengerInstance.Unregister<GS01ChangedMessage>(this);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace common.wpf.WpfUtils
             if (uint32Type != null)
             {
                 var intup = new LongUpDown();
-                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowHexSpecifier;
+                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer;
                 intup.Minimum = 0;
                 intup.Maximum = 0xffffffff;
                 intup.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -74,7 +74,7 @@ namespace common.wpf.WpfUtils
             if (int16Type != null)
             {
                 var intup = new ShortUpDown();
-                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowHexSpecifier;
+                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer;
                 intup.Minimum = Int16.MinValue;
                 intup.Maximum = Int16.MaxValue;
                 intup.HorizontalAlignment = HorizontalAlignment.Stretch;
@@ -87,7 +87,7 @@ namespace common.wpf.WpfUtils
             if (uint8Type != null)
             {
                 var intup = new ByteUpDown();
-                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowHexSpecifier;
+                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer;
                 intup.HorizontalAlignment = HorizontalAlignment.Stretch;
                 binding.Converter = new UInt8ValueConverter();
                 intup.SetBinding(ByteUpDown.ValueProperty, binding);
@@ -108,7 +108,7 @@ namespace common.wpf.WpfUtils
             if (int8Type != null)
             {
                 var intup = new LongUpDown();
-                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer | System.Globalization.NumberStyles.AllowHexSpecifier;
+                intup.ParsingNumberStyle = System.Globalization.NumberStyles.Integer;
                 intup.Minimum = (SByte) common.ServicePort.common.int8_t.MinValue;
                 intup.Maximum = (SByte) common.ServicePort.common.int8_t.MaxValue;
                 intup.HorizontalAlignment = HorizontalAlignment.Stretch;

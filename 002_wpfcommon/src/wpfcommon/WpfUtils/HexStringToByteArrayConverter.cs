@@ -13,6 +13,8 @@ namespace common.wpf.WpfUtils
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (value == null)
+                return null;
             var bytes = value as IEnumerable<byte>;
             if (bytes != null)
             {

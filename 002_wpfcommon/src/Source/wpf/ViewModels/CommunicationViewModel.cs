@@ -256,7 +256,7 @@ namespace common.wpf.ViewModels
 				string errorHard = "Unknown MAC address";
 				string macAddress = GS01.HardwareInfo == null || !GS01.HardwareInfo.HasMAC ? errorHard : GS01.HardwareInfo.MAC.AsHexString("{1}");
 				string errorTag = "Unknown tag name";
-				string tag = string.IsNullOrEmpty(ProvisionInfo?.TagAsString) ? errorTag : ProvisionInfo.TagAsString;
+				string tag = string.IsNullOrEmpty(ProvisionInfo?.TagAsString) ? errorTag : string.Join("_", ProvisionInfo.TagAsString.Split(Path.GetInvalidFileNameChars()));
 
 				return Path.Combine(YpifFolder, "{0}-{1}.ypif".SafeStringFormat(macAddress, tag));
 			}

@@ -40,7 +40,7 @@ namespace common.Utilities {
                 var environmentVariables = new List<string>();
                 var allVariables = Environment.GetEnvironmentVariables();
                 foreach (var key in allVariables.Keys) {
-                    environmentVariables.Add($"{key}:{allVariables[key]}");
+                    environmentVariables.Add($"{key}");
                 }
                 throw new EnvironmentException(environmentKey, $"Environment variables are \n\t{string.Join("\n\t", environmentVariables)}");
             }

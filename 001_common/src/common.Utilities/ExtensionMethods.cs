@@ -28,16 +28,21 @@ namespace common.Utilities {
 
         public static async Task WaitWithTimeoutAsync ( this AsyncAutoResetEvent ev, TimeSpan? timeOut = null, CancellationToken? cancellationToken = null, string timeoutMessage = null ) {
             var timeSpan = timeOut ?? TimeSpan.FromSeconds ( 10 );
+            var token = cancellationToken ?? new CancellationTokenSource ( timeSpan ).Token;
+            if (cancellationToken.HasValue && timeOut.HasValue) {
+                // both given: whichever comes first ends the wait
+                token = CancellationTokenSource.CreateLinkedTokenSource ( token, new CancellationTokenSource ( timeSpan ).Token ).Token;
+            }
 
             try {
-                await ev.WaitAsync ( cancellationToken ?? new CancellationTokenSource ( timeSpan ).Token ).ConfigureAwait ( false );
+                await ev.WaitAsync ( token ).ConfigureAwait ( false );
             }
             catch (TaskCanceledException) {
                 // The TaskCanceledException is abstracted as a TimeoutException
                 if (!string.IsNullOrEmpty ( timeoutMessage )) {
                     throw new TimeoutException ( timeoutMessage );
                 }
-                if (!cancellationToken.HasValue) {
+                if (!cancellationToken.HasValue || !cancellationToken.Value.IsCancellationRequested) {
                     throw new TimeoutException ( $"Timed out waiting {timeSpan} for {timeoutMessage}" );
                 }
                 throw new TimeoutException ( "WaitWithTimeoutAsync - token was cancelled" );
@@ -182,7 +187,7 @@ namespace common.Utilities {
         public static string AsAsciiTextSafe ( this string s ) {
             // IRT6269-1237 replace all control characters with inverted!
             var bytes = s.Select ( c => (byte)(Char.IsControl ( c ) ? '¿' : c) ).ToArray ();
-            return Encoding.UTF8.GetString ( bytes );
+            return Encoding.GetEncoding ( "ISO-8859-1" ).GetString ( bytes );
         }
 
         public static float AsFloat ( this IEnumerable<byte> buffer, int ix = 0, bool reverseBytes = false ) {

@@ -48,6 +48,7 @@ namespace common.Utilities
             StringBuilder err = new StringBuilder();
 
             Process process = null;
+            bool processStarted = false;
 
             if (!File.Exists(fileName))
             {
@@ -96,7 +97,8 @@ namespace common.Utilities
                 {
                     throw new Exception("Failed to start {0} {1}".SafeStringFormat(fileName, arguments));
                 }
-                logger.LogInfo(string.Format("Started process `{0}` with PID={1}", process.ProcessName, process.Id));
+                processStarted = true;
+                logger.LogInfo(string.Format("Started process `{0}` with PID={1}", processName, process.Id));
                 process.BeginOutputReadLine();
                 process.BeginErrorReadLine();
 
@@ -177,7 +179,7 @@ namespace common.Utilities
             finally
             {
                 // Make sure nothing is running
-                if (process != null)
+                if (processStarted)
                 {
                     Log.LogDebug($"Ensuring process with PID={process.Id} and ProcessName={processName} is stopped");
                     process.Refresh();

@@ -66,7 +66,10 @@ namespace common.Utilities
         public void WriteLine(eLogLevel level, string logMsg)
         {
             if (Debugger.IsAttached)               // Let the Debugger print to output window if it's attached
+            {
+                Debugger.Log(0, null, logMsg + Environment.NewLine);
                 return;                            // Otherwise we'll make sure there's a console too...
+            }
 
             lock (ConsoleLock)
             {

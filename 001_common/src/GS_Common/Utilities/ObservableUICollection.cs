@@ -8,17 +8,14 @@ namespace common.Utilities
     {
         public void Replace(IEnumerable<T> newItems)
         {
-            using (BlockReentrancy())
+            Dispatcher.CheckBeginInvokeOnUI(() =>
             {
-                Dispatcher.CheckBeginInvokeOnUI(() =>
+                Clear();
+                foreach (var i in newItems)
                 {
-                    Clear();
-                    foreach (var i in newItems)
-                    {
-                        Add(i);
-                    }
-                });
-            }
+                    Add(i);
+                }
+            });
         }
 
 

@@ -37,6 +37,17 @@ namespace common.Utilities
             }
         }
 
+        protected override void ClearItems()
+        {
+            // a Reset carries no OldItems: stop listening to the cleared items here
+            var clearedItems = new List<T>(this);
+            base.ClearItems();
+            foreach (var item in clearedItems)
+            {
+                item.PropertyChanged -= ItemPropertyChanged;
+            }
+        }
+
         private void ItemPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var args = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, sender, sender, IndexOf((T)sender));

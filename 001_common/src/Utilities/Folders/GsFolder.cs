@@ -8,8 +8,8 @@ namespace common.Utilities {
 
         public static GsFolder CreateWithDefault(string folderName = null) {
             try {
-                if (folderName != null) {
-                    return Create(folderName);
+                if (folderName != null && Create(folderName) is GsFolder folder) {
+                    return folder;
                 }
             }
             catch (Exception e) {

@@ -15,7 +15,7 @@ namespace common.Utilities {
                 throw new ArgumentNullException(argumentName);
             }
             if (!arg.Any()) {
-                throw new ArgumentException("{0} does not contain any elements", argumentName);
+                throw new ArgumentException($"{argumentName} does not contain any elements", argumentName);
             }
             return arg;
         }
@@ -24,7 +24,7 @@ namespace common.Utilities {
                 throw new ArgumentNullException(argumentName);
             }
             if (string.IsNullOrEmpty(arg)) {
-                throw new ArgumentException("{0} is empty", argumentName);
+                throw new ArgumentException($"{argumentName} is empty", argumentName);
             }
             return arg;
         }

@@ -90,6 +90,40 @@ namespace common.Tests.Diagnostics
         }
 
         [Fact]
+        public void BlankLinesInALogAreSkipped()
+        {
+            InTempFolder(folder =>
+            {
+                var lines = DiagFile(1, 2);
+                lines.InsertRange(2, new[] { "", ",,," });
+                File.WriteAllLines(Path.Combine(folder, "GS01-A_2024_05_17.csv"), lines);
+
+                Assert.Equal("", DiagnosticParser.Parse(folder));
+
+                Assert.Equal(3, File.ReadAllLines(Path.Combine(folder, "output", "all_devices.csv")).Length);
+            });
+        }
+
+        [Fact]
+        public void AColumnEmptyInTheFirstRowIsSplitAsInTheOtherRows()
+        {
+            InTempFolder(folder =>
+            {
+                var lines = DiagFile(2);
+                var versionOnly = Entry(1, 100, Item(eModuleId.MODULE_ID_CONFIG, Reg.ATTRID_CONFIG_DIAG_DATA, 2, 5, 1, 1, 0, 0, 0, 0));
+                lines.Insert(2, $"1, 100, x, 1, items, {versionOnly.AsHexString()}");
+                File.WriteAllLines(Path.Combine(folder, "GS01-A_2024_05_17.csv"), lines);
+
+                DiagnosticParser.Parse(folder);
+
+                var split = File.ReadAllLines(Path.Combine(folder, "output", "all_devices_splitted.csv")).Select(l => l.Split(',')).ToList();
+                var flags = Array.IndexOf(split[0], $"{DiagStatus}:hourly:Flags");
+                Assert.Equal(new[] { "", "WARMUP & F" }, new[] { split[1][flags], split[2][flags] });
+                Assert.Equal(split[0].Length, split[1].Length);
+            });
+        }
+
+        [Fact]
         public void AnEntryShorterThanItsItemsSayIsRefused()
         {
             InTempFolder(folder =>

@@ -70,6 +70,11 @@ namespace common.Diagnostics
 
         public byte[] AsBytes()
         {
+            if (_items.Count < TotalItems)
+            {
+                // items not decoded, or only partly: their data is only in the raw data
+                return RawData.ToArray();
+            }
             var outList = new List<byte>();
             outList.AddRange(EntryId.AsBytes());
             outList.AddRange(TAI.AsBytes());

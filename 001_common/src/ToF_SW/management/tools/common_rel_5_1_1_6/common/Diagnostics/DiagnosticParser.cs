@@ -197,13 +197,24 @@ namespace common.Diagnostics
                     // get file header and expand headers to include device.
                     // EntryId:SN will become EntryId:SN for all devices
 
-                    deviceHeadings = strRd.ReadLine().Split(',').ToList();
+                    deviceHeadings = (strRd.ReadLine() ?? "").Split(',').ToList();
                     var newOutputheading = new List<string>();
-                    var newValue = strRd.ReadLine().Split(',').ToList();
+                    // each column is expanded as in the first row that holds several values in it
+                    var newValue = deviceHeadings.Select(h => new[] { h }).ToList();
+                    string row;
+                    while ((row = strRd.ReadLine()) != null)
+                    {
+                        var rowValues = row.Split(',');
+                        for (var col = 0; col < rowValues.Length && col < newValue.Count; col++)
+                        {
+                            if (newValue[col].Length == 1)
+                                newValue[col] = rowValues[col].Split('|');
+                        }
+                    }
                     var ix = 0;
                     foreach (var item in deviceHeadings)
                     {
-                        var strs = newValue[ix++].Split('|');
+                        var strs = newValue[ix++];
                         if (strs.Length == 1)
                         {
                             newOutputheading.Add(item);
@@ -225,17 +236,21 @@ namespace common.Diagnostics
                     while ((line = strRd.ReadLine()) != null)
                     {
                         outputValues.Clear();
+                        ix = 0;
                         foreach (var val in line.Split(',').ToList())
                         {
                             var strs = val.Split('|');
                             if (strs.Length == 1)
                             {
                                 outputValues.Add(val);
+                                // a column expanded for other rows keeps its width
+                                outputValues.AddRange(Enumerable.Repeat("", ix < newValue.Count ? newValue[ix].Length - 1 : 0));
                             }
                             else
                             {
                                 outputValues.AddRange(strs.Select(s => s.Split(':').Last()));
                             }
+                            ix++;
                         }
 
                         strWrt.WriteLine(string.Join(",", outputValues));
@@ -368,6 +383,8 @@ namespace common.Diagnostics
                         {
                             var v = line.Split(',').ToList();
                             v.RemoveAll(s => s == @"");
+                            if (v.Count == 0)
+                                continue; // blank line
                             strWrt.WriteLine(v.Last());
                         }
                         strWrt.Flush();

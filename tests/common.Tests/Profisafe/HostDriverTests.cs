@@ -33,6 +33,77 @@ namespace common.Tests.Profisafe
         }
 
         [Fact]
+        public async Task ADeviceStartedAgainWhileItRunsAnswersTheHost()
+        {
+            Registrations.EnsureRegistered();
+            var channel = new BlackChannel(isConnected: true);
+            using (var device = new SimuDevice(new FPar(Destination), channel))
+            {
+                device.StartDevice();
+                // the former state machine ends at its next look into the channel
+                await Task.Delay(500);
+                using (var host = new HostDriver(new FPar(Destination), channel))
+                {
+                    await host.WaitForProfiSafeOkAsync(true, Timeout());
+
+                    Assert.True(host.CommunicationState.PROFIsafeOK);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task StoppingAHostWhoseStateMachineFailedStopsTheChannelAndReportsTheFault()
+        {
+            var channel = new BlackChannel(isConnected: true);
+            var host = new HostDriver(new FPar(Destination), channel);
+            // the host's own message where the device's answer belongs ends its state machine with an exception
+            channel.Uplink.Enqueue(await channel.ReceiveAsync<IProfisafeMessageHost>(Timeout()));
+            await host.WaitForStateAsync(Timeout(), s => s == eDriverState.Stopped);
+            await Task.Delay(200);
+
+            Assert.Throws<AggregateException>(() => host.Stop());
+            Assert.False(channel.IsConnected);
+            Assert.Equal(eDriverState.Stopped, host.State);
+        }
+
+        [Fact]
+        public async Task ATokenCancelledAfterTheAwaitedUpdateCameIsIgnored()
+        {
+            var channel = new BlackChannel(isConnected: true);
+            using (var host = new HostDriver(new FPar(Destination) { FwdTime = 200 }, channel))
+            {
+                var cancel = new CancellationTokenSource();
+                var updates = 0;
+                Exception thrown = null;
+                var former = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new OwnContext());
+
+                // each unanswered message sets the fail-safe value; from the second on the state condition holds,
+                // and the token is cancelled right after
+                var waiting = host.WaitForUpdateAsync(cancel.Token, s => updates > 0, "after an update", pv =>
+                {
+                    try
+                    {
+                        if (updates++ > 0)
+                        {
+                            cancel.Cancel();
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        thrown = e;
+                    }
+                    return false;
+                }, "never");
+                SynchronizationContext.SetSynchronizationContext(former);
+                var update = await waiting;
+
+                Assert.Null(thrown);
+                Assert.Equal(eDriverState.Running, update.Item1);
+            }
+        }
+
+        [Fact]
         public async Task DeviceWithAnotherFParReportsACrcErrorAndTheHostStaysFailSafe()
         {
             Registrations.EnsureRegistered();
@@ -120,6 +191,16 @@ namespace common.Tests.Profisafe
             Assert.False(host.CommunicationState.PROFIsafeOK);
             Assert.True(host.PvFromDevice.Status.IsBad);
             Assert.True(float.IsNaN(host.PvFromDevice.Value));
+        }
+
+        // A context of its own, as a busy UI thread has: a wait awaited in it goes on a little later, not inside the
+        // update that ends it.
+        private sealed class OwnContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Task.Delay(100).ContinueWith(_ => d(state));
+            }
         }
 
         private static CancellationToken Timeout() => new CancellationTokenSource(TimeSpan.FromSeconds(20)).Token;

@@ -114,9 +114,13 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
                 }
             };
             PropertyChanged += onPropertyChanged;
+            if (stateCondition?.Invoke(State) ?? false)
+            {
+                tcs.TrySetResult(new Tuple<eDriverState, PvGeneric>(State, null));
+            }
             try
             {
-                using (token.Register(() => { tcs.SetCanceled(); }))
+                using (token.Register(() => { tcs.TrySetCanceled(); }))
                 {
                     return await tcs.Task;
                 }

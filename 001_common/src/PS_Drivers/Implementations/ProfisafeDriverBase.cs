@@ -51,8 +51,14 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
         public virtual void Dispose()
         {
             Fpar.IPar0.PropertyChanged -= IParOnPropertyChanged;
-            Stop();
-            Channel?.Dispose();
+            try
+            {
+                Stop();
+            }
+            finally
+            {
+                Channel?.Dispose();
+            }
         }
 
 
@@ -84,7 +90,8 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             RestartTimer();
             if (_stateMachineTask != null && !_stateMachineTask.IsCompleted)
             { 
-                _stateMachineTask.Dispose();
+                StateMachineTokenSource.Cancel();
+                StateMachineTokenSource = new CancellationTokenSource();
             }
             _stateMachineTask =
 #pragma warning disable 4014
@@ -103,13 +110,13 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
                 }
                 ReceiveTimerCancellationTokenSource?.Dispose();
             }
+            StateMachineTokenSource = new CancellationTokenSource();
+            State = eDriverState.Stopped;
+            Channel.Stop();
             if (_stateMachineTask.IsFaulted && _stateMachineTask.Exception != null)
             {
                 throw _stateMachineTask.Exception;
             }
-            StateMachineTokenSource = new CancellationTokenSource();
-            State = eDriverState.Stopped;
-            Channel.Stop();
         }
 
         protected void RestartTimer()

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using common.Communication.Conseptuals;
 using common.Communication.Profisafe.Auxiliary;
 using common.Communication.Profisafe.DataFormat;
 using common.Communication.Profisafe.Message;
@@ -86,6 +88,28 @@ namespace common.Tests.Profisafe
                 crc[2]--;
             }
             Assert.Equal(Hex(crc), Hex(packet.Skip(packet.Length - 3)));
+        }
+
+        [Fact]
+        public void TheTranslatorTakesAnEmptyUpgoingMessageAsNew()
+        {
+            var translator = new SimpleProtocolTranslator();
+
+            translator.UpdateUpGoing(new List<byte>());
+
+            Assert.Empty(translator.UpgoingPs);
+        }
+
+        [Fact]
+        public void ADeviceUnitTakesAnEmptyMessageAsNewAndAnswersWithIndexZero()
+        {
+            var unit = new SimpleProfisafeUnit(0x2222, isController: false);
+
+            var answer = unit.Tick(new List<byte>());
+
+            Assert.Empty(unit.InMsg);
+            Assert.Equal(1, unit.i);
+            Assert.Equal(0, answer[0]);
         }
 
         private static string Hex(System.Collections.Generic.IEnumerable<byte> bytes) => string.Concat(bytes.Select(b => b.ToString("X2")));

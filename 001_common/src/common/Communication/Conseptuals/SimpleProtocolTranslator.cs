@@ -63,7 +63,7 @@ namespace common.Communication.Conseptuals
             UpgoingIsa = msg.ToArray().ToList();
 
             bool isNew = msg.Count == 0 || UpgoingPs.Count == 0;
-            var extIsaCounter = msg[0];
+            var extIsaCounter = msg.FirstOrDefault();
             List<byte> finalCompare = msg.Skip(1).Take(msg.Count - 1).ToList();
             if (isNew | (finalCompare.AsHexString("{1}", "") != UpgoingPs.AsHexString("{1}", "") & extIsaCounter >= ExtIsaCounterUp))
             {
@@ -103,8 +103,8 @@ namespace common.Communication.Conseptuals
             var tempLast = (byte)(lastReceivedIdx + 1);
             if (!_isController) //we're profinet
             {
-                receivedIdx = msg[0];
-                finalCompare.RemoveAt(0);
+                receivedIdx = msg.FirstOrDefault();
+                finalCompare = finalCompare.Skip(1).ToList();
             }
             else
             {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace common.Utilities
@@ -21,6 +22,10 @@ namespace common.Utilities
 
         public void Add(T1 t1, T2 t2)
         {
+            if (_reverse.ContainsKey(t2))
+            {
+                throw new ArgumentException($"{t2} is already mapped", nameof(t2));
+            }
             _forward.Add(t1, t2);
             _reverse.Add(t2, t1);
         }

@@ -131,12 +131,12 @@ namespace common.Communication.Profisafe.DataFormat
                 }
 
                 _value = value;
+                _crc = (uint32_t)GetIparCrc(_value);
                 OnPropertyChanged(nameof(Value));
                 OnPropertyChanged(nameof(Config));
                 OnPropertyChanged(nameof(GasConfig));
                 OnPropertyChanged(nameof(GasValueFormat));
                 OnPropertyChanged(nameof(LELStandard));
-                _crc = (uint32_t)GetIparCrc(_value);
                 OnPropertyChanged(nameof(CRC));
             }
         }
@@ -265,8 +265,8 @@ namespace common.Communication.Profisafe.DataFormat
                     return;
                 }
 
+                Value = GetIParValue((uint)value);
                 _crc = value;
-                Value = GetIParValue((uint)_crc);
                 OnPropertyChanged(nameof(CRC));
             }
         }

@@ -2,11 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using common.Communication.DataFormat;
+using common.Communication.DataFormat.PV;
 using common.Communication.Gateway;
+using common.Communication.GSAP.MessageFactories;
 using common.Communication.GSAP.PacketFormats.Common;
+using common.Communication.GSAP.PacketFormats.Nivis;
 using common.Communication.GSAP.PacketFormats.Yokogawa;
 using common.Communication.ISA100.Generic;
 using common.Tests.Support;
@@ -119,6 +124,90 @@ namespace common.Tests.Gateway
             Assert.Contains(",12.5,", csv[1]);
         }
 
+        /// <summary>
+        /// Connects, and subscribes a handler with the default alarm levels to a device that publishes its methane.
+        /// </summary>
+        private async Task<(GsapDevice, SubscriptionHandler)> SubscribeToMethaneAsync(float ppm)
+        {
+            var (device, found) = await ConnectAsync(eGatewayType.YOKOGAWA);
+            device.Publishes((6, 1, 5));
+            device.Set(6, 1, Pv(ppm));
+            var handler = new SubscriptionHandler(_gw, found, folder: GsFolder.Create(_folder));
+            await _gw.ReadStructureAndSubscribeAsync(found, subscriptionHandler: handler);
+            return (device, handler);
+        }
+
+        [Fact]
+        public async Task ASubscriptionStoppedAndStartedAgainTakesThePublications()
+        {
+            var (device, handler) = await SubscribeToMethaneAsync(12.5f);
+            handler.Stop();
+
+            await handler.SubscribeAsync(handler.PublishPacketStructure);
+            var update = handler.WaitForUpdateDecodedAsync(Soon);
+            _standIn.Publish(device);
+            await update;
+            handler.Stop();
+            Assert.Equal(12.5f, handler.PvMethane.Value);
+        }
+
+        [Fact]
+        public async Task AWaitForAnUpdateEndsAtItsOwnTimeAndLeavesALaterWaitRunning()
+        {
+            var (device, handler) = await SubscribeToMethaneAsync(12.5f);
+
+            var first = handler.WaitForUpdateAsync(new CancellationTokenSource(TimeSpan.FromMilliseconds(300)).Token);
+            var second = handler.WaitForUpdateAsync(Soon);
+            await Task.Delay(1000);
+            _standIn.Publish(device);
+            Assert.NotNull(await second);
+            handler.Stop();
+            await Assert.ThrowsAsync<TimeoutException>(() => first);
+        }
+
+        [Fact]
+        public async Task APublishedValueBetweenTheDefaultLevelsRaisesTheHighAlarm()
+        {
+            var (device, handler) = await SubscribeToMethaneAsync(35f);
+
+            var update = handler.WaitForUpdateAsync(Soon);
+            _standIn.Publish(device);
+            await update;
+            handler.Stop();
+            Assert.Equal(eAlarmState.High_Alarm, handler.AlarmState);
+        }
+
+        [Theory]
+        [InlineData(25f, eAlarmState.None)]
+        [InlineData(35f, eAlarmState.High_Alarm)]
+        public void TheDefaultAlarmLevelsPutTheHighAlarmBelowTheHighHighAlarm(float ppm, eAlarmState expected)
+        {
+            Assert.Equal(expected, new AlarmHandler(new Reading(ppm)).CheckForAlarm());
+        }
+
+        private sealed class Reading : IAlarmRelevantetails
+        {
+            public Reading(float ppm)
+            {
+                PvMethaneCompensated = ppm;
+            }
+
+            public int TimeSinceLastUpdateInt => 0;
+            public float PvPropaneCompensated => 0;
+            public float PvMethaneCompensated { get; }
+            public string BatteryLeft => null;
+            public PvMethane PvMethane => null;
+            public PvPropane PvPropane => null;
+        }
+
+        [Theory]
+        [InlineData(5f, 0.9303f)]
+        [InlineData(-50f, 1f)]
+        public void ThePressureCompensationAppliesInsideTheTransmittersBandOnly(float kPa, float factor)
+        {
+            Assert.Equal(factor, PressureTransmitter.CalculateCompensationFactor(kPa), 4);
+        }
+
         [Fact]
         public async Task APublishedValueOverTheHighHighLevelRaisesAnAlarm()
         {
@@ -209,6 +298,56 @@ namespace common.Tests.Gateway
             _standIn.ExpireLeases();
             Assert.Equal(new byte[] { 9 }, (await _gw.IsaReadAsync(found, 1, 1)).Data);
             Assert.Equal(2, _standIn.LeasesGranted[(byte)EnumGLeaseRequest.LeaseType.Client]);
+        }
+
+        [Fact]
+        public async Task TwoReadsAtOnceOfADeviceWithoutALeaseBothSucceed()
+        {
+            var (device, found) = await ConnectAsync(eGatewayType.YOKOGAWA);
+            device.Set(1, 1, 9);
+
+            var first = _gw.IsaReadAsync(found, 1, 1);
+            await Task.Delay(50); // while the first read waits for its lease
+            var reads = await Task.WhenAll(first, _gw.IsaReadAsync(found, 1, 1));
+            Assert.All(reads, read => Assert.Equal(new byte[] { 9 }, read.Data));
+        }
+
+        [Fact]
+        public async Task AResponseOfAnotherTypeIsPassedOverUntilTheWaitTimesOut()
+        {
+            await ConnectAsync(eGatewayType.YOKOGAWA);
+            var shortly = new CancellationTokenSource(TimeSpan.FromSeconds(1)).Token;
+
+            await Assert.ThrowsAsync<TimeoutException>(() => _gw.WriteAndWaitForResponseAsync<IGLeaseConfirm>(null, new GListReportRequest(), shortly));
+        }
+
+        [Fact]
+        public async Task AMessageThatFillsTheReceiveBufferIsRead()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var client = new RealTcpClient { Factory = new GsapMessageFactoryYokogawa(), ReceiveBufferSize = 8192 })
+                {
+                    var accepted = listener.AcceptTcpClientAsync();
+                    await client.ConnectAsync("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port);
+                    using (var server = await accepted)
+                    {
+                        var size = client.ReceiveBufferSize - 14; // a client/server response: header, status, data
+                        var frame = new byte[] { 1, 0x8A, 0, 0, 0, 1, 0, 0, 0, 7, (byte)(size >> 24), (byte)(size >> 16), (byte)(size >> 8), (byte)size }.Concat(new byte[size]).ToArray();
+                        server.GetStream().Write(frame, 0, frame.Length);
+
+                        var response = (GClientServerResponseYokogawa)await client.ReadAsync(Soon);
+                        Assert.Equal(7u, response.TransactionId);
+                        Assert.Equal(size - 1, response.RawData.Count);
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Fact]

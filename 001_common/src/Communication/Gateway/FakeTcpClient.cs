@@ -27,6 +27,7 @@ namespace common.Communication.Gateway
 
         public void Close()
         {
+            _realTcpClient.Close();
             Connected = false;
         }
 

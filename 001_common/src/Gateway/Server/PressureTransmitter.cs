@@ -68,7 +68,7 @@ namespace common.Communication.Gateway
         /// <returns>Compensation factor</returns>
         public static float CalculateCompensationFactor(float differentialPressure)
         {
-            if (!(Single.IsNaN(differentialPressure)) && !IsInsideRange(differentialPressure))
+            if (!(Single.IsNaN(differentialPressure)) && IsInsideRange(differentialPressure))
             {
                 return Convert.ToSingle(Math.Pow(differentialPressure / NormalPressure + 1.0f, -1.5));
             }

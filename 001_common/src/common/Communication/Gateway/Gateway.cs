@@ -184,7 +184,11 @@ namespace common.Communication.Gateway
 						{
 							continue;
 						}
-						var sub = _subscriptionLeases.FirstOrDefault(x => x?.LeaseId == indication.LeaseId);
+						ISubscription sub;
+						lock(_subscriptionLeases)
+						{
+							sub = _subscriptionLeases.FirstOrDefault(x => x?.LeaseId == indication.LeaseId);
+						}
 						if(sub == null)
 						{
 							_logger.LogInfo("Got unexpected indication {0}.", indication);
@@ -274,10 +278,12 @@ namespace common.Communication.Gateway
 							return cast;
 						}
 						_logger.LogDebug("<=={0} Got {1}, still waiting for an instance of {2}", dev?.DeviceTag.ToString() ?? "gw", msg.GetType(), typeof(TOut).Name);
+						_pendingMessages.TryAdd(request.TransactionId, null);
 					}
 				}
-				catch(TaskCanceledException)
+				catch(OperationCanceledException)
 				{
+					_pendingMessages.TryRemove(request.TransactionId, out _);
 					throw new TimeoutException($"Timed out waiting for {typeof(TOut).Name} in response to {request}");
 				}
 			}
@@ -333,14 +339,20 @@ namespace common.Communication.Gateway
 				throw new TimeoutException("Timeout when trying to get Subscriber lease");
 			}
 			var subscription = new Subscription(leaseResponse.LeaseId, action, dev);
-			_subscriptionLeases.Add(subscription);
+			lock(_subscriptionLeases)
+			{
+				_subscriptionLeases.Add(subscription);
+			}
 			return subscription;
 		}
 
 		public void Unsubscribe([NotNull] IDevice dev, CancellationToken? cancellationToken = null)
 		{
-			var leaseResponseSubscription = _subscriptionLeases.Find(subscription => subscription?.Device.UniqueDeviceId.AsHexString("{1}") == dev.UniqueDeviceId.AsHexString("{1}"));
-			_subscriptionLeases.Remove(leaseResponseSubscription);
+			lock(_subscriptionLeases)
+			{
+				var leaseResponseSubscription = _subscriptionLeases.Find(subscription => subscription?.Device.UniqueDeviceId.AsHexString("{1}") == dev.UniqueDeviceId.AsHexString("{1}"));
+				_subscriptionLeases.Remove(leaseResponseSubscription);
+			}
 		}
 
 		public async Task PublishAsync([NotNull] IDevice dev, IGIndicationBase indication, CancellationToken? cancellationToken = null)
@@ -393,9 +405,12 @@ namespace common.Communication.Gateway
 		private async Task<uint> GetOrRequestLeaseId(IDevice device, Dictionary<IDevice, uint> container, EnumGLeaseRequest.LeaseType leaseType, CancellationToken token)
 		{
 			uint leaseId;
-			if(container.TryGetValue(device, out leaseId))
+			lock(container)
 			{
-				return leaseId;
+				if(container.TryGetValue(device, out leaseId))
+				{
+					return leaseId;
+				}
 			}
 			var result = await RequestLeaseAsync(device, leaseType, token);
 			return result;
@@ -414,7 +429,10 @@ namespace common.Communication.Gateway
 					await Task.Delay(TimeSpan.FromSeconds(20), token);
 					continue;
 				}
-				container.Add(device, leaseResponse.LeaseId);
+				lock(container)
+				{
+					container[device] = leaseResponse.LeaseId;
+				}
 				return leaseResponse.LeaseId;
 			}
 			throw new TimeoutException($"Did not receive {leaseType} Lease");
@@ -460,7 +478,10 @@ namespace common.Communication.Gateway
 
 		public bool HasSubscription(IDevice device)
 		{
-			return _subscriptionLeases.Any(subscription => subscription?.Device.UniqueDeviceId.AsHexString("{1}") == device.UniqueDeviceId.AsHexString("{1}"));
+			lock(_subscriptionLeases)
+			{
+				return _subscriptionLeases.Any(subscription => subscription?.Device.UniqueDeviceId.AsHexString("{1}") == device.UniqueDeviceId.AsHexString("{1}"));
+			}
 		}
 
 		public async Task RenewLeaseAsync(IDevice device, EnumGLeaseRequest.LeaseType type, CancellationToken token)
@@ -472,7 +493,10 @@ namespace common.Communication.Gateway
 
 		private static void DeleteLease(IDevice device, Dictionary<IDevice, uint> leaseContainer)
 		{
-			leaseContainer.Remove(device);
+			lock(leaseContainer)
+			{
+				leaseContainer.Remove(device);
+			}
 		}
 
 		private CancellationTokenSource _ctsGetDeviceList;

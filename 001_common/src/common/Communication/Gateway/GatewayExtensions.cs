@@ -243,8 +243,9 @@ namespace common.Communication.Gateway
                 throw new ArgumentException($"This method only accept the following attributes within UAPMO objectId: {attributesAsString}");
             }
             var defaultToken = (token ?? new CancellationTokenSource(TimeSpan.FromMinutes(1)).Token);
-            var timeoutTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(2));
-            var cancellationTokens = CancellationTokenSource.CreateLinkedTokenSource(defaultToken, timeoutTokenSource.Token).Token;
+            using var timeoutTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(2));
+            using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(defaultToken, timeoutTokenSource.Token);
+            var cancellationTokens = linkedTokenSource.Token;
 
             while (!cancellationTokens.IsCancellationRequested)
             {

@@ -35,7 +35,7 @@ namespace common.Communication.Gateway {
 
     public PublishPacketStructure PublishPacketStructure { get; set; }
 
-    public SubscriptionHandler(IGateway gw, IDevice dev, double alarmLevelH = 30, double alarmLevelHh = 20, GsFolder folder = null) {
+    public SubscriptionHandler(IGateway gw, IDevice dev, double alarmLevelH = 30, double alarmLevelHh = 40, GsFolder folder = null) {
       if (gw == null) throw new ArgumentNullException(nameof(gw));
       if (dev == null) throw new ArgumentNullException(nameof(dev));
 
@@ -296,13 +296,13 @@ namespace common.Communication.Gateway {
           _logger.LogDebug($"Previous task is not completed, it is in state {_indicationSource?.Task.Status} {_indicationSource.Task?.Exception}");
         }
 
-        _indicationSource =
+        var indicationSource = _indicationSource =
           new TaskCompletionSource<IGIndicationBase>();
         using (ct.Register(() => {
-          _indicationSource.SetCanceledEx(_logger);
-          _logger.LogDebug($"Callback for Cancellation token in state {_indicationSource?.Task.Status}");
+          indicationSource.SetCanceledEx(_logger);
+          _logger.LogDebug($"Callback for Cancellation token in state {indicationSource.Task.Status}");
         }, false)) {
-          this.PublishMsg = await _indicationSource.Task.ConfigureAwait(false);
+          this.PublishMsg = await indicationSource.Task.ConfigureAwait(false);
         }
         return PublishMsg;
       } catch (OperationCanceledException) {
@@ -411,6 +411,7 @@ namespace common.Communication.Gateway {
         _logStreamWriter?.Flush();
         _logStreamWriter?.Close();
         _logStreamWriter?.Dispose();
+        _logStreamWriter = null;
       } catch (ObjectDisposedException) {
         _logger.LogDebug("logStreamWriter allready closed");
       }

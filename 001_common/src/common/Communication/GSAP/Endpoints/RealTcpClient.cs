@@ -43,7 +43,7 @@ namespace common.Communication.Gateway
 
             var restOfBytesToRead = (int)(Factory.HeaderSize + headerGsapMsg.DataSize - bytesReceived);
 
-            if (restOfBytesToRead > ReceiveBufferSize)
+            if (bytesReceived + restOfBytesToRead > ReceiveBufferSize)
             {
                 throw new IOException($"RealTcpClient cannot read {restOfBytesToRead}. The buffersize is {ReceiveBufferSize}!");
             }
@@ -54,7 +54,7 @@ namespace common.Communication.Gateway
 
             _log.LogDebug($"<=={resList.AsHexString()}");
 
-            if (response[bytesReceived] != 0)
+            if (bytesReceived < response.Length && response[bytesReceived] != 0)
             {
                 _log.LogDebug($"Suspect another packet. Rest of bytes: {resList.Skip(bytesReceived).Take(response.Length - bytesReceived).AsHexString()}");
             }

@@ -6,7 +6,7 @@ namespace common.Communication.Gateway
         private double _alarmLevelH;
         private double _alarmLevelHh;
 
-		public AlarmHandler(IAlarmRelevantetails alarmRelevantetails, double alarmLevelH = 30, double alarmLevelHh= 20)
+		public AlarmHandler(IAlarmRelevantetails alarmRelevantetails, double alarmLevelH = 30, double alarmLevelHh= 40)
 		{
             _alarmRelevantetails = alarmRelevantetails;
             _alarmLevelH = alarmLevelH;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using common.Properties;
@@ -88,7 +87,7 @@ namespace common.Communication.GSAP.PacketFormats.Common
 
         public GsapAttribute(string oidAtrr)
         {
-            if (!ParseAttributeString(oidAtrr) && !ParseAttributeIndexString(oidAtrr))
+            if (!ParseAttributeIndexString(oidAtrr) && !ParseAttributeString(oidAtrr))
             {
                 throw new System.NotSupportedException(string.Format("Wrong format: {0}", oidAtrr));
             }
@@ -119,13 +118,13 @@ namespace common.Communication.GSAP.PacketFormats.Common
             if (match.Success)
             {
                 byte oid;
-                byte.TryParse(match.Value[1].ToString(CultureInfo.InvariantCulture), out oid);
+                byte.TryParse(match.Groups[1].Value, out oid);
                 byte attr;
-                byte.TryParse(match.Value[2].ToString(CultureInfo.InvariantCulture), out attr);
+                byte.TryParse(match.Groups[2].Value, out attr);
                 byte ind0;
-                byte.TryParse(match.Value[3].ToString(CultureInfo.InvariantCulture), out ind0);
+                byte.TryParse(match.Groups[3].Value, out ind0);
                 byte ind1;
-                byte.TryParse(match.Value[4].ToString(CultureInfo.InvariantCulture), out ind1);
+                byte.TryParse(match.Groups[4].Value, out ind1);
                 ObjectId = oid;
                 AttributeId = attr;
                 Index0 = ind0;

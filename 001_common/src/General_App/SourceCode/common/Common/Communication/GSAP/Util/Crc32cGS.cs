@@ -27,7 +27,7 @@ namespace common.Communication.GSAP.Util
             catch (ArgumentOutOfRangeException e)
             {
                 logger.LogDebug(string.Format("{0} buffer: {1} with lenght:{2}, offset:{3}, requested length: {4}. Total: {5}",
-                    e.InnerException, buf.AsHexString(), buf.Length, offset,length, offset+length));
+                    e, buf.AsHexString(), buf.Length, offset,length, offset+length));
                 throw;
             }
 

@@ -20,6 +20,7 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
             TxSeconds = bytes.AsUint32(ref pos, true);
             TxuSeconds = bytes.AsUint32(ref pos, true);
             PData = bytes.Skip(pos).Take((int)(DataSize + HeaderSize - pos - DataCrcLength)).ToList();
+            pos += PData.Count;
             DataCrc = bytes.AsUint32(ref pos, true);
         }
 

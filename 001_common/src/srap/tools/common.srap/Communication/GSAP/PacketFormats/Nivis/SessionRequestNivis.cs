@@ -37,6 +37,7 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
 
         public SessionRequestNivis(IGSessionRequest genericMessage) : base(genericMessage)
         {
+            SessionDuration = genericMessage.SessionDuration;
             NetworkId = genericMessage.NetworkId;
         }
 

@@ -29,7 +29,7 @@ namespace common.Communication.ISA100.Generic
         /// </summary>
         public IsaHeaderobjAddress(IEnumerable<byte> apdu) : this()
         {
-            if (apdu == null)
+            if (apdu == null || !apdu.Any())
             {
                 return;
             }

@@ -60,7 +60,7 @@ namespace common.Communication.ISA100.Generic
             this.ContractRequestId = payload[i++];
             this.ResponseCode = (eModemContractResponseCode)payload[i++];
 
-            if (ResponseCode == eModemContractResponseCode.failure_with_no_further_guidance)
+            if (ResponseCode >= eModemContractResponseCode.failure_with_no_further_guidance)
                 return;
 
             this.ContractId = payload.AsUint16(ref i);

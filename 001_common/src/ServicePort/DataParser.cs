@@ -136,15 +136,15 @@ namespace common.ServicePort
                 {"safe_data_uint32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), 8) },
                 {"safe_data32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), 8)},
                 // simple structs below
-                {"ai_pv_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new common.ai_pv_t(data.ToArray(), ref payloadIx), common.ai_pv_t.ByteCount)},
+                {"ai_pv_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new common.ai_pv_t(data.ToArray(), ref payloadIx), common.ai_pv_t.ByteCount)},
                
-                { "safe_ai_pv_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_ai_pv_t(data.ToArray(), ref payloadIx), safe_ai_pv_t.ByteCount)},
-                { "fparam_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new communication.fparam_t(data.ToArray(), ref payloadIx), communication.fparam_t.ByteCount)},
+                { "safe_ai_pv_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new safe_ai_pv_t(data.ToArray(), ref payloadIx), safe_ai_pv_t.ByteCount)},
+                { "fparam_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new communication.fparam_t(data.ToArray(), ref payloadIx), communication.fparam_t.ByteCount)},
                
-                { "v_min_max_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new communication.v_min_max_t(data.ToArray(), ref payloadIx), communication.v_min_max_t.ByteCount)},
+                { "v_min_max_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new communication.v_min_max_t(data.ToArray(), ref payloadIx), communication.v_min_max_t.ByteCount)},
 
-                { "utils_f_statistics_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new communication.utils_f_statistics_t(data.ToArray(), ref payloadIx), communication.utils_f_statistics_t.ByteCount)},
-                { "wci_diag_status_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new Communication.DataFormat.WciDiagStatus(data.ToList(), ref payloadIx), Communication.DataFormat.WciDiagStatus.ByteCount)},
+                { "utils_f_statistics_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new communication.utils_f_statistics_t(data.ToArray(), ref payloadIx), communication.utils_f_statistics_t.ByteCount)},
+                { "wci_diag_status_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new Communication.DataFormat.WciDiagStatus(data.ToList(), ref payloadIx), Communication.DataFormat.WciDiagStatus.ByteCount)},
             };
 
         public class ParseResult
@@ -191,7 +191,23 @@ namespace common.ServicePort
                 if (KnownParsers.TryGetValue(_parser, out ret))
                     return ret;
                 if (KnownParsers.TryGetValue(_parser.TrimEnd('[', ']'), out ret))
-                    return ret;
+                {
+                    if (!_knownSize)
+                        return ret;
+                    // a fixed-size array of a type without an array parser: parse its elements one after the other
+                    var elementParser = ret;
+                    return (ix, data, elementCount) => new ParseResult(pr =>
+                    {
+                        var elements = new List<object>();
+                        for (var i = 0; i < elementCount; i++)
+                        {
+                            var element = elementParser(ix + pr.SizeOfParsedValue, data, null);
+                            elements.Add(element.ParsedValue);
+                            pr.SizeOfParsedValue += element.SizeOfParsedValue;
+                        }
+                        pr.ParsedValue = elements;
+                    });
+                }
                 // handle postfix pointer on known data types that have set an alias in known types
                 // for instance Int32_t_ptr in "Int32_t * Int32_t_ptr;"
                 if (_parser.EndsWith("*"))
@@ -280,7 +296,14 @@ namespace common.ServicePort
             // an enum
             try
             {
-                return enum_t.GetEnum(_typeOfVariable).SetValue(data, ref payloadIx);
+                var enumType = enum_t.GetEnum(_typeOfVariable);
+                if (!_knownSize)
+                    return enumType.SetValue(data, ref payloadIx);
+                // a fixed-size array of enums: its values one after the other
+                var values = new List<GsEnum>();
+                for (var i = 0; i < _elementCount; i++)
+                    values.Add(enumType.SetValue(data, ref payloadIx).Value);
+                return values;
             }
             catch (KeyNotFoundException)
             { }
@@ -309,7 +332,7 @@ namespace common.ServicePort
         {
             input = input.Replace("static", "");
             var firstPass = RemoveComments(input);
-            return Regex.Matches(input, @"#define\s+([\w_]+)\s+(\d+)").Cast<Match>().Aggregate(firstPass, (current, match) => current.Replace(match.Groups[1].Value, match.Groups[2].Value));
+            return Regex.Matches(firstPass, @"#define\s+([\w_]+)\s+(\d+)").Cast<Match>().Aggregate(firstPass, (current, match) => Regex.Replace(current, $@"\b{match.Groups[1].Value}\b", match.Groups[2].Value));
         }
 
         internal static string RemoveComments(string input)

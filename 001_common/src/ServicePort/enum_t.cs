@@ -52,7 +52,7 @@ namespace common.ServicePort
             if (Values.Any())
                 return;
             var lastUsedValue = UInt16.MinValue;
-            foreach (Match match in Regex.Matches(valuesString, @"\s+([\w\d_]+)\s*=\s*(0?x?\d+)")) // Values explicitly set in code
+            foreach (Match match in Regex.Matches(valuesString, @"\s+([\w\d_]+)\s*=\s*(0x[0-9A-Fa-f]+|\d+)")) // Values explicitly set in code
             {
                 var val = (UInt16) 0;
                 var hexStringValue = match.Groups[2].Value;
@@ -74,7 +74,7 @@ namespace common.ServicePort
             var hasExplicitValues = Values.Any();
             var defaultValueValue = lastUsedValue;
 
-            foreach (Match match in Regex.Matches(valuesString, @"^\s*([\w\d_]+)\s*,\s*$", RegexOptions.Multiline)) // Sequential numbers
+            foreach (Match match in Regex.Matches(valuesString, @"^\s*([\w\d_]+)\s*,?\s*$", RegexOptions.Multiline)) // Sequential numbers
             {
                 if (hasExplicitValues)
                     defaultValueValue++;
@@ -86,7 +86,7 @@ namespace common.ServicePort
             }
             if (!Values.Any())
                 throw new ArgumentException($"Failed to parse enum values from {valuesString}");
-            if (_values.Keys.Max(v => (UInt16)v) < Byte.MaxValue)
+            if (_values.Keys.Max(v => (UInt16)v) <= Byte.MaxValue)
                 _dataSize = 1;
 
         }

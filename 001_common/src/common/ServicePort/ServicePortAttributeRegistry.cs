@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using common.Utilities;
 
 namespace common.ServicePort
@@ -39,13 +40,23 @@ namespace common.ServicePort
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
+                Type[] types;
+                try
+                {
+                    types = assembly.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    // the types that did load
+                    types = e.Types.Where(type => type != null).ToArray();
+                }
                 foreach (
                     var type in
-                        assembly.GetTypes()
+                        types
                             .Where(
                                 type =>
                                 typeof (IServicePortAttributeRegistry).IsAssignableFrom(type) && (type.IsClass) &&
-                                (!type.IsAbstract)))
+                                (!type.IsAbstract) && type != typeof (GlobalAttributes)))
                 {
                     if (!AttributeRegistries.Values.Any(reg => reg.GetType() == type))
                     {

@@ -34,10 +34,8 @@ namespace common.ServicePort
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                return (Value.GetHashCode() * 397) ^ ObjectId.GetHashCode();
-            }
+            // a code without a module id equals the codes of the same value with one, so only the value may be hashed
+            return Value.GetHashCode();
         }
 
         public static bool operator ==(ServicePortErrorCode left, ServicePortErrorCode right)

@@ -80,7 +80,7 @@ namespace common.ServicePort
 
         public static bool operator != (GsEnum val, SafeEnum other)
         {
-            return val != null && !(val.Equals(other));
+            return val == null || !(val.Equals(other));
         }
 
         private bool Equals(SafeEnum other)

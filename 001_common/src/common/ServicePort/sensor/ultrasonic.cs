@@ -26,6 +26,7 @@ namespace common.ServicePort.sensor
             propagation_time_filt_us = bytes.AsFloat(ref parseIx, false);
             m_ppmch4 = bytes.AsFloat(ref parseIx, false);
             m_filt_ppmch4 = bytes.AsFloat(ref parseIx, false);
+            meas_status = new uint16_t(bytes, ref parseIx);
         }
 
         public byte[] AsBytes()

@@ -80,9 +80,8 @@ namespace common.ServicePort.common {
         }
 
         public override int GetHashCode() {
-            unchecked {
-                return ((status != null ? status.GetHashCode() : 0) * 397) ^ value.GetHashCode();
-            }
+            // values within the tolerance of Equals are equal, so the value is not hashed
+            return status != null ? status.GetHashCode() : 0;
         }
 
         public static bool operator ==(ai_pv_t left, ai_pv_t right) {

@@ -93,7 +93,7 @@ namespace common.ServicePort.common {
             int? elementCount) {
             if (isArray) {
                 if (data == null) {
-                    return elementCount.HasValue ? Enumerable.Repeat(new int8_t(0), elementCount.Value).ToArray() : new List<int8_t>();
+                    return elementCount.HasValue ? Enumerable.Range(0, elementCount.Value).Select(i => new int8_t(0)).ToArray() : new List<int8_t>();
                 }
 
                 if (!elementCount.HasValue) {

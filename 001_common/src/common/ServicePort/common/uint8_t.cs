@@ -109,7 +109,7 @@ namespace common.ServicePort.common
 				{
 					if (elementCount.HasValue)
 					{
-						array = Enumerable.Repeat(new uint8_t(0), elementCount.Value).ToArray();
+						array = Enumerable.Range(0, elementCount.Value).Select(i => new uint8_t(0)).ToArray();
 					}
 				}
 				else

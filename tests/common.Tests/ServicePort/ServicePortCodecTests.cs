@@ -91,10 +91,10 @@ namespace common.Tests.ServicePort
         }
 
         [Fact]
-        public void TheRegistryLoadsWhenAnAssemblyHoldsATypeWhoseDependencyIsMissing()
+        public void TheCodecAndRegistryLoadWhenAnAssemblyHoldsATypeWhoseDependencyIsMissing()
         {
-            // Derived.dll holds a type derived from a type of MissingBase.dll, which is never written; the registry
-            // scans the loaded assemblies once in an app domain, so it runs in one of its own
+            // Derived.dll holds a type derived from a type of MissingBase.dll, which is never written; the codec and the
+            // registry scan the loaded assemblies once in an app domain, so they run in one of their own
             var dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             var missingBase = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("MissingBase"), AssemblyBuilderAccess.Run);
@@ -121,6 +121,7 @@ namespace common.Tests.ServicePort
             Assembly.LoadFrom((string)AppDomain.CurrentDomain.GetData("derived"));
             try
             {
+                new ServicePortCodec();
                 AppDomain.CurrentDomain.SetData("registry", ServicePortAttributeRegistry.GetDefaultRegistry().MinVersion.ToString());
             }
             catch (TypeInitializationException e)

@@ -469,7 +469,7 @@ namespace common.ServicePort
 
                 return response;
             }
-            catch (Exception ex) when (retries > 0 && (ex is TaskCanceledException || ex is TimeoutException))
+            catch (Exception ex) when (retries > 0 && cancellationToken?.IsCancellationRequested != true && (ex is TaskCanceledException || ex is TimeoutException))
             {
                 string msg = $"Timed out waiting {timeout} for response to {request} satisfying {conditionMsg}. Retrying {retries} times.";
                 servicePort.Logger?.LogWarning(msg);
@@ -493,7 +493,7 @@ namespace common.ServicePort
                 throw new TimeoutException(msg, ex);
             }
 
-            catch (Exception ex) when (IsNackThatShouldBeHandledException(ex, failOnNack))
+            catch (Exception ex) when (IsNackThatShouldBeHandledException(ex, failOnNack) && (!failOnNack || retries > 0))
             {
                 if (!failOnNack)
                 {
@@ -513,7 +513,7 @@ namespace common.ServicePort
                 else
                 {
                     servicePort.Logger.LogInfo("RX Error detected - will retransmit");
-                    return await WriteAndWaitForResponseAsync(servicePort, request, failOnNack, retries, condition, conditionMsg, timeout, cancellationToken);
+                    return await WriteAndWaitForResponseAsync(servicePort, request, failOnNack, retries - 1, condition, conditionMsg, timeout, cancellationToken);
                 }
             }
         }

@@ -83,6 +83,18 @@ namespace common.Tests.Gs01
         }
 
         [Fact]
+        public async Task ReplyReachesTheWaiterWhenATextReceiverFails()
+        {
+            using (var line = new Gs01OnLine())
+            {
+                line.Gs01.ServicePort.TextReceived += (sender, e) => throw new InvalidOperationException("text receiver fails");
+                await line.Gs01.ConnectAsync(false, false);
+
+                Assert.Equal("GS01 SIL2-GS01-3.5.1.0-f5435c7 Build 2017-11-15T08:43", await line.Gs01.GetFwRevisionAsync());
+            }
+        }
+
+        [Fact]
         public async Task PortThatFailedToOpenCanBeConnectedOnceItExists()
         {
             using (var line = new Gs01OnLine("-later"))

@@ -246,8 +246,7 @@ namespace common.ServicePort
                                 }
                                 catch (Exception e)
                                 {
-                                    this._logger.Log(eLogLevel.Error, $"Fatal execption when handling event {args}: {e}");
-                                    throw;
+                                    this._logger.Log(eLogLevel.Error, $"Exception when handling event {args}: {e}");
                                 }
                             }
                             else
@@ -434,11 +433,20 @@ namespace common.ServicePort
                         e = new ComPortRemovedException($"!!! ComPort {ComPort} was removed from the system !!!");
                     }
                     OnErrorOccured(new GS01ErrorEventArgs(e));
+                    if (e is ComPortRemovedException)
+                    {
+                        break;
+                    }
+                }
+                catch (TimeoutException)
+                {
+                    // no data within the read timeout: read on
                 }
                 catch (Exception e)
                 {
                     this.Logger.LogWarning("Fatal exception in SerialPort - terminating reader");
                     OnErrorOccured(new GS01ErrorEventArgs(e));
+                    break;
                 }
                 finally
                 {
@@ -521,6 +529,7 @@ namespace common.ServicePort
         Timer _possibleResetTimer;
         private void StartResetTimer()
         {
+            CancelResetTimer();
             _possibleResetTimer = new Timer(_ =>
              {
                  CancelResetTimer();

@@ -38,6 +38,46 @@ namespace common.Tests.Firmware
         }
 
         [Fact]
+        public async Task ACompletedDownloadLeavesThePortWaitingForTheReset()
+        {
+            using (var gsBin = new GsBin())
+            using (var line = OnLine())
+            {
+                var device = (Gs01DeviceWithBootloader)line.Device;
+                device.BootloaderWait = TimeSpan.FromSeconds(30);
+                device.BootTime = TimeSpan.FromSeconds(1);
+                line.Gs01.ServicePort.Connect();
+                device.StartBootloader();
+                var firmware = FirmwareInfo.LoadFromFile(gsBin.Write("GS01-new.gsbin", GsBin.File(GsBin.Image("GS01 new", "3.6.0.0"))));
+                var bootloader = new Rev3Bootloader();
+                var readyEvents = 0;
+                bootloader.BootloaderReady += (sender, e) => readyEvents++;
+
+                await bootloader.DownloadFirmwareAsync(line.Gs01.ServicePort, firmware);
+
+                Assert.Equal(eSerialMode.WaitForReset, line.Gs01.ServicePort.SerialMode);
+                Assert.Equal(1, readyEvents);
+            }
+        }
+
+        [Fact]
+        public async Task TheBootloaderHelperReportsTheApplicationAfterAFlash()
+        {
+            using (var gsBin = new GsBin())
+            using (var line = OnLine())
+            {
+                var helper = new Gs01BootloaderHelper();
+                var image = GsBin.Image("GS01 SIL2-GS01-3.6.0.0 new", "3.6.0.0");
+                await helper.FlashFirmwareAsync(line.Gs01, FirmwareInfo.LoadFromFile(gsBin.Write("GS01-new.gsbin", GsBin.File(image))));
+
+                await helper.GetStateAsync(line.Gs01.ServicePort);
+
+                Assert.Equal(eApplicationState.Running, helper.AppState);
+                Assert.Equal("GS01 SIL2-GS01-3.6.0.0 new", helper.Firmware.Version);
+            }
+        }
+
+        [Fact]
         public async Task AnImageIsDownloadedThroughARev2Bootloader()
         {
             using (var gsBin = new GsBin())

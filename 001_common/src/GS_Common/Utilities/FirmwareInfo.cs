@@ -217,7 +217,7 @@ namespace common.Utilities
         public static int ByteCount => 4 + VersionStringMaxLength + 8;
         public async Task DownloadFirmwareAsync(Uri downloadUrl)
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
 
             _fileName = null;
             OnPropertyChanged(nameof(FileName));
@@ -379,7 +379,7 @@ namespace common.Utilities
         {
             unchecked
             {
-                return (((Version?.GetHashCode() ?? 0) * 397) ^ Size.GetHashCode()) * 397 ^ Crc32.GetHashCode();
+                return (((Version?.TrimEnd('\n').GetHashCode() ?? 0) * 397) ^ FwSize.GetHashCode()) * 397 ^ Crc32.GetHashCode();
             }
         }
 

@@ -54,7 +54,7 @@ namespace common.Utilities
 
         private static async Task<XmlDocument> GetXmlAsync(Uri requestUri)
         {
-            var client = new HttpClient {
+            using var client = new HttpClient {
                 Timeout = TimeSpan.FromSeconds(60) //sometimes the finding of the BT firmware is being slow.
             };
 
@@ -85,7 +85,7 @@ namespace common.Utilities
         public static async Task<IList<string>> ListJobsAsync(params Regex[] regexes)
         {
             var urls = new List<string>();
-            var nodes = await SelectNodesAsync(new Uri(BuildServer, "/api/xml?xpath=/*/job&wrapper=jobs"), "jobs/job/url");
+            var nodes = await SelectNodesAsync(new Uri(BuildServer, "api/xml?xpath=/*/job&wrapper=jobs"), "jobs/job/url");
             foreach (XmlNode url in nodes)
             {
                 if (regexes == null || !regexes.Any())

@@ -275,9 +275,10 @@ namespace common.Bootloader
                 }
                 await WriteFinalCrcAndWaitForVerifyAsync(firmware);
             }
-            finally
+            catch
             {
-                BootLoaderState = eBootLoaderState.Ready;
+                BootLoaderState = eBootLoaderState.Reset;
+                throw;
             }
         }
 

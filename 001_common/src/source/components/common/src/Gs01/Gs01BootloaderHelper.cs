@@ -29,6 +29,9 @@ namespace common
             try
             {
                 _logger.LogDebug($"{nameof(GetStateAsync)}...");
+                AppState = eApplicationState.Unknown;
+                Firmware = null;
+                Bootloader = null;
 
                 // open the port
                 servicePort.SerialMode = eSerialMode.Anything;
@@ -242,6 +245,7 @@ namespace common
         public async Task FlashFirmwareAsync(GS01Base gs01, FirmwareInfo firmwareInfo,
             Action<FirmwareDownloadEventArgs> progressHandler = null, bool failOnSensorError = true)
         {
+            AppState = eApplicationState.Unknown;
             // 1.2 Enter bootloader - this method will retry 2 times
             var bootLoaderInfo = await EnterBootloaderAsync(gs01.ServicePort);
             _logger.LogDebug($"GS01 now in state {this} - continuing to downloading firmware");

@@ -59,6 +59,15 @@ namespace common.Tests.Gs01
         }
 
         [Fact]
+        public void ASensorOutputReadRequestHasNoOutputToShow()
+        {
+            var request = new ServicePortSensorOutputMessage();
+
+            Assert.Empty(request.ParsedPayload);
+            Assert.Null(request.DiagStatus);
+        }
+
+        [Fact]
         public async Task EnsureDefaultCalibrationWritesItWhenItDiffersAndLeavesItWhenEqual()
         {
             using (var line = UnitOfKnownCalibration())

@@ -31,15 +31,15 @@ namespace common.ServicePort.Messages {
 
         public override ObservableDictionary<string, object> ParsedPayload {
             get {
-                return SensorOutput.Properties;
+                return SensorOutput?.Properties ?? new ObservableDictionary<string, object>();
             }
         }
 
-        public eWciDiag DiagStatus
+        public eWciDiag? DiagStatus
         {
             get
             {
-                return SensorOutput.DiagStatus;
+                return SensorOutput?.DiagStatus;
             }
         }
 

@@ -29,7 +29,12 @@ namespace common.ServicePort.Messages.NetworkByteOrder {
                     Data.Clear();
                     return;
                 }
-                var bytes = value.Value.AsBytes();
+                if (!DataIsValid)
+                {
+                    Data.Clear();
+                    Data.AddRange(new byte[2]);
+                }
+                var bytes = value.Value.AsBytes(true);
                 Data[0] = bytes[0];
                 Data[1] = bytes[1];
             }

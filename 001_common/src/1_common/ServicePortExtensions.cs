@@ -329,6 +329,7 @@ namespace common.ServicePort
             IGs01BootloaderHelper helper = IoC.Get<IGs01BootloaderHelper>();
 
             actionThatTriggersReboot?.Invoke();
+            await helper.GetStateAsync(servicePort, 2);
             while (helper.AppState != eApplicationState.Bootloader && !token.IsCancellationRequested)
             {
                 await helper.GetStateAsync(servicePort, 2);

@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
@@ -21,6 +22,18 @@ using uint8_t = common.ServicePort.common.uint8_t;
 
 namespace common.Utilities {
     public static class ExtensionMethods {
+
+        /// <summary>
+        /// The assembly's types that load: a type whose dependency cannot be resolved is left out.
+        /// </summary>
+        public static Type[] GetLoadableTypes ( this Assembly assembly ) {
+            try {
+                return assembly.GetTypes ();
+            }
+            catch (ReflectionTypeLoadException e) {
+                return e.Types.Where ( type => type != null ).ToArray ();
+            }
+        }
 
         public static CancellationToken AsNonNullToken ( this CancellationToken? token, TimeSpan? timeout = null ) {
             return token ?? (timeout == null ? CancellationToken.None : new CancellationTokenSource ( timeout.Value ).Token);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using common.Utilities;
 
 namespace common.ServicePort
@@ -40,19 +39,9 @@ namespace common.ServicePort
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = assembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    // the types that did load
-                    types = e.Types.Where(type => type != null).ToArray();
-                }
                 foreach (
                     var type in
-                        types
+                        assembly.GetLoadableTypes()
                             .Where(
                                 type =>
                                 typeof (IServicePortAttributeRegistry).IsAssignableFrom(type) && (type.IsClass) &&

@@ -19,17 +19,7 @@ namespace common.ServicePort
         {
             foreach (var currentAssembly in AppDomain.CurrentDomain.GetAssemblies())
             {
-                Type[] types;
-                try
-                {
-                    types = currentAssembly.GetTypes();
-                }
-                catch (ReflectionTypeLoadException e)
-                {
-                    // the types that did load
-                    types = e.Types.Where(type => type != null).ToArray();
-                }
-                var registrationMethodsTuples = types
+                var registrationMethodsTuples = currentAssembly.GetLoadableTypes()
                     .Where(type => typeof (ServicePortMessage).IsAssignableFrom(type) && type.IsClass && !type.IsAbstract)
                     .SelectMany(msgType => msgType.GetMethods().Where(m => m.GetCustomAttributes(typeof(ServicePortRegistrationAttribute), true).Length > 0).Select(mi=>new Tuple<Type, MethodInfo>(msgType, mi)));
 

@@ -4,9 +4,9 @@ using common.Utilities;
 
 namespace common.ServicePort.Messages
 {
-    class ServicePortBootloaderMessage : ServicePortLogMessage
+    class ServicePortBootloaderLogMessage : ServicePortLogMessage
     {
-        public ServicePortBootloaderMessage( string text ) : base( null )
+        public ServicePortBootloaderLogMessage( string text ) : base( null )
         {
             ObjectId = eModuleId.MODULE_ID_BOOTLOADER;
             Data.Add( 0x02 );

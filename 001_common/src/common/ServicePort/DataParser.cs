@@ -126,15 +126,15 @@ namespace common.ServicePort
 
                 {"sensor_operating_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => 
                     {
-                        var val = (data != null && data.Count > payloadIx ? data.AsUint16(ref payloadIx) : 65025);
+                        var val = (data != null && data.Count > payloadIx ? data.AsUint16(ref payloadIx) : (ushort)sensor_operating_t.SENSOR_OPERATING_OFF);
                         return new ParseResult((sensor_operating_t)val, 2);
                     }},
                 // safe data types below
-                {"safe_data_uint8_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint8_t(data, ref payloadIx), 2)},
-                {"safe_data_bool_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_bool_t(data, ref payloadIx), 2) },
-                {"safe_data_uint16_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint16_t(data, ref payloadIx), 4) },
-                {"safe_data_uint32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), 8) },
-                {"safe_data32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), 8)},
+                {"safe_data_uint8_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint8_t(data, ref payloadIx), safe_data_uint8_t.ByteCount)},
+                {"safe_data_bool_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_bool_t(data, ref payloadIx), safe_data_bool_t.ByteCount) },
+                {"safe_data_uint16_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint16_t(data, ref payloadIx), safe_data_uint16_t.ByteCount) },
+                {"safe_data_uint32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), safe_data_uint32_t.ByteCount) },
+                {"safe_data32_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(new safe_data_uint32_t(data, ref payloadIx), safe_data_uint32_t.ByteCount)},
                 // simple structs below
                 {"ai_pv_t", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(data == null ? null : new common.ai_pv_t(data.ToArray(), ref payloadIx), common.ai_pv_t.ByteCount)},
                

@@ -471,7 +471,7 @@ namespace common.ServicePort
             {
                 var bytesNow = bytes.ToArray();
 
-                if (bytes.Contains(0xf1) &&
+                if (bytes.Contains(ServicePortMessage.StartByte) &&
                     SerialMode != eSerialMode.WaitForReset)
                     SerialMode = eSerialMode.BinaryServicePort;
 
@@ -534,7 +534,7 @@ namespace common.ServicePort
              {
                  CancelResetTimer();
                  OnResetDetected();
-             }, null, TimeSpan.FromSeconds(2), new TimeSpan(0, 0, 0, 0, -1));
+             }, null, TimeSpan.FromSeconds(2), Timeout.InfiniteTimeSpan);
         }
 
         private void CancelResetTimer()

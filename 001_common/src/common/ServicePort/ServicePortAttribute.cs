@@ -228,7 +228,7 @@ namespace common.ServicePort
         /// Initializes a new instance of the <see cref="ServicePortAttribute" /> class.
         /// for internal use only : creating unknown attribute
         /// </summary>
-        internal ServicePortAttribute() : this(eModuleId.MODULE_ID_UNKNOWN, 0xFF) { }
+        internal ServicePortAttribute() : this(eModuleId.MODULE_ID_UNKNOWN, ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_UNKNOWN) { }
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ServicePortAttribute"/> class.
@@ -439,17 +439,17 @@ namespace common.ServicePort
 
         public static ServicePortAttribute AllAttributesForModule(eModuleId moduleId)
         {
-            return ServicePortAttributeRegistry.GetAttribute(Registry, moduleId, 0x00);
+            return ServicePortAttributeRegistry.GetAttribute(Registry, moduleId, ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_ALL);
         }
 
         public static ServicePortAttribute ListAttributesForModule(eModuleId moduleId)
         {
-            return ServicePortAttributeRegistry.GetAttribute(Registry, moduleId, 0x81);
+            return ServicePortAttributeRegistry.GetAttribute(Registry, moduleId, ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LIST_ATTRIBUTES);
         }
 
         public static ServicePortAttribute ListAttributes
         {
-            get { return ServicePortAttributeRegistry.GetAttribute(Registry,  eModuleId.MODULE_ID_UNKNOWN, 0x81); }
+            get { return ServicePortAttributeRegistry.GetAttribute(Registry,  eModuleId.MODULE_ID_UNKNOWN, ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LIST_ATTRIBUTES); }
         }
 
         public static ServicePortAttribute UartSubscribe
@@ -810,7 +810,7 @@ new object[] { this, data.AsHexString("{1}"), Schema, ex });
 
         public static bool IsLogAttribute(byte attributeId)
         {
-            return attributeId == 0x83;
+            return attributeId == ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LOG;
         }
 
         #endregion

@@ -23,19 +23,19 @@ namespace common.ServicePort
 
             ServicePortAttribute.RegisterAttribute(KnownGlobalAttributes, eModuleId.MODULE_ID_UNKNOWN,
                                                    "SERVICEPORT_ATTRID_LOG",
-                                                   131, "Log",
+                                                   ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LOG, "Log",
                                                    "{eLogLevel log_level;char log_msg[];}");
             ServicePortAttribute.RegisterAttribute(KnownGlobalAttributes, eModuleId.MODULE_ID_UNKNOWN,
                                                    "SERVICEPORT_ATTRID_LOGLEVEL",
-                                                   130,
+                                                   ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LOGLEVEL,
                                                    "LogLevel", "{eLogLevel log_level;}");
             ServicePortAttribute.RegisterAttribute(KnownGlobalAttributes, eModuleId.MODULE_ID_UNKNOWN,
                                                    "SERVICEPORT_ATTRID_LIST_ATTRIBUTES",
-                                                   129,
+                                                   ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_LIST_ATTRIBUTES,
                                                    "ListAttr", "{uint8_t attribute_ids[];}");
             ServicePortAttribute.RegisterAttribute(KnownGlobalAttributes, eModuleId.MODULE_ID_UNKNOWN,
                                                    "SERVICEPORT_ATTRID_ALL",
-                                                   0, "ALL", "");
+                                                   ServicePortAttributeRegistry350.SERVICEPORT_ATTRID_ALL, "ALL", "");
 
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {

@@ -55,7 +55,7 @@ namespace common.ServicePort
 		{
 		    //discarding anything until packet start
             var discardingBytes = new List<byte>();
-            while (data.Any() && data[0] != 241)
+            while (data.Any() && data[0] != ServicePortMessage.StartByte)
 		    {
 		        discardingBytes.Add(data[0]);
 		        data.RemoveAt(0);
@@ -69,10 +69,10 @@ namespace common.ServicePort
 		        return null;
 
             //If start of frame detected in the middle of a message, handle the data before it as a packet of its own
-            if (data.Skip(1).Any(b => b == 241))
+            if (data.Skip(1).Any(b => b == ServicePortMessage.StartByte))
             {
-                var invalidPacketData = new List<byte> { 241 };
-                invalidPacketData.AddRange(data.Skip(1).TakeWhile(b => b != 241));
+                var invalidPacketData = new List<byte> { ServicePortMessage.StartByte };
+                invalidPacketData.AddRange(data.Skip(1).TakeWhile(b => b != ServicePortMessage.StartByte));
                 var invalidPacketSize = invalidPacketData.Count;
 
                 var invalidPacket = CreateMessageFromData(invalidPacketData);
@@ -152,7 +152,7 @@ namespace common.ServicePort
 			var outList = new List<byte>(inList.Count());
 			for (int i = 0; i < inList.Count; i++ )
 			{
-				if (inList[i] == 242)
+				if (inList[i] == ServicePortMessage.SERVICEPORT_MSG_ESCAPE_NEXT_BYTE)
 				{
 					if (i < inList.Count - 1)
 					{
@@ -204,7 +204,7 @@ namespace common.ServicePort
 
 			var buffer = new List<byte>(6 + packetSize)
 			             	{
-			             		241,
+			             		ServicePortMessage.StartByte,
 			             		(byte)msg.ObjectId,
 			             		msg.AttributeId,
 			             		(byte)msg.Operation,
@@ -220,7 +220,7 @@ namespace common.ServicePort
 				{
 					if (NeedsEscape(b))
 					{
-						buffer.Add(242);
+						buffer.Add(ServicePortMessage.SERVICEPORT_MSG_ESCAPE_NEXT_BYTE);
 						buffer.Add((byte)~b);
 						continue;
 					}
@@ -232,7 +232,7 @@ namespace common.ServicePort
 
     private static bool NeedsEscape(byte b)
     {
-      return b == 242 || b == 241;
+      return b == ServicePortMessage.SERVICEPORT_MSG_ESCAPE_NEXT_BYTE || b == ServicePortMessage.StartByte;
     }
 
     private static bool ShouldAddDataFromAttribute(ServicePortMessage msg)

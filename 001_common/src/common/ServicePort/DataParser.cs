@@ -177,7 +177,7 @@ namespace common.ServicePort
         private int _elementCount;
         // true if we have an array with explicitly stated amount of elements AND we were able to parse the amount
         private bool _knownSize;
-        private string _parser;
+        private string _parserKey;
 
         /// <summary>
         ///   Gets the paser needed to parse the data based on the 
@@ -188,9 +188,9 @@ namespace common.ServicePort
             get
             {
                 ParseBytes ret;
-                if (KnownParsers.TryGetValue(_parser, out ret))
+                if (KnownParsers.TryGetValue(_parserKey, out ret))
                     return ret;
-                if (KnownParsers.TryGetValue(_parser.TrimEnd('[', ']'), out ret))
+                if (KnownParsers.TryGetValue(_parserKey.TrimEnd('[', ']'), out ret))
                 {
                     if (!_knownSize)
                         return ret;
@@ -210,7 +210,7 @@ namespace common.ServicePort
                 }
                 // handle postfix pointer on known data types that have set an alias in known types
                 // for instance Int32_t_ptr in "Int32_t * Int32_t_ptr;"
-                if (_parser.EndsWith("*"))
+                if (_parserKey.EndsWith("*"))
                     return KnownParsers["void*"];
                 return null;
             }
@@ -255,7 +255,7 @@ namespace common.ServicePort
                                 Int32.TryParse(rexpMatch.Groups[1].Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out retVal._elementCount);
 
             // call variables of all array types with type *whatever[]* for simplicity
-            retVal._parser = rexpMatch.Success ? retVal._typeOfVariable + "[]" : retVal._typeOfVariable;
+            retVal._parserKey = rexpMatch.Success ? retVal._typeOfVariable + "[]" : retVal._typeOfVariable;
             return retVal;
         }
 

@@ -29,7 +29,7 @@ namespace common.ServicePort
             DataSize = dataSize;
         }
 
-        public GsEnum(SafeEnum safeEnum, string value = null, string enumName = null) : this((ushort) safeEnum, value, enumName)
+        public GsEnum(SafeEnum safeEnum, string name = null, string enumName = null) : this((ushort) safeEnum, name, enumName)
         {
             DataSize = 2;
         }

@@ -365,9 +365,9 @@ namespace common.ServicePort
 
             if (NeedsWakeup)
             {
-                var asci01 = new byte[] { 0xf1, 0xf1, 0xf1 };
-                this._logger.LogDebug($"WR: Wakeup bytes {asci01.AsHexString()}");
-                Write(asci01, 0, asci01.Length);
+                var wakeupBytes = new byte[] { 0xf1, 0xf1, 0xf1 };
+                this._logger.LogDebug($"WR: Wakeup bytes {wakeupBytes.AsHexString()}");
+                Write(wakeupBytes, 0, wakeupBytes.Length);
                 Thread.Sleep(TimeSpan.FromMilliseconds(100));
             }
 
@@ -476,8 +476,8 @@ namespace common.ServicePort
                     SerialMode = eSerialMode.BinaryServicePort;
 
 
-                string textInBytea = Encoding.ASCII.GetString(bytesNow);
-                OnNewData(textInBytea);
+                string receivedText = Encoding.ASCII.GetString(bytesNow);
+                OnNewData(receivedText);
 
                 switch (SerialMode)
                 {
@@ -488,31 +488,31 @@ namespace common.ServicePort
                     case eSerialMode.BootLoader:
                         if (BootLoader?.BootLoaderState == eBootLoaderState.Flashing)
                         {
-                            _logger.LogDebug($"{textInBytea}");
+                            _logger.LogDebug($"{receivedText}");
                         }
 
                         else
                         {
                             _logger.LogDebug($"RX:Raw:{bytesNow.AsHexVerbose()} Txt:[{bytesNow.AsAsciiTextSafe()}]");
-                            if (textInBytea.Contains("R"))
+                            if (receivedText.Contains("R"))
                                 OnResetDetected();
                         }
                         break;
 
                     case eSerialMode.TextOnly:
                         _logger.LogDebug($"RX:Raw:{bytesNow.AsHexVerbose()} Txt:[{bytesNow.AsAsciiTextSafe()}]");
-                        ReadTextData(textInBytea);
+                        ReadTextData(receivedText);
 
                         break;
 
                     case eSerialMode.Anything:
                     case eSerialMode.WaitForReset:
                         _logger.LogDebug($"RX:Raw:{bytesNow.AsHexVerbose()} Txt:[{bytesNow.AsAsciiTextSafe()}]");
-                        if (textInBytea.EndsWith("R"))
+                        if (receivedText.EndsWith("R"))
                             OnResetDetected();
 
                         ReadServicePortData(bytesNow);
-                        ReadTextData(textInBytea);
+                        ReadTextData(receivedText);
 
                         break;
 
@@ -717,13 +717,13 @@ namespace common.ServicePort
             get
             {
                 string info = $"Subscribecount={_subscribeCount},";
-                string gcInfo = $"InvokationList:{ActualSubscribers} items-";
+                string invocationListInfo = $"InvokationList:{ActualSubscribers} items-";
                 string arrInfo = @"[{0}]";
                 string arrSep = @",";
 
                 var arr = MessageReceived?.GetInvocationList().Select(m => $"{m.Target.GetType().Name}.{m.Method.Name}").ToList() ??
                           new List<string>();
-                return info + gcInfo + string.Format(arrInfo, string.Join(arrSep, arr));
+                return info + invocationListInfo + string.Format(arrInfo, string.Join(arrSep, arr));
             }
         }
 

@@ -150,9 +150,9 @@ namespace common.ServicePort
             }
         }
 
-        public static ServicePortAttribute GetAttribute(this GS01Base gs01, string attribudeIdString, string moduleIdString = null)
+        public static ServicePortAttribute GetAttribute(this GS01Base gs01, string attributeIdString, string moduleIdString = null)
         {
-            return GetRegistry(gs01).GetAttribute(moduleIdString, attribudeIdString);
+            return GetRegistry(gs01).GetAttribute(moduleIdString, attributeIdString);
         }
 
         public static ServicePortAttribute GetAttribute(this GS01Base gs01, eModuleId moduleId, byte attributeId)

@@ -236,7 +236,7 @@ typedef struct {
 
 
 
-            #region ISA100
+            #region Service API
             ServicePortAttribute.RegisterAttribute(this, eModuleId.MODULE_ID_SERVICE_API, "SERVICEPORT_API_ATTRID_MODULES"
                 , SERVICEPORT_API_ATTRID_MODULES
                 , "Modules", @"uint8_t module_ids[]");

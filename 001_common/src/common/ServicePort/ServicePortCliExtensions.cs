@@ -19,12 +19,12 @@ namespace common.ServicePort
 
         public static async Task<string> WriteCommandAndGetResponseAsync(this IServicePort servicePort, string cmd, CancellationToken token)
         {
-            var status = await servicePort.WaitForCmdPromptAsync(token, () =>
+            var response = await servicePort.WaitForCmdPromptAsync(token, () =>
                                                                         {
                                                                             return Task.Run(() =>
                                                                                             servicePort.WriteCommand(cmd), token);
                                                                         }).ConfigureAwait(false);
-            return GS01Prompts.Aggregate(status.Replace(cmd, ""),
+            return GS01Prompts.Aggregate(response.Replace(cmd, ""),
                                          (current, prompt) => current.Replace(prompt, ""))
                 .Replace(cmd, "")
                 .Replace("\r", "")

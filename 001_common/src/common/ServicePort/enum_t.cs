@@ -72,17 +72,17 @@ namespace common.ServicePort
                     throw new ArgumentException("Cannot convert '{0}' to an integer".SafeStringFormat(match.Groups[2].Value));
             }
             var hasExplicitValues = Values.Any();
-            var defaultValueValue = lastUsedValue;
+            var nextValue = lastUsedValue;
 
             foreach (Match match in Regex.Matches(valuesString, @"^\s*([\w\d_]+)\s*,?\s*$", RegexOptions.Multiline)) // Sequential numbers
             {
                 if (hasExplicitValues)
-                    defaultValueValue++;
+                    nextValue++;
                 else
-                    defaultValueValue = (UInt16) _values.Count;
-                _values.Add(new GsEnum(defaultValueValue, match.Groups[1].Value, name, dataSize: 1), match.Groups[1].Value);
-                if (defaultValueValue > lastUsedValue)
-                    lastUsedValue = defaultValueValue;
+                    nextValue = (UInt16) _values.Count;
+                _values.Add(new GsEnum(nextValue, match.Groups[1].Value, name, dataSize: 1), match.Groups[1].Value);
+                if (nextValue > lastUsedValue)
+                    lastUsedValue = nextValue;
             }
             if (!Values.Any())
                 throw new ArgumentException($"Failed to parse enum values from {valuesString}");

@@ -102,7 +102,6 @@ namespace common.ServicePort
                     var parsedValues = new List<float>() as IEnumerable<float>;
                     if(singleElements)
                         parsedValues = new float[elementCount.Value];
-                    var ret = parsedValues;
                     if (data != null)
                     {
                         if(!singleElements)
@@ -111,13 +110,13 @@ namespace common.ServicePort
                         {
                             var tmp = data.AsFloat(ref payloadIx, reverseBytes: false);
                             if (singleElements)
-                                ((float[]) ret)[i] = tmp;
-                            else ((List<float>) ret).Add(tmp);
+                                ((float[]) parsedValues)[i] = tmp;
+                            else ((List<float>) parsedValues).Add(tmp);
                         }
                     }
                     
                     pr.SizeOfParsedValue = payloadIx - ix;
-                    pr.ParsedValue = ret;
+                    pr.ParsedValue = parsedValues;
                 })  
                 },
                 { "BOOL", (int payloadIx, IReadOnlyList<byte> data, int? elementCount) => new ParseResult(

@@ -413,11 +413,10 @@ namespace common.ServicePort
                 {
                     SerialPortDebug($"SerialPortReaderAsync-{readerCount} - Waiting for incoming data");
                     int bytesRead = await _port.BaseStream.ReadAsync(inputBuffer, 0, inputBuffer.Length, token).ConfigureAwait(true);
-                    int count = bytesRead;
-                    SerialPortDebug($"SerialPortReaderAsync-{readerCount}- Got {count} bytes");
+                    SerialPortDebug($"SerialPortReaderAsync-{readerCount}- Got {bytesRead} bytes");
 
-                    var bytes = new byte[count];
-                    Buffer.BlockCopy(inputBuffer, 0, bytes, 0, count);
+                    var bytes = new byte[bytesRead];
+                    Buffer.BlockCopy(inputBuffer, 0, bytes, 0, bytesRead);
 
                     ProcessReceivedData(bytes.ToList());
                 }

@@ -197,8 +197,7 @@ namespace common.ServicePort
                 ReadSchema = string.Empty
             };
 
-            var knownAttributes = registry.KnownAttributes;
-            knownAttributes.Add(attribute);
+            registry.KnownAttributes.Add(attribute);
 
             return attribute;
         }
@@ -739,8 +738,7 @@ new object[] { this, data.AsHexString("{1}"), Schema, ex });
                     sb.Append(",");
                 }
                 sb.AppendFormat("{0}:", property.Key);
-                var dictionary = property.Value;
-                sb.Append(FormatValue(dictionary));
+                sb.Append(FormatValue(property.Value));
             }
             return sb.ToString();
         }

@@ -34,19 +34,16 @@ namespace common.ServicePort
 
         public static async Task<string> WaitForCmdPromptAsync(this IServicePort servicePort, CancellationToken token, Func<Task> taskThatTriggersCmdPrompt)
         {
-            var response =
-                await
+            return await
                 servicePort.ReadStringAsync(taskThatTriggersCmdPrompt, token, newData => newData.Contains("WGD>"),
                                         "a text response that contains a prompt");
-            return response;
         }
 
         public static async Task<string> ReadStringAsync(this IServicePort servicePort, Action actionThatTriggersEvent, CancellationToken token, Func<string,bool> condition = null, string conditionMsg = null, bool quiet = false)
         {
-            var status = await
+            return await
                 servicePort.ReadStringAsync(() => actionThatTriggersEvent.RunAsync(token), token, condition,
                                             conditionMsg, quiet);
-            return status;
         }
 
         public static async Task<string> ReadStringAsync(this IServicePort servicePort,

@@ -296,8 +296,7 @@ namespace common.ServicePort
 
                 if (item.Value is float || item.Value is Single)
                 {
-                    var floatBytes = BitConverter.GetBytes((Single)item.Value);
-                    data.AddRange(floatBytes);
+                    data.AddRange(BitConverter.GetBytes((Single)item.Value));
                     continue;
                 }
 

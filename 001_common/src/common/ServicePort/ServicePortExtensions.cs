@@ -87,8 +87,7 @@ namespace common.ServicePort
                 filter,
                 conditionMsg).ConfigureAwait(false);
 
-            var msgE = (T) result.Message;
-            return msgE;
+            return (T) result.Message;
         }
 
         /// <summary>
@@ -344,13 +343,12 @@ namespace common.ServicePort
         {
             try
             {
-                var log = await servicePort.WaitForMsgAsync<ServicePortLogMessage>(
+                return await servicePort.WaitForMsgAsync<ServicePortLogMessage>(
                     () => Task.FromResult(true),
                     true,
                     logMsg => logMsg.Message.Contains(logMessage),
                     $"a log message containing '{logMessage}'",
                     cancellationToken: cancellationToken);
-                return log;
 
             }
             catch (Exception ex) when (ex is TaskCanceledException || ex is TimeoutException)
@@ -398,9 +396,8 @@ namespace common.ServicePort
             TimeSpan? timeout = null,
             CancellationToken? cancellationToken = null) where TIn : ServicePortMessage where TOut : ServicePortMessage
         {
-            TOut result = await servicePort.WriteAndWaitForResponseAsync<TOut>(msg, failOnNack, maxRetries, condition, conditionMsg, timeout, cancellationToken)
+            return await servicePort.WriteAndWaitForResponseAsync<TOut>(msg, failOnNack, maxRetries, condition, conditionMsg, timeout, cancellationToken)
                 .ConfigureAwait(false);
-            return result;
         }
 
         /// <summary>
@@ -475,8 +472,7 @@ namespace common.ServicePort
                 string msg = $"Timed out waiting {timeout} for response to {request} satisfying {conditionMsg}. Retrying {retries} times.";
                 servicePort.Logger?.LogWarning(msg);
 
-                var result = await WriteAndWaitForResponseAsync(servicePort, request, failOnNack, retries - 1, condition, conditionMsg, timeout, cancellationToken);
-                return result;
+                return await WriteAndWaitForResponseAsync(servicePort, request, failOnNack, retries - 1, condition, conditionMsg, timeout, cancellationToken);
             }
             catch (Exception ex) when (ex is TaskCanceledException || ex is TimeoutException)
             {

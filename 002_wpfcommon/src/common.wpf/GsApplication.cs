@@ -46,23 +46,23 @@ namespace common.wpf
 
         private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            var ex = string.Format("UnobservedTaskExecption: {0}, observed:{1}, ex:{2}, Innerexecptions:{3}",
+            var logMsg = string.Format("UnobservedTaskExecption: {0}, observed:{1}, ex:{2}, Innerexecptions:{3}",
                 sender,
                 e.Observed,
                 e.Exception,
                 string.Join("\n\t", e.Exception.InnerExceptions));
-            LogExceptionToDiskAndLogger(ex);
+            LogExceptionToDiskAndLogger(logMsg);
         }
 
 
         private void LogExceptionToDiskAndLogger(object sender, UnhandledExceptionEventArgs unhandledExceptionEventArgs)
         {
-            var ex = string.Format("Unhandled exception from {0}: args:{1}, ex:{2}",
+            var logMsg = string.Format("Unhandled exception from {0}: args:{1}, ex:{2}",
                 sender,
                 unhandledExceptionEventArgs,
                 unhandledExceptionEventArgs.ExceptionObject);
 
-            LogExceptionToDiskAndLogger(ex);
+            LogExceptionToDiskAndLogger(logMsg);
         }
 
         private void LogExceptionToDiskAndLogger(string logMsg)

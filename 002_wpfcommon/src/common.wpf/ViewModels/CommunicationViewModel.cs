@@ -411,7 +411,7 @@ namespace common.wpf.ViewModels
 			WriteCommand = new WriteToGs01Command(GS01, _ => WriteAsync(), _ => CanWriteProvisioning);
 
 
-			GenerateYpifFileAndWriteProvisionCommand = new AsyncCommand(_ => GenerateYpfFileAsync(),
+			GenerateYpifFileAndWriteProvisionCommand = new AsyncCommand(_ => GenerateYpifFileAsync(),
 				_ => WriteCommand.CanExecute(null) && (GS01.HardwareInfo?.HasMAC ?? false));
 
 			ErrorsChanged += (o, e) =>
@@ -673,7 +673,7 @@ namespace common.wpf.ViewModels
 			}
 		}
 
-		private async Task GenerateYpfFileAsync()
+		private async Task GenerateYpifFileAsync()
 		{
 			try
 			{

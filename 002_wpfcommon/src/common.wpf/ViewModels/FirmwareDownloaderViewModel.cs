@@ -131,19 +131,19 @@ namespace common.wpf.ViewModels
         {
             get
             {
-                IGs01Creator ioc = SimpleIoc.Default.GetInstance<IGs01Creator>();
+                IGs01Creator creator = SimpleIoc.Default.GetInstance<IGs01Creator>();
                 FirmwareDownloaderViewModel fdlvm = new FirmwareDownloaderViewModel();
-                fdlvm.Devices.Add(new DeviceViewModel(ioc, "COM1")
+                fdlvm.Devices.Add(new DeviceViewModel(creator, "COM1")
                 {
                     Selected = true,
                     FlashStatus = "Entering bootloader",
                 });
-                fdlvm.Devices.Add(new DeviceViewModel(ioc, "COM2")
+                fdlvm.Devices.Add(new DeviceViewModel(creator, "COM2")
                 {
                     FlashStatus = "Downloading",
                     FlashProgress = 43,
                 });
-                fdlvm.Devices.Add(new DeviceViewModel(ioc, "COM3"));
+                fdlvm.Devices.Add(new DeviceViewModel(creator, "COM3"));
                 return fdlvm;
             }
         }

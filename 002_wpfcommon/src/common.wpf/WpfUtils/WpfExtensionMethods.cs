@@ -179,12 +179,12 @@ namespace common.wpf.WpfUtils
                         Increment = (float)0.1,
                         HorizontalAlignment = HorizontalAlignment.Stretch
                     };
-                    var eff = new Binding(String.Format("[{0}][{1}]", key, i))
+                    var elementBinding = new Binding(String.Format("[{0}][{1}]", key, i))
                     {
                         Source = dict,
                         Mode = BindingMode.TwoWay
                     };
-                    singleUpDown.SetBinding(SingleUpDown.ValueProperty, eff);
+                    singleUpDown.SetBinding(SingleUpDown.ValueProperty, elementBinding);
                     sp.Children.Add(singleUpDown);
                 }
                 return gb;
@@ -213,10 +213,10 @@ namespace common.wpf.WpfUtils
             }
             
             var stackPanel = new StackPanel() { Orientation = Orientation.Horizontal };
-            var textblock = new TextBox() { IsReadOnly = true };
+            var textBox = new TextBox() { IsReadOnly = true };
             binding.Mode = BindingMode.OneWay;
-            textblock.SetBinding(TextBox.TextProperty, binding);
-            stackPanel.Children.Add(textblock);
+            textBox.SetBinding(TextBox.TextProperty, binding);
+            stackPanel.Children.Add(textBox);
             Label label = new Label()
                               {
                                   Content = dict[key] != null ? common.Utilities.ExtensionMethods.SafeStringFormat("No known editor for {0}", new object[] { dict[key].GetType().Name }) : "No type information!"

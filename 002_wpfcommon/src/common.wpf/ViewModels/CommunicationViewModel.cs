@@ -725,11 +725,11 @@ namespace common.wpf.ViewModels
 				AddError("Device tag must be set", ()=>DeviceTag);
 				return;
 			}
-			string regex = "^[A-Z0-9_\\\\-]{1," + 15 + "}$";
+			string regex = "^[A-Z0-9_\\\\-]{1," + ServicePortCommProvisionMsg.DEVICETAG_LENGTH + "}$";
 			if (!Regex.IsMatch(_deviceTag, regex))
 			{
-				string error = _deviceTag.Length > 15
-					? string.Format("Device tag is maximum {0} characters", 15)
+				string error = _deviceTag.Length > ServicePortCommProvisionMsg.DEVICETAG_LENGTH
+					? string.Format("Device tag is maximum {0} characters", ServicePortCommProvisionMsg.DEVICETAG_LENGTH)
 					: "Device tag can only contain upper-case letters, numbers, _, \\ and -";
 				AddError(error, ()=>DeviceTag);
 				return;
@@ -754,7 +754,7 @@ namespace common.wpf.ViewModels
 					return;
 				}
 				var bytes = _joinKey.AsUint8Array();
-				if (bytes.Length != 16)
+				if (bytes.Length != ServicePortCommProvisionMsg.JOINKEY_COUNT)
 				{
 					AddError("Join key must be a 32-digit hexadecimal number", ()=>JoinKey);
 					return;

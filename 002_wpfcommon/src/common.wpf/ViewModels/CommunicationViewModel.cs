@@ -494,22 +494,14 @@ namespace common.wpf.ViewModels
 					await ReadEndpointConfigAsync();
 				}
 
-				byte value = await ReadAttributeAsync("ATTRID_COMM_PUBLISH_FACTOR");
-				byte val = value;
-				PublishFactor = (byte?)val;
+				PublishFactor = await ReadAttributeAsync("ATTRID_COMM_PUBLISH_FACTOR");
 
-				value = await ReadAttributeAsync("ATTRID_COMM_RECONNECT_FACTOR");
-				val = value;
-				ReconnectFactor = (byte?)val;
+				ReconnectFactor = await ReadAttributeAsync("ATTRID_COMM_RECONNECT_FACTOR");
 
 
-				value = await ReadAttributeAsync("ATTRID_COMM_JOIN_FREQ");
-				val = value;
-				JoinFrequency = (byte?)val;
+				JoinFrequency = await ReadAttributeAsync("ATTRID_COMM_JOIN_FREQ");
 
-				value = await ReadAttributeAsync("ATTRID_COMM_CONTRACT_FREQ");
-				val = value;
-				ContractFrequency = (byte?)val;
+				ContractFrequency = await ReadAttributeAsync("ATTRID_COMM_CONTRACT_FREQ");
 
 				ServicePortMessage commTimeoutResponse
 					= await GS01.ReadAttributeAsync<ServicePortMessage>("ATTRID_COMM_TIMEOUT");

@@ -38,7 +38,7 @@ namespace common.wpf.WpfUtils
             try
             {
                 if (value is uint16_t)
-                    return (uint16_t) value;
+                    return value;
                 var s = value as string;
                 if (s != null && s.StartsWith("0x"))
                     return new uint16_t(ushort.Parse(s.Substring(2), NumberStyles.HexNumber));

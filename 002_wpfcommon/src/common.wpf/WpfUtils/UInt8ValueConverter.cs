@@ -25,7 +25,7 @@ namespace common.wpf.WpfUtils
             try
             {
                 if (value is uint8_t)
-                    return (uint8_t) value;
+                    return value;
                 var s = value as string;
                 if (s != null && s.StartsWith("0x"))
                     return new uint8_t(byte.Parse(s.Substring(2), NumberStyles.HexNumber));

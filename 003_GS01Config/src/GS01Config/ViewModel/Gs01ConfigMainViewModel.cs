@@ -49,11 +49,11 @@ namespace GS01Config.ViewModel
 
             UpdateDeviceList();
 
-            ReadAllDevicesCommand = new AsyncCommand(ReadSelectedDevicesAsync,
+            ReadSelectedDevicesCommand = new AsyncCommand(ReadSelectedDevicesAsync,
                 o => Devices.Any(dev => dev.Selected));
 
 
-            ProvisionDevicesCommand = new AsyncCommand(ProvisionDevicesAsync, CanProvisionDevicesAsync);
+            ProvisionDevicesCommand = new AsyncCommand(ProvisionDevicesAsync, CanProvisionDevices);
             FactoryDefaultCommand = new AsyncCommand(FactoryDefaultSelectedDevicesAsync,
                 o => Devices.Any(dev => dev.Selected));
 
@@ -111,7 +111,7 @@ namespace GS01Config.ViewModel
 
         public AsyncCommand ProvisionDevicesCommand { get; }
 
-        public AsyncCommand ReadAllDevicesCommand { get; }
+        public AsyncCommand ReadSelectedDevicesCommand { get; }
         public AsyncCommand FactoryDefaultCommand { get; }
 
 
@@ -161,7 +161,7 @@ namespace GS01Config.ViewModel
             }
         }
 
-        private bool CanProvisionDevicesAsync(object arg)
+        private bool CanProvisionDevices(object arg)
         {
             return _networkId.HasValue && Joinkey != null && Joinkey.Length == 16 && Devices.Any(dev => dev.Selected);
         }
@@ -169,7 +169,7 @@ namespace GS01Config.ViewModel
 
         private async Task ProvisionDevicesAsync(object arg)
         {
-            if (!CanProvisionDevicesAsync(arg)) return;
+            if (!CanProvisionDevices(arg)) return;
 
             foreach (var dev in Devices.Where(d => d.Selected))
             {
@@ -231,7 +231,7 @@ namespace GS01Config.ViewModel
 
                     dev.PropertyChanged += (o, e) =>
                     {
-                        ReadAllDevicesCommand.RaiseCanExecuteChanged();
+                        ReadSelectedDevicesCommand.RaiseCanExecuteChanged();
                         ProvisionDevicesCommand.RaiseCanExecuteChanged();
                         FactoryDefaultCommand.RaiseCanExecuteChanged();
                     };

@@ -163,7 +163,7 @@ namespace GS01Config.ViewModel
 
         private bool CanProvisionDevices(object arg)
         {
-            return _networkId.HasValue && Joinkey != null && Joinkey.Length == 16 && Devices.Any(dev => dev.Selected);
+            return _networkId.HasValue && Joinkey != null && Joinkey.Length == ServicePortCommProvisionMsg.JOINKEY_COUNT && Devices.Any(dev => dev.Selected);
         }
 
 

@@ -411,7 +411,7 @@ namespace common.wpf.ViewModels
 			WriteCommand = new WriteToGs01Command(GS01, _ => WriteAsync(), _ => CanWriteProvisioning);
 
 
-			GenerateYpifFileAndWriteProvisionCommand = new AsyncCommand(_ => GenerateYpfFileAsync(),
+			GenerateYpifFileAndWriteProvisionCommand = new AsyncCommand(_ => GenerateYpifFileAsync(),
 				_ => WriteCommand.CanExecute(null) && (GS01.HardwareInfo?.HasMAC ?? false));
 
 			ErrorsChanged += (o, e) =>
@@ -494,22 +494,14 @@ namespace common.wpf.ViewModels
 					await ReadEndpointConfigAsync();
 				}
 
-				byte value = await ReadAttributeAsync("ATTRID_COMM_PUBLISH_FACTOR");
-				byte val = value;
-				PublishFactor = (byte?)val;
+				PublishFactor = await ReadAttributeAsync("ATTRID_COMM_PUBLISH_FACTOR");
 
-				value = await ReadAttributeAsync("ATTRID_COMM_RECONNECT_FACTOR");
-				val = value;
-				ReconnectFactor = (byte?)val;
+				ReconnectFactor = await ReadAttributeAsync("ATTRID_COMM_RECONNECT_FACTOR");
 
 
-				value = await ReadAttributeAsync("ATTRID_COMM_JOIN_FREQ");
-				val = value;
-				JoinFrequency = (byte?)val;
+				JoinFrequency = await ReadAttributeAsync("ATTRID_COMM_JOIN_FREQ");
 
-				value = await ReadAttributeAsync("ATTRID_COMM_CONTRACT_FREQ");
-				val = value;
-				ContractFrequency = (byte?)val;
+				ContractFrequency = await ReadAttributeAsync("ATTRID_COMM_CONTRACT_FREQ");
 
 				ServicePortMessage commTimeoutResponse
 					= await GS01.ReadAttributeAsync<ServicePortMessage>("ATTRID_COMM_TIMEOUT");
@@ -673,7 +665,7 @@ namespace common.wpf.ViewModels
 			}
 		}
 
-		private async Task GenerateYpfFileAsync()
+		private async Task GenerateYpifFileAsync()
 		{
 			try
 			{
@@ -725,11 +717,11 @@ namespace common.wpf.ViewModels
 				AddError("Device tag must be set", ()=>DeviceTag);
 				return;
 			}
-			string regex = "^[A-Z0-9_\\\\-]{1," + 15 + "}$";
+			string regex = "^[A-Z0-9_\\\\-]{1," + ServicePortCommProvisionMsg.DEVICETAG_LENGTH + "}$";
 			if (!Regex.IsMatch(_deviceTag, regex))
 			{
-				string error = _deviceTag.Length > 15
-					? string.Format("Device tag is maximum {0} characters", 15)
+				string error = _deviceTag.Length > ServicePortCommProvisionMsg.DEVICETAG_LENGTH
+					? string.Format("Device tag is maximum {0} characters", ServicePortCommProvisionMsg.DEVICETAG_LENGTH)
 					: "Device tag can only contain upper-case letters, numbers, _, \\ and -";
 				AddError(error, ()=>DeviceTag);
 				return;
@@ -754,7 +746,7 @@ namespace common.wpf.ViewModels
 					return;
 				}
 				var bytes = _joinKey.AsUint8Array();
-				if (bytes.Length != 16)
+				if (bytes.Length != ServicePortCommProvisionMsg.JOINKEY_COUNT)
 				{
 					AddError("Join key must be a 32-digit hexadecimal number", ()=>JoinKey);
 					return;

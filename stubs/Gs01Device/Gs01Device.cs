@@ -175,7 +175,7 @@ namespace Gs01Device
             // max_wait_comm_time0 3600 s, max_wait_comm_time 600 s, max_radio_off_time 3600 s (little-endian)
             Set(ServicePortAttribute.Get("ATTRID_COMM_TIMEOUT"), 0x10, 0x0E, 0x58, 0x02, 0x10, 0x0E);
             foreach (var module in new[] { eModuleId.MODULE_ID_COMMUNICATION, eModuleId.MODULE_ID_COMMUNICATION_CONFIG })
-                Set(new ServicePortSetLoglevelMessage(module, eLogLevel.None).Attribute, (byte)eLogLevel.None);
+                Set(new ServicePortSetLogLevelMessage(module, eLogLevel.None).Attribute, (byte)eLogLevel.None);
             foreach (var name in SensorInitStatus)
                 Set(ServicePortAttribute.Get(name), 0x00);
         }

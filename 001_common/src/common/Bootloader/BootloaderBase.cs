@@ -156,7 +156,7 @@ namespace common.Bootloader
             try
             {
                 SetServicePort(servicePort);
-                await DownloadFirmwareasyncWithRetryAsync(fw).ConfigureAwait(false);
+                await DownloadFirmwareWithRetryAsync(fw).ConfigureAwait(false);
             }
             finally
             {
@@ -166,11 +166,11 @@ namespace common.Bootloader
 
         public async Task DownloadFirmwareAsync(FirmwareInfo fw)
         {
-            await DownloadFirmwareasyncWithRetryAsync(fw).ConfigureAwait(false);
+            await DownloadFirmwareWithRetryAsync(fw).ConfigureAwait(false);
         }
 
 
-        private async Task DownloadFirmwareasyncWithRetryAsync(FirmwareInfo fw, int retryCount = 2)
+        private async Task DownloadFirmwareWithRetryAsync(FirmwareInfo fw, int retryCount = 2)
         {
             try
             {
@@ -214,11 +214,11 @@ namespace common.Bootloader
                 
 
                 Task delayTask = Task.Delay(delay);
-                Task bootloaderReadyEventArrived = ServicePort.WaitForResetEventAsync(() => Task.FromResult(true), delay.AsCancellationToken());
+                Task resetEventArrived = ServicePort.WaitForResetEventAsync(() => Task.FromResult(true), delay.AsCancellationToken());
 
-                await Task.WhenAny(delayTask, bootloaderReadyEventArrived);
+                await Task.WhenAny(delayTask, resetEventArrived);
 
-                await DownloadFirmwareasyncWithRetryAsync(fw, retryCount - 1).ConfigureAwait(false);
+                await DownloadFirmwareWithRetryAsync(fw, retryCount - 1).ConfigureAwait(false);
             }
         }
 

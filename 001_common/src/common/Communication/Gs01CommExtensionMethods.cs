@@ -445,7 +445,7 @@ namespace common.Communication
             var commLists = new eModuleId[] {eModuleId.MODULE_ID_COMMUNICATION,eModuleId.MODULE_ID_COMMUNICATION_CONFIG};
             foreach (var commList in commLists)
             {
-                await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSetLoglevelMessage(commList,logLevel)).ConfigureAwait(false);
+                await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSetLogLevelMessage(commList,logLevel)).ConfigureAwait(false);
 
             }
             if (subscribeToRadioUartData)

@@ -170,12 +170,12 @@ namespace common.Diagnostics
             var parsedFilesFolder = ParseCleanFiles(diagFolder, cleanFilesFolder);
 
             // Combine csv files into one big csv
-            var outputCombinedFiles = CombineFiles(parsedFilesFolder);
+            var mismatchedFiles = CombineFiles(parsedFilesFolder);
 
             // Splits the columns into file pro device
             SplitColumns(parsedFilesFolder);
 
-            return outputCombinedFiles;
+            return mismatchedFiles;
         }
 
         /// <summary>
@@ -200,21 +200,21 @@ namespace common.Diagnostics
                     deviceHeadings = (strRd.ReadLine() ?? "").Split(',').ToList();
                     var newOutputheading = new List<string>();
                     // each column is expanded as in the first row that holds several values in it
-                    var newValue = deviceHeadings.Select(h => new[] { h }).ToList();
+                    var columnParts = deviceHeadings.Select(h => new[] { h }).ToList();
                     string row;
                     while ((row = strRd.ReadLine()) != null)
                     {
                         var rowValues = row.Split(',');
-                        for (var col = 0; col < rowValues.Length && col < newValue.Count; col++)
+                        for (var col = 0; col < rowValues.Length && col < columnParts.Count; col++)
                         {
-                            if (newValue[col].Length == 1)
-                                newValue[col] = rowValues[col].Split('|');
+                            if (columnParts[col].Length == 1)
+                                columnParts[col] = rowValues[col].Split('|');
                         }
                     }
                     var ix = 0;
                     foreach (var item in deviceHeadings)
                     {
-                        var strs = newValue[ix++];
+                        var strs = columnParts[ix++];
                         if (strs.Length == 1)
                         {
                             newOutputheading.Add(item);
@@ -244,7 +244,7 @@ namespace common.Diagnostics
                             {
                                 outputValues.Add(val);
                                 // a column expanded for other rows keeps its width
-                                outputValues.AddRange(Enumerable.Repeat("", ix < newValue.Count ? newValue[ix].Length - 1 : 0));
+                                outputValues.AddRange(Enumerable.Repeat("", ix < columnParts.Count ? columnParts[ix].Length - 1 : 0));
                             }
                             else
                             {

@@ -163,8 +163,8 @@ namespace common
             }
             if (subscribe)
             {
-                var subscribeAttr = new ServicePortSubscribeMessage(ServicePortAttribute.CommJoinStatus);
-                await ServicePort.WriteAndWaitForAckAsync(subscribeAttr).ConfigureAwait(false);
+                var subscribeMessage = new ServicePortSubscribeMessage(ServicePortAttribute.CommJoinStatus);
+                await ServicePort.WriteAndWaitForAckAsync(subscribeMessage).ConfigureAwait(false);
             }
             var timeout = joinTimeout ?? TimeSpan.FromMinutes(15);
             var waitForJoinStatusTask = ServicePort.WriteAndWaitForResponseAsync(msg: default(ServicePortCommJoinStatus), maxRetries: 1, condition: response =>

@@ -247,11 +247,11 @@ namespace common
         {
             AppState = eApplicationState.Unknown;
             // 1.2 Enter bootloader - this method will retry 2 times
-            var bootLoaderInfo = await EnterBootloaderAsync(gs01.ServicePort);
+            var bootloader = await EnterBootloaderAsync(gs01.ServicePort);
             _logger.LogDebug($"GS01 now in state {this} - continuing to downloading firmware");
 
             // 1.3 Flash
-            await DownloadFirmwareAsync(gs01.ServicePort, bootLoaderInfo, firmwareInfo, progressHandler);
+            await DownloadFirmwareAsync(gs01.ServicePort, bootloader, firmwareInfo, progressHandler);
 
             // Wait for a reboot
             await gs01.WaitForRebootAsync(()=>Task.FromResult(true),TimeSpan.FromSeconds(60), true, failOnSensorError);

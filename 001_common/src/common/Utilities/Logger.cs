@@ -31,15 +31,15 @@ namespace common.Utilities
             if (LogLevel < logLevel) 
                 return;
             var str = msgFormat.SafeStringFormat(args);
-            var formated = $"{DateTime.Now:s}.{DateTime.Now:fff}:{logLevel,-5}:{Name.Truncate(10),-10}: {str}";
+            var formatted = $"{DateTime.Now:s}.{DateTime.Now:fff}:{logLevel,-5}:{Name.Truncate(10),-10}: {str}";
 
             if (IoC.IsRegistered<ILoggerService>())
             {
-                IoC.Get<ILoggerService>().WriteLine(logLevel, formated);
+                IoC.Get<ILoggerService>().WriteLine(logLevel, formatted);
             }
             else
             {
-                WriteLine(logLevel, formated);
+                WriteLine(logLevel, formatted);
             }
 
             if (EnableTrace)
@@ -47,20 +47,20 @@ namespace common.Utilities
                 switch (logLevel)
                 {
                     case eLogLevel.Log:
-                        Trace.TraceInformation(formated);
+                        Trace.TraceInformation(formatted);
                         break;
                     case eLogLevel.Warn:
-                        Trace.TraceWarning(formated);
+                        Trace.TraceWarning(formatted);
                         break;
                     case eLogLevel.Error:
-                        Trace.TraceError(formated);
+                        Trace.TraceError(formatted);
                         break;
                     case eLogLevel.Debug:
                         break;
                 }
             }
             
-            OnLogged(this, new LogEventArgs(logLevel, formated));
+            OnLogged(this, new LogEventArgs(logLevel, formatted));
         }
 
         public void WriteLine(eLogLevel level, string logMsg)

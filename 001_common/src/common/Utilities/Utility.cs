@@ -190,9 +190,9 @@ namespace common.Utilities
                     try
                     {
                         Process.GetProcessesByName(processName).LogProcessInformation(Log);
-                        Process stillRuning = Process.GetProcessById(process.Id);
-                        Log.LogWarning($"Process still present {stillRuning} - even though HasExited={process.HasExited}");
-                        stillRuning.Kill();
+                        Process stillRunning = Process.GetProcessById(process.Id);
+                        Log.LogWarning($"Process still present {stillRunning} - even though HasExited={process.HasExited}");
+                        stillRunning.Kill();
                     }
                     catch (ArgumentException)
                     {
@@ -305,7 +305,7 @@ namespace common.Utilities
             {
                 throw new ArgumentNullException(nameof(graph));
             }
-            var inhertitsFrom = new List<Type>();
+            var inheritsFrom = new List<Type>();
 
             {
                 var baseType = graph.GetType().BaseType;
@@ -313,7 +313,7 @@ namespace common.Utilities
                        && baseType != typeof(object)
                        && baseType.BaseType != typeof(object))
                 {
-                    inhertitsFrom.Add(baseType);
+                    inheritsFrom.Add(baseType);
                     baseType = baseType.BaseType;
                 }
 
@@ -324,9 +324,9 @@ namespace common.Utilities
 
                 var properties  =new List<PropertyInfo>(baseType.GetProperties());
 
-                inhertitsFrom.Remove(baseType);
+                inheritsFrom.Remove(baseType);
 
-                foreach (var type in inhertitsFrom)
+                foreach (var type in inheritsFrom)
                 {
                     properties.AddRange(
                         type.GetProperties()

@@ -3,8 +3,8 @@ namespace common.ServicePort.Messages {
 
     using global::common.Utilities;
 
-    public class ServicePortSetLoglevelMessage : ServicePortMessage {
-        public ServicePortSetLoglevelMessage(eModuleId moduleId, eLogLevel logLevel) : base() {
+    public class ServicePortSetLogLevelMessage : ServicePortMessage {
+        public ServicePortSetLogLevelMessage(eModuleId moduleId, eLogLevel logLevel) : base() {
             ObjectId = moduleId;
             AttributeId = ServicePortAttribute.Get("SERVICEPORT_ATTRID_LOGLEVEL").AttributeId;
             Operation = eServicePortOperation.Write;

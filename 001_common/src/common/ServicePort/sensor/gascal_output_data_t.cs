@@ -50,8 +50,8 @@ namespace common.ServicePort.sensor
 
         public override string ToString()
         {
-            var v = @is_valid ? "Valid" : "NOT Valid";
-            return $"{v} {DiagAsText}@{@timestamp}, methane: {@methane_concentration}, " +
+            var validity = @is_valid ? "Valid" : "NOT Valid";
+            return $"{validity} {DiagAsText}@{@timestamp}, methane: {@methane_concentration}, " +
                 $"srv_level: {@src_level_pct:F0}%, temp: {@systemp_C:F1}C";
         }
 

@@ -17,7 +17,7 @@ namespace common.ServicePort.sensor
         public meas_sequence_t ir_meas;
         public camel_test_capacitance_data_t camel_cap;
         public uint16_t[] event_times_ms;
-        public eOpticalMeasState mstatus;
+        public eOpticalMeasError mstatus;
 
         public optical_meas_raw_data_t(byte[] data, ref int parseIx)
         {
@@ -32,7 +32,7 @@ namespace common.ServicePort.sensor
             {
                 event_times_ms[i] = (uint16_t) data.AsUint16(ref parseIx, false);
             }
-            mstatus = (eOpticalMeasState) data.AsUint16(ref parseIx, false);
+            mstatus = (eOpticalMeasError) data.AsUint16(ref parseIx, false);
         }
 
         public override string ToString()
@@ -45,7 +45,7 @@ namespace common.ServicePort.sensor
         ///     Optical_Meas_Error_t
         /// </summary>
         [Flags]
-        public enum eOpticalMeasState : uint
+        public enum eOpticalMeasError : uint
         {
             MEAS_ERROR_NONE         = 0u,
             MEAS_ERROR_UNUSED       = 1u,

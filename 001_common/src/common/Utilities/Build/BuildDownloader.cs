@@ -21,24 +21,24 @@ namespace common.Utilities
         private static async Task<Uri> GetDownloadUrlAsync(Uri uriToJob, Regex artifactSelector)
         {
             var urlList = await GetDownloadUrlsAsync(uriToJob);
-            Uri node = urlList.FirstOrDefault(_node => artifactSelector == null || artifactSelector.IsMatch(_node.AbsolutePath));
-            if (node == null)
+            Uri url = urlList.FirstOrDefault(url => artifactSelector == null || artifactSelector.IsMatch(url.AbsolutePath));
+            if (url == null)
             {
                 throw new Exception($"No artifacts match artifact selector {artifactSelector} at {uriToJob}");
             }
-            return node;
+            return url;
         }
 
         public static async Task<string> GetHttpPrefixAsync()
         {
-            var stuff = await ListJobsAsync(new Regex(".*", RegexOptions.Compiled)); //need any match
+            var jobUrls = await ListJobsAsync(new Regex(".*", RegexOptions.Compiled)); //need any match
             var regex = new Regex("(https?)");
-            var fuckYouRegex = regex.Match(stuff.First());
-            if (!fuckYouRegex.Success)
+            var protocolMatch = regex.Match(jobUrls.First());
+            if (!protocolMatch.Success)
             {
-                throw new Exception($"The URI must contain http or https. Address is: {stuff.First()}");
+                throw new Exception($"The URI must contain http or https. Address is: {jobUrls.First()}");
             }
-            return fuckYouRegex.Value;
+            return protocolMatch.Value;
         }
 
         public static async Task<IList<Uri>> GetDownloadUrlsAsync(Uri uriToJob)

@@ -24,19 +24,19 @@ namespace common.Utilities {
             return true;
         }
 
-        public double GetEleapsedTime() {
+        public double GetElapsedTime() {
             return (DateTime.Now - _time).TotalSeconds;
         }
 
-        public double GetEleapsedTimeMinutes() {
+        public double GetElapsedTimeMinutes() {
             return (DateTime.Now - _time).TotalMinutes;
         }
 
-        public int GetEleapsedTimeInt() {
+        public int GetElapsedTimeInt() {
             return Convert.ToInt32((DateTime.Now - _time).TotalSeconds);
         }
 
-        public TimeSpan GetEleapsedTimeSpan() {
+        public TimeSpan GetElapsedTimeSpan() {
             return DateTime.Now - _time;
         }
     }

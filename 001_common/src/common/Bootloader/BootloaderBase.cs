@@ -257,7 +257,7 @@ namespace common.Bootloader
 
                 for (int ix = 0; ix < firmware.Size; ix += PAGE_SIZE)
                 {
-                    if (ix % (10 * 512) == 0)
+                    if (ix % (10 * PAGE_SIZE) == 0)
                     {
                         OnFirmwareDownloadChanged(new FirmwareDownloadEventArgs((double)ix / (double)firmware.Size, null));
                     }

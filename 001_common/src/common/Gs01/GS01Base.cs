@@ -437,7 +437,7 @@ namespace common
             {
                 var calDataInfo = await ReadAttributeAsync<ServicePortMessage>("SP_ATTRID_CALDATA_INFO");
                 var calDataSource = (enum_t)calDataInfo.ParsedPayload["source"];
-                if (!(calDataSource.Value is null) && calDataSource.Value == (SafeEnum)(ushort)0xFC03)
+                if (!(calDataSource.Value is null) && calDataSource.Value == (SafeEnum)caldata_source_t.caldata_source_autoconverted)
                 {
                     var firstPage = await ServicePort.WriteAndWaitForResponseAsync(
                         new ServicePortEepromMessage(eEepromPages.Rev2Calibration, 0, null));
@@ -620,7 +620,7 @@ Please create new calibration data by:
         public async Task ResetSensorAsync(IEnumerable<ServicePortAttribute> subscribeAttributes = null)
         {
             Log.LogFunctionCall();
-            var sensorOpMessage = new ServicePortMessage(ServicePortAttribute.SensorOpMode, eServicePortOperation.Write).AddUInt16(0xFE01);
+            var sensorOpMessage = new ServicePortMessage(ServicePortAttribute.SensorOpMode, eServicePortOperation.Write).AddUInt16((ushort)sensor_operating_t.SENSOR_OPERATING_OFF);
             await ServicePort.WriteAndWaitForAckAsync(sensorOpMessage);
             await Task.Delay(TimeSpan.FromSeconds(2));
             await ForceSensorOnAsync(maxRetries: 2, subscribeAttributes: subscribeAttributes);
@@ -633,11 +633,11 @@ Please create new calibration data by:
             {
                     new ServicePortMessage(ServicePortAttribute.OverrideServiceportConnectState,
                             eServicePortOperation.Write)
-                        .AddUInt16(0xFC03)
+                        .AddUInt16((ushort)ServicePortApplicationMessage.serviceport_connect_status_t.ConnectedSensorOverride)
                     ,
                     new ServicePortMessage(ServicePortAttribute.SensorOpMode,
                             eServicePortOperation.Write)
-                        .AddUInt16(0xFC03)
+                        .AddUInt16((ushort)sensor_operating_t.SENSOR_OPERATING_NORMAL)
             };
 
 

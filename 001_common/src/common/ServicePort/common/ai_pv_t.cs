@@ -42,7 +42,7 @@ namespace common.ServicePort.common {
         }
 
         public byte[] AsBytes() {
-            var retVal = new byte[5];
+            var retVal = new byte[ByteCount];
             retVal[0] = (byte)status;
             value.AsBytes().CopyTo(retVal, 1);
 

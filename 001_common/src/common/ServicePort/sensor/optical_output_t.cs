@@ -58,8 +58,8 @@ namespace common.ServicePort.sensor
 
             if (Version == eVersion.v34)
             {
-                gas = new optical_pv_t[2];
-                for (var i = 0; i < 2; i++)
+                gas = new optical_pv_t[(int)gas_scale_t.gas_scale_number];
+                for (var i = 0; i < (int)gas_scale_t.gas_scale_number; i++)
                 {
                     gas[i] = new optical_pv_t(bytes, ref parseIx);
                 }

@@ -63,9 +63,7 @@ namespace common.Diagnostics
 
         public override string ToString()
         {
-            var result = String.Empty;
-            result += $"DiagnosticEntry:Id:{EntryId}, TAI:{TAI}, TotalItems:{TotalItems}, Items: [{string.Join(",", Items)}]";
-            return result;
+            return $"DiagnosticEntry:Id:{EntryId}, TAI:{TAI}, TotalItems:{TotalItems}, Items: [{string.Join(",", Items)}]";
         }
 
         public byte[] AsBytes()

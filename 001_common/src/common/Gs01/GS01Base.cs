@@ -374,8 +374,7 @@ namespace common
         {
             var entries = new List<eventlog_record_t>();
 
-            var cntRepMsg = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogCountMessage());
-            var evLogCounters = cntRepMsg;
+            var evLogCounters = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogCountMessage());
             for (var i = Math.Min(maxRecordsToRead, (ushort)evLogCounters.count) - 1; i >= 0; i--)
             {
                 var index = (ushort)((ushort)evLogCounters.latest_index - i);
@@ -570,7 +569,7 @@ Please create new calibration data by:
             if (FirmwareInfo?.VersionNumber == null)
                 FirmwareInfo = (await this.ReadAttributeAsync<ServicePortVersionMessage>(ServicePortAttribute.VersionAttribute)).FirmwareInfo;
             var msgReq = new ServicePortMacMessage(FirmwareInfo?.VersionNumber);
-            var msgRep = await ServicePort.WriteAndWaitForAckAsync(msgReq as ServicePortMessage);
+            var msgRep = await ServicePort.WriteAndWaitForAckAsync(msgReq);
             UpdateHwInfo(msgRep);
         }
 
@@ -1021,8 +1020,7 @@ Please create new calibration data by:
         /// <returns></returns>
         public async Task<T> ReadAttributeAsync<T>(string attribute) where T : ServicePortMessage
         {
-            var msg = await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
-            return msg;
+            return await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
         }
         /// <summary>
         /// Send a read request (without data/payload) and await the response from Gs01.
@@ -1032,8 +1030,7 @@ Please create new calibration data by:
         /// <returns></returns>
         public async Task<T> ReadAttributeAsync<T>(ServicePortAttribute attribute) where T : ServicePortMessage
         {
-            var msg = await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
-            return msg;
+            return await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
         }
 
         #endregion

@@ -156,7 +156,7 @@ namespace common
             var cts = new CancellationTokenSource(TimeSpan.FromSeconds(2));
             try
             {
-                var retVal = await servicePort.ReadStringAsync(
+                await servicePort.ReadStringAsync(
                         () =>
                         {
                             servicePort.Write("\r\n");

@@ -209,8 +209,7 @@ namespace common.Utilities {
 
 
         public static float AsFloat ( this IEnumerable<byte> buffer, ref int ix, bool reverseBytes = false ) {
-            var take = buffer.Skip ( ix ).Take ( sizeof ( float ) );
-            var floatBytes = take.ToArray ();
+            var floatBytes = buffer.Skip ( ix ).Take ( sizeof ( float ) ).ToArray ();
             if (reverseBytes) {
                 Array.Reverse ( floatBytes );
             }
@@ -222,8 +221,7 @@ namespace common.Utilities {
             if (buffer == null) {
                 throw new ArgumentNullException ( "buffer" );
             }
-            var take = buffer.Skip ( ix ).Take ( 4 );
-            var word4Bytes = take.ToArray ();
+            var word4Bytes = buffer.Skip ( ix ).Take ( 4 ).ToArray ();
             if (word4Bytes.Length != 4) {
                 throw new ArgumentException ( "buffer must contain at least 4 bytes - it only contained {0} bytes".SafeStringFormat ( word4Bytes.Length ) );
             }
@@ -242,8 +240,7 @@ namespace common.Utilities {
             if (buffer == null) {
                 throw new ArgumentNullException ( "buffer" );
             }
-            var take = buffer.Skip ( ix ).Take ( 2 );
-            var word1Bytes = take.ToArray ();
+            var word1Bytes = buffer.Skip ( ix ).Take ( 2 ).ToArray ();
             if (word1Bytes.Length != 2) {
                 throw new ArgumentException ( "buffer must contain at least 2 bytes - it only contained {0} bytes".SafeStringFormat ( word1Bytes.Length ) );
             }
@@ -278,8 +275,7 @@ namespace common.Utilities {
             if (buffer == null) {
                 throw new ArgumentNullException ( "buffer" );
             }
-            var take = buffer.Skip ( ix ).Take ( 2 );
-            var word1Bytes = take.ToArray ();
+            var word1Bytes = buffer.Skip ( ix ).Take ( 2 ).ToArray ();
             if (word1Bytes.Length != 2) {
                 throw new ArgumentException ( "buffer must contain at least 2 bytes - it only contained {0} bytes".SafeStringFormat ( word1Bytes.Length ) );
             }
@@ -330,8 +326,7 @@ namespace common.Utilities {
             if (buffer == null) {
                 throw new ArgumentNullException ( "buffer" );
             }
-            var take = buffer.Skip ( ix ).Take ( 4 );
-            var word4Bytes = take.ToArray ();
+            var word4Bytes = buffer.Skip ( ix ).Take ( 4 ).ToArray ();
             if (word4Bytes.Length != 4) {
                 throw new ArgumentException ( "buffer must contain at least 4 bytes - it only contained {0} bytes".SafeStringFormat ( word4Bytes.Length ) );
             }

@@ -406,9 +406,7 @@ namespace common.Utilities
         {
             Ping pinger = new Ping();
             PingReply reply = pinger.Send(ip,2000);
-            bool ok = (reply != null && reply.Status == IPStatus.Success);
-
-            return ok;
+            return (reply != null && reply.Status == IPStatus.Success);
         }
 
         public static bool Ping(IPAddress ip)

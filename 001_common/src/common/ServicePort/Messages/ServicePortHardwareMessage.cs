@@ -78,11 +78,10 @@ namespace common.ServicePort.Messages {
 
         public char MajorChar {
             get {
-                int a = (int)'A';
-                return (char)(a + (int?)this.Major);
+                return (char)('A' + this.Major);
             }
             set {
-                this.Major = (byte)(value - (int)'A');
+                this.Major = (byte)(value - 'A');
             }
         }
 

@@ -30,11 +30,10 @@ namespace common.ServicePort.Messages
 		public override ObservableDictionary<string, object> ParsedPayload
 		{
 			get {
-				var ret = new ObservableDictionary<string, object>
+				return new ObservableDictionary<string, object>
 				          {
 					          {"module_ids",Modules }
 				          };
-				return ret;
 			}
 		}
 

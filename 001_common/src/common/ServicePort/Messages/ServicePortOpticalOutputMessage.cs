@@ -33,10 +33,9 @@ namespace common.ServicePort.Messages {
         {
             get
             {
-                var retVal = new ObservableDictionary<string, object> {
+                return new ObservableDictionary<string, object> {
                     {"OpticalOutput", OpticalOutput}
                 };
-                return retVal;
             }
         }
 

@@ -15,10 +15,9 @@ namespace common.ServicePort.Messages {
 
         public override ObservableDictionary<string, object> ParsedPayload {
             get {
-                var retVal = new ObservableDictionary<string, object>{
+                return new ObservableDictionary<string, object>{
                     {string.Empty, Value}
                 };
-                return retVal;
             }
         }
     }

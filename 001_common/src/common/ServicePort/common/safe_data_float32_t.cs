@@ -99,7 +99,7 @@ namespace common.ServicePort.common
 		{
 		}
 
-		public override uint16_t Value => (uint16_t) data.AsUint16();
+		public override uint16_t Value => data.AsUint16();
 
 		public override string ToString()
 		{
@@ -126,7 +126,7 @@ namespace common.ServicePort.common
 			}
 		}
 
-		public override uint32_t Value => (uint32_t) data.AsUint32();
+		public override uint32_t Value => data.AsUint32();
 
 		public static implicit operator uint(safe_data_uint32_t val) => val.Value;
 
@@ -146,7 +146,7 @@ namespace common.ServicePort.common
 		{
 		}
 
-		public override uint8_t Value => (uint8_t) data[0];
+		public override uint8_t Value => data[0];
 
 		public override string ToString()
 		{

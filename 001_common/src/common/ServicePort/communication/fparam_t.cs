@@ -107,11 +107,11 @@ namespace common.ServicePort.communication
         {
             Flag1 = payLoad[payloadIx++];
             Flag2 = payLoad[payloadIx++];
-            Source = (uint16_t) payLoad.AsUint16(ref payloadIx, true);
-            Destination = (uint16_t) payLoad.AsUint16(ref payloadIx, true);
-            WdTime = (uint16_t) payLoad.AsUint16(ref payloadIx, true);
-            Iparcrc = (uint32_t) payLoad.AsUint32(ref payloadIx, true);
-            Fcrc = (uint16_t) payLoad.AsUint16(ref payloadIx, true);
+            Source = payLoad.AsUint16(ref payloadIx, true);
+            Destination = payLoad.AsUint16(ref payloadIx, true);
+            WdTime = payLoad.AsUint16(ref payloadIx, true);
+            Iparcrc = payLoad.AsUint32(ref payloadIx, true);
+            Fcrc = payLoad.AsUint16(ref payloadIx, true);
         }
 
         public override string ToString()
@@ -126,8 +126,8 @@ namespace common.ServicePort.communication
             {
                 var rBytes = new List<byte>(ByteCount)
                 {
-                    (byte) Flag1,
-                    (byte) Flag2
+                    Flag1,
+                    Flag2
                 };
                 rBytes.AddRange(Source.Value.AsBytes(true));
                 rBytes.AddRange(Destination.Value.AsBytes(true));
@@ -141,7 +141,7 @@ namespace common.ServicePort.communication
         public void CalculateFPar()
         {
             FPar fpar = (FPar) this;
-            Fcrc = (uint16_t) fpar.FParCrc;
+            Fcrc = fpar.FParCrc;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -44,7 +44,7 @@ namespace common.ServicePort.sensor
             v = new gascal_mod_norm_t(bytes, ref parseIx);
             src_level_pct = bytes.AsFloat(ref parseIx, false);
             systemp_C = bytes.AsFloat(ref parseIx, false);
-            diag = (uint32_t)bytes.AsUint32(ref parseIx, false);
+            diag = bytes.AsUint32(ref parseIx, false);
             timestamp = bytes.AsUint32(ref parseIx, false);
         }
 

@@ -30,7 +30,7 @@ namespace common.ServicePort.sensor
             camel_cap = new camel_test_capacitance_data_t(data, ref parseIx);
             for (var i = 0; i < OPTICAL_MEAS_N_EVENTS; i++)
             {
-                event_times_ms[i] = (uint16_t) data.AsUint16(ref parseIx, false);
+                event_times_ms[i] = data.AsUint16(ref parseIx, false);
             }
             mstatus = (eOpticalMeasError) data.AsUint16(ref parseIx, false);
         }

@@ -67,8 +67,8 @@ namespace common.ServicePort.sensor
                 src_level_pct = bytes.AsFloat(ref parseIx, false);
                 raw_34 = new optical_meas_raw_data_t(bytes, ref parseIx);
                 systemp_C = bytes.AsFloat(ref parseIx, false);
-                diag = (uint32_t)bytes.AsUint32(ref parseIx, false);
-                timestamp = (uint32_t)bytes.AsUint32(ref parseIx, false);
+                diag = bytes.AsUint32(ref parseIx, false);
+                timestamp = bytes.AsUint32(ref parseIx, false);
                 last_valid_data = null;
                 last_measured_data = null;
                 gascal_out = null;
@@ -84,7 +84,7 @@ namespace common.ServicePort.sensor
                 src_level_pct = gascal_out.src_level_pct;
                 systemp_C = gascal_out.systemp_C;
                 diag = gascal_out.diag;
-                timestamp = (uint32_t)gascal_out.timestamp;
+                timestamp = gascal_out.timestamp;
             }
         }
 

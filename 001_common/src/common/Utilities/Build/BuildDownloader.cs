@@ -105,8 +105,7 @@ namespace common.Utilities
         {
             var doc = await GetXmlAsync(uri);
             XmlNodeList names = doc.SelectNodes(selector);
-            IEnumerable<XmlNode> result = names != null ? names.Cast<XmlNode>() : new List<XmlNode>();
-            return result;
+            return names != null ? names.Cast<XmlNode>() : new List<XmlNode>();
         }
 
         public static async Task<IList<string>> ListPromotionsForJobAsync(string urlToJob)

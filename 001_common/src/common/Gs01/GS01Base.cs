@@ -820,7 +820,7 @@ Please create new calibration data by:
         #region ServicePort support
 
         /// <summary>
-        /// The instance of <see cref="ServicePortLib"/> to use for communicating with the Gs01.
+        /// The instance of <see cref="IServicePort"/> to use for communicating with the Gs01.
         /// </summary>
         /// <value>The service port.</value>
         public IServicePort ServicePort

@@ -246,11 +246,11 @@ namespace common
             Action<FirmwareDownloadEventArgs> progressHandler = null, bool failOnSensorError = true)
         {
             AppState = eApplicationState.Unknown;
-            // 1.2 Enter bootloader - this method will retry 2 times
+            // Enter bootloader - this method will retry 2 times
             var bootloader = await EnterBootloaderAsync(gs01.ServicePort);
             _logger.LogDebug($"GS01 now in state {this} - continuing to downloading firmware");
 
-            // 1.3 Flash
+            // Flash
             await DownloadFirmwareAsync(gs01.ServicePort, bootloader, firmwareInfo, progressHandler);
 
             // Wait for a reboot

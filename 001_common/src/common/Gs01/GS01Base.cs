@@ -163,8 +163,8 @@ namespace common
             }
             if (subscribe)
             {
-                var subscribeAttr = new ServicePortSubscribeMessage(ServicePortAttribute.CommJoinStatus);
-                await ServicePort.WriteAndWaitForAckAsync(subscribeAttr).ConfigureAwait(false);
+                var subscribeMessage = new ServicePortSubscribeMessage(ServicePortAttribute.CommJoinStatus);
+                await ServicePort.WriteAndWaitForAckAsync(subscribeMessage).ConfigureAwait(false);
             }
             var timeout = joinTimeout ?? TimeSpan.FromMinutes(15);
             var waitForJoinStatusTask = ServicePort.WriteAndWaitForResponseAsync(msg: default(ServicePortCommJoinStatus), maxRetries: 1, condition: response =>
@@ -374,8 +374,7 @@ namespace common
         {
             var entries = new List<eventlog_record_t>();
 
-            var cntRepMsg = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogCountMessage());
-            var evLogCounters = cntRepMsg;
+            var evLogCounters = await ServicePort.WriteAndWaitForResponseAsync(new ServicePortEventLogCountMessage());
             for (var i = Math.Min(maxRecordsToRead, (ushort)evLogCounters.count) - 1; i >= 0; i--)
             {
                 var index = (ushort)((ushort)evLogCounters.latest_index - i);
@@ -437,7 +436,7 @@ namespace common
             {
                 var calDataInfo = await ReadAttributeAsync<ServicePortMessage>("SP_ATTRID_CALDATA_INFO");
                 var calDataSource = (enum_t)calDataInfo.ParsedPayload["source"];
-                if (!(calDataSource.Value is null) && calDataSource.Value == (SafeEnum)(ushort)0xFC03)
+                if (!(calDataSource.Value is null) && calDataSource.Value == (SafeEnum)caldata_source_t.caldata_source_autoconverted)
                 {
                     var firstPage = await ServicePort.WriteAndWaitForResponseAsync(
                         new ServicePortEepromMessage(eEepromPages.Rev2Calibration, 0, null));
@@ -570,7 +569,7 @@ Please create new calibration data by:
             if (FirmwareInfo?.VersionNumber == null)
                 FirmwareInfo = (await this.ReadAttributeAsync<ServicePortVersionMessage>(ServicePortAttribute.VersionAttribute)).FirmwareInfo;
             var msgReq = new ServicePortMacMessage(FirmwareInfo?.VersionNumber);
-            var msgRep = await ServicePort.WriteAndWaitForAckAsync(msgReq as ServicePortMessage);
+            var msgRep = await ServicePort.WriteAndWaitForAckAsync(msgReq);
             UpdateHwInfo(msgRep);
         }
 
@@ -620,7 +619,7 @@ Please create new calibration data by:
         public async Task ResetSensorAsync(IEnumerable<ServicePortAttribute> subscribeAttributes = null)
         {
             Log.LogFunctionCall();
-            var sensorOpMessage = new ServicePortMessage(ServicePortAttribute.SensorOpMode, eServicePortOperation.Write).AddUInt16(0xFE01);
+            var sensorOpMessage = new ServicePortMessage(ServicePortAttribute.SensorOpMode, eServicePortOperation.Write).AddUInt16((ushort)sensor_operating_t.SENSOR_OPERATING_OFF);
             await ServicePort.WriteAndWaitForAckAsync(sensorOpMessage);
             await Task.Delay(TimeSpan.FromSeconds(2));
             await ForceSensorOnAsync(maxRetries: 2, subscribeAttributes: subscribeAttributes);
@@ -633,11 +632,11 @@ Please create new calibration data by:
             {
                     new ServicePortMessage(ServicePortAttribute.OverrideServiceportConnectState,
                             eServicePortOperation.Write)
-                        .AddUInt16(0xFC03)
+                        .AddUInt16((ushort)ServicePortApplicationMessage.serviceport_connect_status_t.ConnectedSensorOverride)
                     ,
                     new ServicePortMessage(ServicePortAttribute.SensorOpMode,
                             eServicePortOperation.Write)
-                        .AddUInt16(0xFC03)
+                        .AddUInt16((ushort)sensor_operating_t.SENSOR_OPERATING_NORMAL)
             };
 
 
@@ -821,7 +820,7 @@ Please create new calibration data by:
         #region ServicePort support
 
         /// <summary>
-        /// The instance of <see cref="ServicePortLib"/> to use for communicating with the Gs01.
+        /// The instance of <see cref="IServicePort"/> to use for communicating with the Gs01.
         /// </summary>
         /// <value>The service port.</value>
         public IServicePort ServicePort
@@ -1021,8 +1020,7 @@ Please create new calibration data by:
         /// <returns></returns>
         public async Task<T> ReadAttributeAsync<T>(string attribute) where T : ServicePortMessage
         {
-            var msg = await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
-            return msg;
+            return await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
         }
         /// <summary>
         /// Send a read request (without data/payload) and await the response from Gs01.
@@ -1032,8 +1030,7 @@ Please create new calibration data by:
         /// <returns></returns>
         public async Task<T> ReadAttributeAsync<T>(ServicePortAttribute attribute) where T : ServicePortMessage
         {
-            var msg = await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
-            return msg;
+            return await ServicePort.WriteAndWaitForResponseAsync<ServicePortMessage, T>(new ServicePortMessage(attribute, eServicePortOperation.Read)).ConfigureAwait(false);
         }
 
         #endregion

@@ -156,7 +156,7 @@ namespace common
             var cts = new CancellationTokenSource(TimeSpan.FromSeconds(2));
             try
             {
-                var retVal = await servicePort.ReadStringAsync(
+                await servicePort.ReadStringAsync(
                         () =>
                         {
                             servicePort.Write("\r\n");
@@ -246,12 +246,12 @@ namespace common
             Action<FirmwareDownloadEventArgs> progressHandler = null, bool failOnSensorError = true)
         {
             AppState = eApplicationState.Unknown;
-            // 1.2 Enter bootloader - this method will retry 2 times
-            var bootLoaderInfo = await EnterBootloaderAsync(gs01.ServicePort);
+            // Enter bootloader - this method will retry 2 times
+            var bootloader = await EnterBootloaderAsync(gs01.ServicePort);
             _logger.LogDebug($"GS01 now in state {this} - continuing to downloading firmware");
 
-            // 1.3 Flash
-            await DownloadFirmwareAsync(gs01.ServicePort, bootLoaderInfo, firmwareInfo, progressHandler);
+            // Flash
+            await DownloadFirmwareAsync(gs01.ServicePort, bootloader, firmwareInfo, progressHandler);
 
             // Wait for a reboot
             await gs01.WaitForRebootAsync(()=>Task.FromResult(true),TimeSpan.FromSeconds(60), true, failOnSensorError);

@@ -44,14 +44,14 @@ namespace common.ServicePort.sensor
             v = new gascal_mod_norm_t(bytes, ref parseIx);
             src_level_pct = bytes.AsFloat(ref parseIx, false);
             systemp_C = bytes.AsFloat(ref parseIx, false);
-            diag = (uint32_t)bytes.AsUint32(ref parseIx, false);
+            diag = bytes.AsUint32(ref parseIx, false);
             timestamp = bytes.AsUint32(ref parseIx, false);
         }
 
         public override string ToString()
         {
-            var v = @is_valid ? "Valid" : "NOT Valid";
-            return $"{v} {DiagAsText}@{@timestamp}, methane: {@methane_concentration}, " +
+            var validity = @is_valid ? "Valid" : "NOT Valid";
+            return $"{validity} {DiagAsText}@{@timestamp}, methane: {@methane_concentration}, " +
                 $"srv_level: {@src_level_pct:F0}%, temp: {@systemp_C:F1}C";
         }
 

@@ -1,173 +1,277 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using common.Communication.DataFormat.PV;
+using common.Communication.GSAP.PacketFormats.Common;
+using common.Communication.ISA100.Generic;
+using common.Communication.ProtocolTranslator.PacketFormats;
 using common.Utilities;
 
 namespace common.Communication.DataFormat
 {
-    public class DataFormatExtended : ZalleNoDataFormat
+    public abstract class ZalleNoDataFormat : IZalleNoDataFormat
     {
-        private string _tag;
+        public abstract int Length { get; }
+        public abstract List<byte> AsBytes();
 
-        public ushort Timestamp { get; private set; }
-        public ushort Reserved { get; private set; }
-        public ushort Crc { get; private set; }
-        public ushort TemperatureStatusByte { get; private set; }
-
-        public float Temperature { get; private set; }
-        public DataFormat.PV.PvGeneric Pv { get; private set; }
-        public WciDiagStatus DiagStatus { get; private set; }
-        public List<byte> Data { get; set; }
-        public Communication.Profisafe.DataFormat.IPar.eConfig Config { get; set; }
-
-        public override int Length => 11;
-
-        public override List<byte> AsBytes()
+        public static ZalleNoDataFormat Create(List<byte> data, ref int index, IObjectAttributeIndexAndSize objAttr, ZalleNoDataFormatCollection parent = null)
         {
-            throw new NotSupportedException();
-        }
-
-        public string Tag
-        {
-            get
+            if (data == null || data.Count == 0)
             {
-                if (string.IsNullOrEmpty(_tag))
-                {
-                    throw new NotSupportedException("Tag value is not set");
-                }
-                return _tag;
-            }
-            set => _tag = value;
-        }
-
-        public DataFormatExtended(List<byte> data, ref int index)
-        {
-            CheckParameters(data, index);
-
-            Data = data;
-
-            int i = 1;
-            Pv      = new DataFormat.PV.PvGeneric(data, ref i);
-            Timestamp       = data.AsUint16(ref i, true);
-            Reserved        = data.AsUint16(ref i, true);
-            Crc             = data.AsUint16(ref i, true);
-            DiagStatus      = new WciDiagStatus(data, ref i);
-
-            if (data.Count == 21)
-            {
-                TemperatureStatusByte = data[i++];
-                Temperature           = data.AsFloat(ref i, true);
-            }
-            else
-            {
-                TemperatureStatusByte = data.AsUint16(ref i, true);
-                Temperature           = data.AsFloat(ref i, true);
-            }
-        }
-
-        public bool CheckCrc()
-        {
-            var crcDatastream = ConstructCrcData(Data);
-            if (crcDatastream.Count == 0)
-            {
-                // Insufficient data
-                return false;
+                throw new ArgumentNullException(nameof(data));
             }
 
-            var crc = new Utilities.Crc16Ccitt(Utilities.InitialCrcValue.Zeros);
-            var calculatedCrc = crc.ComputeChecksum(crcDatastream.ToArray());
-            return Crc == calculatedCrc;
+            if (objAttr.Obj == 0)
+            {
+                throw new ArgumentNullException(nameof(objAttr.Obj));
+            }
+
+            ZalleNoDataFormat res = null;
+
+            switch (objAttr.Obj)
+            {
+                case eIsaZalleNoObjectIds.UAPMO:
+                    res = new WciDiagStatus(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.PvMethane:
+                    res = new PvMethane(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.PvPropane:
+                    res = new PvPropane(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.PvGasPpm:
+                    res = new PvGasPpm(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.PvTemperature:
+                    res = new PvTemp(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.PvGeneric:
+                    res = new PvGeneric(data, ref index);
+                    break;
+
+                case eIsaZalleNoObjectIds.Custom:
+                    switch ((eCustomAttr)objAttr.Attr)
+                    {
+                        case eCustomAttr.PsRequest:
+                            res = new PvGeneric(data, ref index);
+                            break;
+
+                        case eCustomAttr.PsResponseInteger:
+                            res = new PtPublishPacketResponse(data, ref index);
+                            break;
+
+                        case eCustomAttr.PsResponseFloat:
+                            res = new PtPublishPacketResponse(data, ref index);
+                            break;
+
+                        case eCustomAttr.Extended:
+                            res = new TimingPacket(data, ref index, parent);
+                            break;
+
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
+                    break;
+
+                default:
+                    throw new Exception($"Obj/Attr/Ind/Size not supported: {objAttr}");
+            }
+            return res;
         }
 
-        private List<byte> ConstructCrcData(List<byte> data)
+        protected bool CheckParameters(IEnumerable<byte> dataCollection, int index)
         {
-            var tagBytes = System.Text.Encoding.ASCII.GetBytes(Tag);
+            if (dataCollection == null)
+            {
+                throw new ArgumentNullException(nameof(dataCollection));
+            }
 
-            var crcData = new List<byte>();
-            crcData.AddRange(tagBytes);
-            crcData.Add((byte) Config);
-            crcData.AddRange(data.Take(10)); // Up to CRC but excluding itself
-            return crcData;
+            var dataArray = dataCollection as byte[] ?? dataCollection.ToArray();
+            if (dataArray.Length < Length + index)
+            {
+                throw new Exception($"Data length is too short." +
+                                    $"Data.Count ={dataArray.ToList().Count}, expected {Length}, starting at index {index})");
+            }
+            return true;
         }
     }
+}
 
-    public class WciDiagStatus : ZalleNoDataFormat
+namespace common.Communication.DataFormat
+{
+    public class ZalleNoDataFormatCollection : List<ZalleNoDataFormat>
     {
-        private uint _value = 0;
-
-        /// This property gives the HEX string of the Diag value
-        public string RawAsText { get => _value.ToString("X08"); }
-
-        /// This property gives the diagnostics value as flags
-        public eWciDiagPlain Diag { get => (eWciDiagPlain)_value; }
+        public byte PublishingContent { get; }
+        public byte SequenceNumber { get; }
+        /// <summary>
+        /// It is the timestamp the publish message arrived in, translated to UTC
+        /// </summary>
+        public DateTime ModemTimestamp { get; set; }
+        
+        public ZalleNoDataFormatCollection(byte publishingContentVersion,byte sequenceNumber)
+        {
+            PublishingContent = publishingContentVersion;
+            SequenceNumber = sequenceNumber;
+        }
 
         public override string ToString()
         {
-            return string.Format("{0}:{1}({2})", GetType().Name, Diag, RawAsText);
+            return $"ModemTimestamp:{ModemTimestamp.ToLogFormat()}, Version {PublishingContent} cnt: {SequenceNumber} - {string.Join(" | ", this)}";
         }
 
-        /// Parameterless constructor
-        public WciDiagStatus()
+        public string ToCsvString()
         {
-        }
+            var methPpm = "";
+            var methStatus = "";
 
-        /// Constructor that takes a Diag uint as argument
-        public WciDiagStatus(uint diag)
-        {
-            _value = diag;
-        }
-
-        /// Constructor that takes a  list of bytes as argument
-        public WciDiagStatus(List<byte> data)
-        {
-
-            var index = 0;
-            CheckParameters(data, index);
-            _value = data.AsUint32(index, true);
-        }
-
-        /// Constructor that takes a  list of bytes and index as arguments
-        public WciDiagStatus(List<byte> data, ref int index)
-        {
-            CheckParameters(data, index);
-            _value = data.AsUint32(index, true);
-
-            index += Length;
-        }
-
-        /// return the length of the byte array
-        public sealed override int Length => 4;
-
-
-        /// return the value of the bytecount
-        public static int ByteCount => 4;
-
-        /// convert the bytes into list
-        public override List<byte> AsBytes()
-        {
-            return _value.AsBytes(true).ToList();
-        }
-
-        /// set or clear the flag when its value changes
-        public static bool SetFlag(ref eWciDiagPlain value, eWciDiagPlain flag, bool newValue, bool oldValue)
-        {
-            if (newValue && !oldValue)
+            if (TypeExists(typeof(PvMethane)))
             {
-                value = (eWciDiagPlain)((uint)value + (uint)flag);
-                return true;
+                SetPvWithStatus(eIsaZalleNoObjectIds.PvMethane, ref methPpm, ref methStatus);
             }
-            if (!newValue && oldValue)
+
+            var propaneVol = "";
+            var propaneStatus = "";
+
+            if (TypeExists(typeof(PvPropane)))
             {
-                value -= flag;
-                return true;
+                SetPvWithStatus(eIsaZalleNoObjectIds.PvPropane, ref propaneVol, ref propaneStatus);
             }
-            return false;
+            var diagRaw = "";
+            var diagStr = "";
+            if (TypeExists(typeof(WciDiagStatus)))
+            {
+                var diagStatus = PickSpecificType(eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.DiagStatus);
+                if (diagStatus != null)
+                {
+                    diagStr = ((WciDiagStatus) diagStatus).Diag.ToString().Replace(",", "|");
+                    diagRaw = ((WciDiagStatus) diagStatus).RawAsText;
+                }
+            }
+
+            var genVal = "";
+            var genVal2Status = "";
+
+            if (TypeExists(typeof(PvGeneric)))
+            {
+                SetPvWithStatus(eIsaZalleNoObjectIds.PvGeneric, ref genVal, ref genVal2Status);
+            }
+
+            if (TypeExists(typeof(PtPacketBase)))
+            {
+                genVal2Status = PickSpecificType(eIsaZalleNoObjectIds.Custom, (ushort) eCustomAttr.PsRequest).ToString();
+            }
+
+            return $"{ModemTimestamp.ToLogFormat()},{PublishingContent},{SequenceNumber},{methStatus},{methPpm},{propaneStatus},{propaneVol},{genVal2Status},{genVal},{diagStr},{diagRaw}";
         }
 
-        /// check whether the flag is set
-        public static bool GetFlag(eWciDiagPlain value, eWciDiagPlain flag)
+        private void SetPvWithStatus(eIsaZalleNoObjectIds oid, ref string value, ref string status)
         {
-            return (flag & value) == flag;
+            var tmp = PickSpecificType(oid, (ushort)1);
+            if (tmp != null)
+            {
+                value = ((Pv)tmp).Value.ToString("f1", CultureInfo.InvariantCulture);
+                status = ((Pv)tmp).Status.ToString();
+            }
+        }
+
+        public static string CsvStringHeader()
+        {
+            return "ModemTimestamp,PublishingContent,SequenceNumber,PvMethaneStatus,PvMethane,PvPropaneStatus,PvPropane,customObjectStatus,customObject,Diagstatus,DiagRaw";
+        }
+
+
+        public T PickSpecificType<T>() where T : ZalleNoDataFormat
+        {
+            try
+            {
+                return this.OfType<T>().Single();
+            }
+            catch (InvalidOperationException)
+            {
+                return null;
+            }
+        }
+
+        public bool TypeExists(Type gsType)
+        {
+            return Exists(t => t.GetType() == gsType);
+        }
+
+        public IZalleNoDataFormat PickSpecificType(IZalleNoDataFormat data)
+        {
+            var type = data.GetType();
+
+            if (type == typeof(PvGeneric))
+            {
+                return PickSpecificType<PvGeneric>();
+            }
+            if (type == typeof(PvMethane))
+            {
+                return PickSpecificType<PvMethane>();
+            }
+            if (type == typeof(PvPropane))
+            {
+                return PickSpecificType<PvPropane>();
+            }
+            if (type == typeof(PvTemp))
+            {
+                return PickSpecificType<PvTemp>();
+            }
+            if (type == typeof(WciDiagStatus))
+            {
+                return PickSpecificType<WciDiagStatus>();
+            }
+            if (type == typeof(TimingPacket))
+            {
+                return PickSpecificType<TimingPacket>();
+            }
+            throw new CommunicationException($"Decoded packet does not include the expected data type:  {data}");
+        }
+
+        public ZalleNoDataFormat PickSpecificType(eIsaZalleNoObjectIds dataType, ushort attr)
+        {
+            switch (dataType)
+            {
+                case eIsaZalleNoObjectIds.UAPMO:
+                    return PickSpecificType<WciDiagStatus>();
+
+                case eIsaZalleNoObjectIds.Custom:
+                    switch ((eCustomAttr)attr)
+                    {
+                        case eCustomAttr.PsRequest:
+                            return PickSpecificType<PvGeneric>();
+
+                        case eCustomAttr.PsResponseFloat:
+                            return PickSpecificType<PtPacketBase>();
+
+                        default:
+                            throw new AttributeNotFoundException(attr);
+                    }
+                    
+                case eIsaZalleNoObjectIds.PvMethane:
+                    return PickSpecificType<PvMethane>();
+
+                case eIsaZalleNoObjectIds.PvPropane:
+                    return PickSpecificType<PvPropane>();
+
+                case eIsaZalleNoObjectIds.PvTemperature:
+                    return PickSpecificType<PvTemp>();
+
+                case eIsaZalleNoObjectIds.PvGeneric:
+                    return PickSpecificType<PvGeneric>();
+
+                case eIsaZalleNoObjectIds.TimingPacket:
+                    return PickSpecificType<TimingPacket>();
+
+                default:
+                    throw new ObjectIdNotFoundException(dataType);
+            }
         }
     }
 }

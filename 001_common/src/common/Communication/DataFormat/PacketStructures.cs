@@ -33,9 +33,9 @@ namespace common.Communication.DataFormat
     }
 
     /// <summary>The PROFIsafe response of the custom object, with the gas value as a float or an integer.</summary>
-    public class SafeUplinkPacketPacketStructure : ObjectAttributeIndexAndSize
+    public class SafeUplinkPacketStructure : ObjectAttributeIndexAndSize
     {
-        public SafeUplinkPacketPacketStructure(eGasValueFormat valueFormat)
+        public SafeUplinkPacketStructure(eGasValueFormat valueFormat)
             : base(eIsaZalleNoObjectIds.Custom,
                 (ushort)(valueFormat == eGasValueFormat.INTEGER ? eCustomAttr.PsResponseInteger : eCustomAttr.PsResponseFloat), 0,
                 valueFormat == eGasValueFormat.INTEGER ? IsaConst.SizeOfUplinkSafetyPacketInteger : IsaConst.SizeOfUplinkSafetyPacketFloat) { }

@@ -31,7 +31,7 @@ namespace common.Communication.DataFormat
         public static PublishPacketStructure Default(eGasValueFormat valueFormat = eGasValueFormat.FLOAT)
         {
             return Create(new DiagstatusPacketStructure(), new PvMethanePacketStructure(),
-                new PvPropanePacketStructure(), new SafeUplinkPacketPacketStructure(valueFormat));
+                new PvPropanePacketStructure(), new SafeUplinkPacketStructure(valueFormat));
         }
 
         /// <summary>

@@ -51,13 +51,13 @@ namespace common.Communication.DataFormat
 
             var str = "";
             //GW1 Error
-            str = SysErrorSwich(sysErrorGw1, str, 1);
+            str = SysErrorSwitch(sysErrorGw1, str, 1);
             //GW status
-            str = SysStatusSwich(sysStatusGw1, str, 1);
+            str = SysStatusSwitch(sysStatusGw1, str, 1);
             //GW2 Error
-            str = SysErrorSwich(sysErrorGw2, str, 2);
+            str = SysErrorSwitch(sysErrorGw2, str, 2);
             //GW2 status
-            str = SysStatusSwich(sysStatusGw2, str, 2);
+            str = SysStatusSwitch(sysStatusGw2, str, 2);
             //WD 
             if (wdNotAllDevicesJoined == 1)
             {
@@ -71,7 +71,7 @@ namespace common.Communication.DataFormat
             return str;
         }
 
-        private static string SysErrorSwich(ushort sysErrorGw, string str, int number)
+        private static string SysErrorSwitch(ushort sysErrorGw, string str, int number)
         {
             switch (sysErrorGw)
             {
@@ -81,7 +81,7 @@ namespace common.Communication.DataFormat
             return str;
         }
 
-        private static string SysStatusSwich(ushort sysStatusGw, string str, int number)
+        private static string SysStatusSwitch(ushort sysStatusGw, string str, int number)
         {
             switch (sysStatusGw)
             {

@@ -14,7 +14,7 @@ namespace common.Communication.ISA100
             /// ISA100 Concentrator Object
             /// Mandatory according to ISA100.11a
             /// </summary>
-            public const ushort ISA100_CONSENTRATOR_OBJECT = 0x0003;
+            public const ushort ISA100_CONCENTRATOR_OBJECT = 0x0003;
 
             /// <summary>
             /// ISA100 Dispersion Object

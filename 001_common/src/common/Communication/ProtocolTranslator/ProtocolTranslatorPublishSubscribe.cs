@@ -83,7 +83,7 @@ namespace common.Communication.ProtocolTranslator
         /// </summary>
         public async Task EnsureDataValueTypeAsync(IPar.eGasValueFormat requestedGasValueFormat)
         {
-            if (_subscription.PublishPacketStructure.Contains(new SafeUplinkPacketPacketStructure(requestedGasValueFormat)))
+            if (_subscription.PublishPacketStructure.Contains(new SafeUplinkPacketStructure(requestedGasValueFormat)))
             {
                 return;
             }

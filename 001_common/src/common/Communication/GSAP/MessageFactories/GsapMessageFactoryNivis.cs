@@ -79,8 +79,8 @@ namespace common.Communication.GSAP.MessageFactories
             var serialized = message.AsBytes();
             if (message.DataSize > 0)
             {
-                var crl = message.ComputeData(serialized);
-                serialized.AddRangeN(crl);
+                var crc = message.ComputeData(serialized);
+                serialized.AddRangeN(crc);
 
             }
 

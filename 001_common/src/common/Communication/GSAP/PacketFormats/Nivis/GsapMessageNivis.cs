@@ -20,7 +20,7 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
         public const int HeaderWithoutCrc = 14;
         public const int DataCrcLength = 4;
 
-        public const int ServiceTypeProsition = 1;
+        public const int ServiceTypePosition = 1;
         public const int DataSizePosition = 10;
 
         protected static Logger Log = new Logger("GsapNivisPacket");

@@ -63,9 +63,9 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
         {
             get
             {
-                var sco = new IsaHeaderobjAddress();
-                sco.ServiceType = aslServiceType.Read;
-                var isaApduReadRequest = new IsaApduReadRequest( sco, 0, (byte) ObjectId);
+                var header = new IsaHeaderobjAddress();
+                header.ServiceType = aslServiceType.Read;
+                var isaApduReadRequest = new IsaApduReadRequest( header, 0, (byte) ObjectId);
                 isaApduReadRequest.Attribute = (byte)AttributeId;
                 if (Index1.HasValue)
                 {

@@ -36,7 +36,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
                 {
                     case eGsap.EnumGLeaseRequest.LeaseType.Subscriber:
                         NetworkParameters = new GLeaseNetworkAddressParametersSubscriberOrPublishLease();
-                        LeaseParamerters = new GLeaseParametersSubscriberOrPublisher
+                        LeaseParameters = new GLeaseParametersSubscriberOrPublisher
                         {
                             Period = 2,
                             StaleLimit = 30
@@ -45,7 +45,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
                         break;
                     case eGsap.EnumGLeaseRequest.LeaseType.Publisher:
                         NetworkParameters = new GLeaseNetworkAddressParametersSubscriberOrPublishLease();
-                        LeaseParamerters = new GLeaseParametersSubscriberOrPublisher
+                        LeaseParameters = new GLeaseParametersSubscriberOrPublisher
                         {
                             Period = 8,
                             StaleLimit = 30
@@ -54,7 +54,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
                         break;
                     case eGsap.EnumGLeaseRequest.LeaseType.Client:
                         NetworkParameters = new GLeaseNetworkAddressParametersClientServerLease();
-                        LeaseParamerters = new GLeaseParametersClient();
+                        LeaseParameters = new GLeaseParametersClient();
                         DataSize = 38;
                         break;
                     default:
@@ -66,13 +66,13 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
         public override uint DataSize { get; set; }
 
         public sealed override SubFormats.IGLeaseNetworkAddressParameters NetworkParameters { get; set; }
-        public override SubFormats.IGLeaseParameters LeaseParamerters { get; set; }
+        public override SubFormats.IGLeaseParameters LeaseParameters { get; set; }
 
         public override List<byte> AsBytes()
         {
             var data = base.AsBytes();
             data.AddRange(NetworkParameters.AsBytes());
-            data.AddRange(LeaseParamerters.AsBytes());
+            data.AddRange(LeaseParameters.AsBytes());
             return data;
         }
     }

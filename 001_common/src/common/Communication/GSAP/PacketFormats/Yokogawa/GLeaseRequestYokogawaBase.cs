@@ -22,7 +22,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
         public byte ProtocolType { get; set; }
 
         public abstract SubFormats.IGLeaseNetworkAddressParameters NetworkParameters { get; set; }
-        public abstract SubFormats.IGLeaseParameters LeaseParamerters { get; set; }
+        public abstract SubFormats.IGLeaseParameters LeaseParameters { get; set; }
 
         public override List<byte> AsBytes()
         {

@@ -11,7 +11,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
                                                 IGsapMessageYokogawa,
                                                 IGsapMessage
     {
-        public const int ServiceTypeProsition = 1;
+        public const int ServiceTypePosition = 1;
         public const int HeaderSize = 14;
 
         protected GsapMessageYokogawa()

@@ -26,7 +26,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa.SubFormats
         {
             var data = new List<byte>();
             data.AddRange(Address);
-            data.AddRangeN(SubscriperPort);
+            data.AddRangeN(SubscriberPort);
             data.AddRangeN(DispersionObjectId);
             data.AddRangeN(PublisherPort);
             data.AddRangeN(ConcentratorObjectId);
@@ -38,7 +38,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa.SubFormats
             return data;
         }
 
-        public ushort SubscriperPort { get; set; } = 0xF0B2;
+        public ushort SubscriberPort { get; set; } = 0xF0B2;
         public ushort DispersionObjectId { get; set; } = 4;
         public ushort PublisherPort { get; set; } = 0xF0B2;
         public ushort ConcentratorObjectId { get; set; } = 3;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using common.Communication.ISA100.Generic;
 using common.Utilities;
 
 namespace common.Communication.DataFormat
@@ -136,11 +137,11 @@ namespace common.Communication.DataFormat
         }
 
         /// return the length of the byte array
-        public sealed override int Length => 4;
+        public sealed override int Length => IsaConst.SizeOfDiagStatus;
 
 
         /// return the value of the bytecount
-        public static int ByteCount => 4;
+        public static int ByteCount => IsaConst.SizeOfDiagStatus;
 
         /// convert the bytes into list
         public override List<byte> AsBytes()

@@ -22,7 +22,7 @@ namespace common.Communication.DataFormat
                 throw new ArgumentNullException(nameof(data));
             }
 
-            if (objAttr.Obj == 0)
+            if (objAttr.Obj == eIsaZalleNoObjectIds.Null)
             {
                 throw new ArgumentNullException(nameof(objAttr.Obj));
             }
@@ -172,7 +172,7 @@ namespace common.Communication.DataFormat
 
         private void SetPvWithStatus(eIsaZalleNoObjectIds oid, ref string value, ref string status)
         {
-            var tmp = PickSpecificType(oid, (ushort)1);
+            var tmp = PickSpecificType(oid, (ushort)eAnalogInputAttr.Value);
             if (tmp != null)
             {
                 value = ((Pv)tmp).Value.ToString("f1", CultureInfo.InvariantCulture);

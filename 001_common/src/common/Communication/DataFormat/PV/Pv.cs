@@ -10,7 +10,7 @@ namespace common.Communication.DataFormat.PV
         public const byte MaxLel = 100;
         public const byte MinLel = 0;
 
-        internal const int DataLength = 5;
+        internal const int DataLength = IsaConst.SizeOfProcessValue;
 
         public Isa100StatusByte Status { get; set; } = Isa100StatusByte.Bad;
 

@@ -44,7 +44,7 @@ namespace common.Communication.GSAP.MessageFactories
 
         public override IGsapMessage Create(List<byte> bytes)
         {
-            var serviceType = (eGsap.ServiceType) bytes[1];
+            var serviceType = (eGsap.ServiceType) bytes[GsapMessageNivis.ServiceTypePosition];
             switch (serviceType)
             {
 
@@ -88,6 +88,6 @@ namespace common.Communication.GSAP.MessageFactories
             return serialized;
         }
 
-        public override int HeaderSize => 18;
+        public override int HeaderSize => GsapMessageNivis.HeaderSize;
     }
 }

@@ -9,7 +9,7 @@ namespace common.Communication.GSAP.MessageFactories
 {
     public class GsapMessageFactoryYokogawa : GsapMessageFactoryBase
     {
-        public override int HeaderSize => 14;
+        public override int HeaderSize => GsapMessageYokogawa.HeaderSize;
 
         public override IGsapMessage Create([NotNull] IGsapMessage genericMessage)
         {
@@ -49,7 +49,7 @@ namespace common.Communication.GSAP.MessageFactories
             {
                 throw new ArgumentNullException(nameof(bytes));
             }
-            var serviceType = (eGsap.ServiceType)bytes[1];
+            var serviceType = (eGsap.ServiceType)bytes[GsapMessageYokogawa.ServiceTypePosition];
             switch (serviceType)
             {
                 case eGsap.ServiceType.SessionResponse:

@@ -41,23 +41,23 @@ namespace common.Communication.GSAP.Util
         public static uint ComputeData(this IGsapMessage gsapMessageNivis)
         {
             return Crc32cGS.ComputeCrcAndReverse(new GsapMessageFactoryNivis().Serialize(gsapMessageNivis).ToArray(),
-                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - 4);
+                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - GsapMessageNivis.DataCrcLength);
         }
 
         public static uint ComputeHeader(this IGsapMessage gsapMessage)
         {
-            return Crc32cGS.ComputeCrcAndReverse(gsapMessage.AsBytes().ToArray(), 0, 14);
+            return Crc32cGS.ComputeCrcAndReverse(gsapMessage.AsBytes().ToArray(), 0, GsapMessageNivis.HeaderWithoutCrc);
         }
 
         public static uint ComputeData(this IGsapMessage gsapMessageNivis, List<byte> bytes)
         {
             return Crc32cGS.ComputeCrcAndReverse(bytes.ToArray(),
-                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - 4);
+                GsapMessageNivis.HeaderSize, (int) gsapMessageNivis.DataSize - GsapMessageNivis.DataCrcLength);
         }
 
         public static uint ComputeHeader(this IGsapMessage gsapMessageNivis, List<byte> bytes)
         {
-            return Crc32cGS.ComputeCrcAndReverse(bytes.ToArray(), 0, 14);
+            return Crc32cGS.ComputeCrcAndReverse(bytes.ToArray(), 0, GsapMessageNivis.HeaderWithoutCrc);
         }
     }
 }

@@ -45,7 +45,7 @@ namespace common.Communication.GSAP.PacketFormats.Common
         /// </summary>
         public override bool IsJoined
         {
-            get { return JoinStatus == 20; }
+            get { return JoinStatus == (byte)eGsap.JoinStatusNivis.JOINED_AND_CONFIGURED; }
         }
 
         #endregion

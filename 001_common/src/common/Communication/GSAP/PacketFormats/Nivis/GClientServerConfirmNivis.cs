@@ -33,10 +33,10 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
         public List<byte> RawData => ReadResponse?.Data;
 
         /// <inheritdoc />
-        public bool DeviceNotAccessibleCacheBypassed => Status == 1;
+        public bool DeviceNotAccessibleCacheBypassed => Status == (byte)CsStatus.FailureUnbuffered;
 
         /// <inheritdoc />
-        public bool LeaseIsNotValid => Status == 3;
+        public bool LeaseIsNotValid => Status == (byte)CsStatus.FailureLeaseExpired;
 
         /// <inheritdoc />
         public IGsResponseDataExecuteOrRead ReadResponse => GsResponseData as IGsResponseDataExecuteOrRead;

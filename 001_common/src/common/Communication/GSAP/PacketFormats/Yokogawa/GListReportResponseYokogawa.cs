@@ -25,7 +25,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
         {
             int p = HeaderSize;
             Status = bytes[p++];
-            if (Status != 0)
+            if (Status != (byte)eGsap.eResponseStatusCode.SUCCESS)
                 throw new CommunicationException(string.Format("List Report response status is {0}. Bytes: {1}",
                                                                Status, bytes));
             while (p < (DataSize + GsapMessageYokogawa.HeaderSize))

@@ -19,7 +19,7 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa
         public SessionRequestYoko(IEnumerable<byte> data)
             : base(data)
         {
-            int pos = 14;
+            int pos = GsapMessageYokogawa.HeaderSize;
             var bytes = data as byte[] ?? data.ToArray();
             SessionDuration = bytes.AsInt32(ref pos, true);
         }

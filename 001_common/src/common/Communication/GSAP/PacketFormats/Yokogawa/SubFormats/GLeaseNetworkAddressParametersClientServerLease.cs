@@ -10,8 +10,8 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa.SubFormats
 
         public GLeaseNetworkAddressParametersClientServerLease()
         {
-            RemotePort = 0xF0B2;
-            LocalPort = 0xF0B2;
+            RemotePort = eGsap.UapPort.Device;
+            LocalPort = eGsap.UapPort.Gw;
         }
 
         private Address128 _address;

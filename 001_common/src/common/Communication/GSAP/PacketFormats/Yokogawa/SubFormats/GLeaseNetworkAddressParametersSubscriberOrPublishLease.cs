@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using common.Communication.GSAP.PacketFormats.Common;
+using common.Communication.ISA100;
 using common.Utilities;
 
 namespace common.Communication.GSAP.PacketFormats.Yokogawa.SubFormats
@@ -39,9 +40,9 @@ namespace common.Communication.GSAP.PacketFormats.Yokogawa.SubFormats
         }
 
         public ushort SubscriberPort { get; set; } = 0xF0B2;
-        public ushort DispersionObjectId { get; set; } = 4;
+        public ushort DispersionObjectId { get; set; } = Gs01Specific.ObjectIds.ISA100_DISPERSION_OBJECT;
         public ushort PublisherPort { get; set; } = 0xF0B2;
-        public ushort ConcentratorObjectId { get; set; } = 3;
+        public ushort ConcentratorObjectId { get; set; } = Gs01Specific.ObjectIds.ISA100_CONCENTRATOR_OBJECT;
         /// <summary>
         /// The number of bytes of attached data to be returned with each update (on a per UL object basis).
         /// </summary>

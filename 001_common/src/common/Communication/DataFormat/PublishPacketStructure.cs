@@ -63,7 +63,7 @@ namespace common.Communication.DataFormat
 
             var res = new ZalleNoDataFormatCollection(dataList[0], dataList[1])
             {
-                ModemTimestamp = packet.TxSeconds.AsUnixTime((uint)packet.TxuSeconds/1000)
+                ModemTimestamp = packet.TxSeconds.AsUnixTime(packet.TxuSeconds/1000)
             };
             var currentInd = 0;
             foreach (var structDefinition in this)

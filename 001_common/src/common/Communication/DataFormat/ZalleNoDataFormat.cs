@@ -96,7 +96,7 @@ namespace common.Communication.DataFormat
             if (dataArray.Length < Length + index)
             {
                 throw new Exception($"Data length is too short." +
-                                    $"Data.Count ={dataArray.ToList().Count}, expected {Length}, starting at index {index})");
+                                    $"Data.Count ={dataArray.Length}, expected {Length}, starting at index {index})");
             }
             return true;
         }

@@ -30,7 +30,7 @@ namespace common.Communication.Gateway
                     await subscriptionHandler.WaitForUpdateAsync(ct).ConfigureAwait(false);
 
                     // ReSharper disable SuspiciousTypeConversion.Global
-                    var val = (Pv)subscriptionHandler.DecodedPacket?.PickSpecificType((IZalleNoDataFormat)pv);
+                    var val = (Pv)subscriptionHandler.DecodedPacket?.PickSpecificType(pv);
                     // ReSharper restore SuspiciousTypeConversion.Global
 
                     if (val == null)

@@ -82,12 +82,12 @@ namespace common.Communication.GSAP.PacketFormats.Nivis
 
                 case CsStatus.FailureUnbuffered:
                 case CsStatus.FailureLeaseExpired:
-                    Log.LogDebug($"Received GClientServerConfirmNivis with status {(CsStatus)Status}. Will not throw exception.");
+                    Log.LogDebug($"Received GClientServerConfirmNivis with status {status}. Will not throw exception.");
                     break;
 
                 default:
-                    Log.LogDebug($"Received GClientServerConfirmNivis with status: {(CsStatus)Status} ");
-                    throw new ClientServerResponseExceptionNivis((CsStatus)Status);
+                    Log.LogDebug($"Received GClientServerConfirmNivis with status: {status} ");
+                    throw new ClientServerResponseExceptionNivis(status);
             }
         }
 

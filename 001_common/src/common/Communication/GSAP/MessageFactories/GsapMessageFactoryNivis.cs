@@ -44,7 +44,7 @@ namespace common.Communication.GSAP.MessageFactories
 
         public override IGsapMessage Create(List<byte> bytes)
         {
-            var serviceType = (eGsap.ServiceType) bytes[1];
+            var serviceType = (eGsap.ServiceType) bytes[GsapMessageNivis.ServiceTypePosition];
             switch (serviceType)
             {
 
@@ -79,8 +79,8 @@ namespace common.Communication.GSAP.MessageFactories
             var serialized = message.AsBytes();
             if (message.DataSize > 0)
             {
-                var crl = message.ComputeData(serialized);
-                serialized.AddRangeN(crl);
+                var crc = message.ComputeData(serialized);
+                serialized.AddRangeN(crc);
 
             }
 
@@ -88,6 +88,6 @@ namespace common.Communication.GSAP.MessageFactories
             return serialized;
         }
 
-        public override int HeaderSize => 18;
+        public override int HeaderSize => GsapMessageNivis.HeaderSize;
     }
 }

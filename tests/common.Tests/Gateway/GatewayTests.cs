@@ -185,7 +185,7 @@ namespace common.Tests.Gateway
             Assert.Equal(expected, new AlarmHandler(new Reading(ppm)).CheckForAlarm());
         }
 
-        private sealed class Reading : IAlarmRelevantetails
+        private sealed class Reading : IAlarmRelevantDetails
         {
             public Reading(float ppm)
             {

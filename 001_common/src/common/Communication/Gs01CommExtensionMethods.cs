@@ -180,7 +180,7 @@ namespace common.Communication
             await dut.ProvisionAndWaitForIsaJoinOkAsync(p).ConfigureAwait(false);
             try
             {
-                await dut.WaitForContracOkAsync().ConfigureAwait(false);
+                await dut.WaitForContractOkAsync().ConfigureAwait(false);
             }
             catch (Exception)
             {
@@ -190,7 +190,7 @@ namespace common.Communication
             }
         }
 
-        public static async Task WaitForContracOkAsync(this GS01Base dut)
+        public static async Task WaitForContractOkAsync(this GS01Base dut)
         {
             if (dut.HasContracts)
             {
@@ -227,17 +227,17 @@ namespace common.Communication
             dut.Log.LogDebug($"EnsureJoinAndContractStatusAsync(Params : {p})");
             var gwChanged = await dut.CheckGwTypeAndSetAsync(p.GwType).ConfigureAwait(false);
 
-            var wrongProvision = await dut
+            var provisionLooksCorrect = await dut
                 .ProvisionInfoLookCorrectAsync(p).ConfigureAwait(false);
 
             try
             {
-                if (gwChanged || !wrongProvision)
+                if (gwChanged || !provisionLooksCorrect)
                     await dut.ProvisionAndWaitForIsaContractOkAsync(p).ConfigureAwait(false);
                 else
                 {
                     await dut.WaitForJoinStatusOkAsync().ConfigureAwait(false);
-                    await dut.WaitForContracOkAsync().ConfigureAwait(false);
+                    await dut.WaitForContractOkAsync().ConfigureAwait(false);
                 }
                 dut.Log.LogDebug("EnsureJoinStatus success - Last join status is {0}", dut.LastReceivedJoinStatus);
             }
@@ -442,10 +442,10 @@ namespace common.Communication
 
         public static async Task EnableCommunicationLogLevelAsync(this GS01Base dut, eLogLevel logLevel, bool subscribeToRadioUartData = false)
         {
-            var commLists = new eModuleId[] {eModuleId.MODULE_ID_COMMUNICATION,eModuleId.MODULE_ID_COMMUNICATION_CONFIG};
-            foreach (var commList in commLists)
+            var commModules = new eModuleId[] {eModuleId.MODULE_ID_COMMUNICATION,eModuleId.MODULE_ID_COMMUNICATION_CONFIG};
+            foreach (var moduleId in commModules)
             {
-                await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSetLogLevelMessage(commList,logLevel)).ConfigureAwait(false);
+                await dut.ServicePort.WriteAndWaitForAckAsync(new ServicePortSetLogLevelMessage(moduleId,logLevel)).ConfigureAwait(false);
 
             }
             if (subscribeToRadioUartData)

@@ -2,42 +2,42 @@ namespace common.Communication.Gateway
 {
 	public class AlarmHandler
 	{
-        private readonly IAlarmRelevantetails _alarmRelevantetails;
+        private readonly IAlarmRelevantDetails _alarmRelevantDetails;
         private double _alarmLevelH;
         private double _alarmLevelHh;
 
-		public AlarmHandler(IAlarmRelevantetails alarmRelevantetails, double alarmLevelH = 30, double alarmLevelHh= 40)
+		public AlarmHandler(IAlarmRelevantDetails alarmRelevantDetails, double alarmLevelH = 30, double alarmLevelHh= 40)
 		{
-            _alarmRelevantetails = alarmRelevantetails;
+            _alarmRelevantDetails = alarmRelevantDetails;
             _alarmLevelH = alarmLevelH;
             _alarmLevelHh = alarmLevelHh;
 		}
 
 		public eAlarmState CheckForAlarm()
 		{
-			if (_alarmRelevantetails.TimeSinceLastUpdateInt > 60)
+			if (_alarmRelevantDetails.TimeSinceLastUpdateInt > 60)
 			{
 				return eAlarmState.Timeout;
 			}
 
 			// Check for alarms from the sensor. PPM
-			if (_alarmRelevantetails.PvPropaneCompensated > _alarmLevelHh || _alarmRelevantetails.PvMethaneCompensated > _alarmLevelHh)
+			if (_alarmRelevantDetails.PvPropaneCompensated > _alarmLevelHh || _alarmRelevantDetails.PvMethaneCompensated > _alarmLevelHh)
 			{
 				return eAlarmState.HighHigh_Alarm;
 			}
 
-			if (_alarmRelevantetails.PvPropaneCompensated > _alarmLevelH || _alarmRelevantetails.PvMethaneCompensated > _alarmLevelH)
+			if (_alarmRelevantDetails.PvPropaneCompensated > _alarmLevelH || _alarmRelevantDetails.PvMethaneCompensated > _alarmLevelH)
 			{
 				return eAlarmState.High_Alarm;
 			}
 
-			if (_alarmRelevantetails.BatteryLeft == "1")
+			if (_alarmRelevantDetails.BatteryLeft == "1")
 			{
 				return eAlarmState.LowBattery;
 			}
 
-			if ((_alarmRelevantetails.PvMethane != null && float.IsNaN(_alarmRelevantetails.PvMethane.Value)) 
-				|| (_alarmRelevantetails.PvPropane != null && float.IsNaN(_alarmRelevantetails.PvPropane.Value)))
+			if ((_alarmRelevantDetails.PvMethane != null && float.IsNaN(_alarmRelevantDetails.PvMethane.Value)) 
+				|| (_alarmRelevantDetails.PvPropane != null && float.IsNaN(_alarmRelevantDetails.PvPropane.Value)))
 			{
 				return eAlarmState.NaN_Alarm;
 			}
@@ -46,7 +46,7 @@ namespace common.Communication.Gateway
 			return eAlarmState.None;
 		}
 
-        public void UpdateAlarmLeves(double alarmLevelHh, double alarmLevelH)
+        public void UpdateAlarmLevels(double alarmLevelHh, double alarmLevelH)
         {
             _alarmLevelH = alarmLevelH < 100 ? alarmLevelH : 100;
             _alarmLevelHh = alarmLevelHh < 100 ? alarmLevelHh : 100;

@@ -44,7 +44,7 @@ namespace common.Communication.Gateway
                 _readInvalidLease = new GClientServerResponseYokogawa() { TransactionId = msg.TransactionId, SessionId = msg.SessionId };
                 var responseBytes = _readInvalidLease.AsBytes();
 
-                _readInvalidLease = new GClientServerResponseYokogawa(responseBytes){Status = GA3SystemError.SessionLeaseTimeEspiration};
+                _readInvalidLease = new GClientServerResponseYokogawa(responseBytes){Status = GA3SystemError.SessionLeaseTimeExpiration};
                 _log.LogDebug($"WriteMsg Mock - Test Invalid Lease: {msg}");
                 _readInvalidLeaseShallBeUsed = true;
                 return;

@@ -10,6 +10,6 @@ namespace common.Communication.Gateway
         /// <summary>
         /// The client lease of the request has expired: the client must renew it.
         /// </summary>
-        public const byte SessionLeaseTimeEspiration = (byte)eGsap.eResponseStatusCode.INVALID_LEASE;
+        public const byte SessionLeaseTimeExpiration = (byte)eGsap.eResponseStatusCode.INVALID_LEASE;
     }
 }

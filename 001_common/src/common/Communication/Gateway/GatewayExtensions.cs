@@ -20,7 +20,7 @@ namespace common.Communication.Gateway
 
         static readonly Logger Logger = new Logger("GatewayExtensions");
 
-        static readonly List<eUapmoAttr> DiagAllowedAttributed = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly });
+        static readonly List<eUapmoAttr> DiagAllowedAttributes = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly });
 
         public static async Task<IDevice> GetDeviceAsync(this IGateway gw, string tagName, int tries = 3)
         {
@@ -237,22 +237,22 @@ namespace common.Communication.Gateway
         #region Read
         public static async Task<IGsResponseDataExecuteOrRead> IsaReadDiagnosticsItemAsync(this IGateway gw, IDevice device, eIsaZalleNoObjectIds objectId, eUapmoAttr attribute, ushort entryOffset = 0, ushort bufferOffset = 0, CancellationToken? token = null, bool ignoreBypassedEx = true)
         {
-            if (objectId != eIsaZalleNoObjectIds.UAPMO || !DiagAllowedAttributed.Exists(attr => attr == attribute))
+            if (objectId != eIsaZalleNoObjectIds.UAPMO || !DiagAllowedAttributes.Exists(attr => attr == attribute))
             {
-                var attributesAsString = DiagAllowedAttributed.Aggregate("", (current, attr) => current + attr + ",");
+                var attributesAsString = DiagAllowedAttributes.Aggregate("", (current, attr) => current + attr + ",");
                 throw new ArgumentException($"This method only accept the following attributes within UAPMO objectId: {attributesAsString}");
             }
             var defaultToken = (token ?? new CancellationTokenSource(TimeSpan.FromMinutes(1)).Token);
             using var timeoutTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(2));
             using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(defaultToken, timeoutTokenSource.Token);
-            var cancellationTokens = linkedTokenSource.Token;
+            var linkedToken = linkedTokenSource.Token;
 
-            while (!cancellationTokens.IsCancellationRequested)
+            while (!linkedToken.IsCancellationRequested)
             {
                 switch (gw.GwType)
                 {
                     case eGsap.eGatewayType.NIVIS:
-                        var response = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, cancellationTokens, ignoreBypassedEx).ConfigureAwait(false);
+                        var response = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                         return response;
                     case eGsap.eGatewayType.YOKOGAWA:
                         {
@@ -261,7 +261,7 @@ namespace common.Communication.Gateway
                                                      ((entryOffset) & (0x3F)) |
                                                      ((bufferOffset << 6) & (0xFFC0))
                                                  );
-                            var response2 = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, cancellationTokens, ignoreBypassedEx).ConfigureAwait(false);
+                            var response2 = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                             return response2;
                         }
                     default:

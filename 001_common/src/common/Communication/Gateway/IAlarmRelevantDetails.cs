@@ -3,7 +3,7 @@ namespace common.Communication.Gateway
     using DataFormat.PV;
     using System;
 
-    public interface IAlarmRelevantetails
+    public interface IAlarmRelevantDetails
     {
         Int32 TimeSinceLastUpdateInt { get; }
         float PvPropaneCompensated { get; }

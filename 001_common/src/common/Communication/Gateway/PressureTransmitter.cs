@@ -11,7 +11,7 @@ namespace common.Communication.Gateway
 
         // SecureObject id for differential pressure, absolute pressure and CapsuleTemperature
         private const byte DiffPressureOid = 5;
-        private const byte AbdPressureOid = 6;
+        private const byte AbsPressureOid = 6;
         private const byte CTemperatureOid = 7;
         public const float NormalPressure = 101.325f; // [kPa] Normal pressure
         public const float MinPressure = -10.0F;
@@ -30,7 +30,7 @@ namespace common.Communication.Gateway
 
         public float AbsolutePressure
         {
-            get { return GetPvValue(AbdPressureOid); }
+            get { return GetPvValue(AbsPressureOid); }
         }
 
         public float CapsuleTemperature

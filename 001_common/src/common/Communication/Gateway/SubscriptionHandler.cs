@@ -15,7 +15,7 @@ using common.Utilities;
 using GasDataFormat = common.Communication.DataFormat;
 
 namespace common.Communication.Gateway {
-  public class SubscriptionHandler : ISubscriptionHandlerView, INotifyPropertyChanged, ISubscriptionHandler, IDisposable, IAlarmRelevantetails {
+  public class SubscriptionHandler : ISubscriptionHandlerView, INotifyPropertyChanged, ISubscriptionHandler, IDisposable, IAlarmRelevantDetails {
     readonly IDevice _device;
     readonly IGateway _gw;
     protected ZalleNoDataFormatCollection Decoded;
@@ -53,7 +53,7 @@ namespace common.Communication.Gateway {
     public bool IsStopped { get; private set; }
 
     public string SerialNumber { get; private set; }
-    public DateTime? LastReceivdePacket { get; private set; }
+    public DateTime? LastReceivedPacket { get; private set; }
 
     public float CompensationFactor => PressureTransmitter?.Factor ?? 1;
 
@@ -97,7 +97,7 @@ namespace common.Communication.Gateway {
     }
 
     public void UpdateAlarmLevels(double alarmLevelHh, double alarmLevelH) {
-      _alarmHandler.UpdateAlarmLeves(alarmLevelHh, alarmLevelH);
+      _alarmHandler.UpdateAlarmLevels(alarmLevelHh, alarmLevelH);
     }
 
 
@@ -124,9 +124,9 @@ namespace common.Communication.Gateway {
 
     public string PvStatusPropaneString => PvPropane?.Status.ToString() ?? "";
 
-    public int TimeSinceLastUpdateInt => LastReceivdePacket == null ? -1 : (int) (DateTime.Now - LastReceivdePacket.Value).TotalSeconds;
+    public int TimeSinceLastUpdateInt => LastReceivedPacket == null ? -1 : (int) (DateTime.Now - LastReceivedPacket.Value).TotalSeconds;
 
-    public string TimeSinceLastUpdate => LastReceivdePacket == null ? "" : TimeSinceLastUpdateInt.ToString("F0", CultureInfo.InvariantCulture);
+    public string TimeSinceLastUpdate => LastReceivedPacket == null ? "" : TimeSinceLastUpdateInt.ToString("F0", CultureInfo.InvariantCulture);
 
     void ClockUpdateCallback(object state) {
       OnPropertyChanged(nameof(TimeSinceLastUpdate));
@@ -267,7 +267,7 @@ namespace common.Communication.Gateway {
 
     #region Subscribe
 
-    public async Task GetOrCreateSubscribtionAsync(PublishPacketStructure packetStructure, CancellationToken? token = null) {
+    public async Task GetOrCreateSubscriptionAsync(PublishPacketStructure packetStructure, CancellationToken? token = null) {
       var ct = token ?? new CancellationTokenSource(TimeSpan.FromMinutes(5)).Token;
       if (HasSubscription) {
         return;
@@ -366,7 +366,7 @@ namespace common.Communication.Gateway {
       if (!this.HasSubscription || PublishPacketStructure == null)
         return;
 
-      LastReceivdePacket = DateTime.Now;
+      LastReceivedPacket = DateTime.Now;
 
       this.PublishMsg = obj;
       try {

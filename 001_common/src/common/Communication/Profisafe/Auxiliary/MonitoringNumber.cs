@@ -5,9 +5,9 @@ namespace common.Communication.Profisafe.Auxiliary
     /// </summary>
     public class MonitoringNumber
     {
-        private const uint IntitialCounter = 0x00FFFFF0; //16777200 = 0xFFFFF0 - see section 7.4.3.10 in PNO spec
-        private uint _counter = IntitialCounter;
-        public uint OldCounter { get; private set; } = IntitialCounter;
+        private const uint InitialCounter = 0x00FFFFF0; //16777200 = 0xFFFFF0 - see section 7.4.3.10 in PNO spec
+        private uint _counter = InitialCounter;
+        public uint OldCounter { get; private set; } = InitialCounter;
 
         public MonitoringNumber(uint mnr)
         {

@@ -21,12 +21,12 @@ namespace common.Communication.Profisafe.DataFormat
         /// Block masking/sets the bit.
         /// </summary>
         /// <param name="b">The control/status byte.</param>
-        /// <param name="Controlbyte">The control/status byte that will me masked</param>
+        /// <param name="bitMask">The control/status byte that will me masked</param>
         /// <param name="propValue">ovalue to set</param>
-        protected void Mask(ref byte b, byte Controlbyte, bool propValue)
+        protected void Mask(ref byte b, byte bitMask, bool propValue)
         {
             if (propValue)
-                b += Controlbyte;
+                b += bitMask;
         }
     }
 }

@@ -482,11 +482,11 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             {
                 var sb = psMsgDevice.Payload[0];
                 var offset = 2;
-                var payload = psMsgDevice.Payload.AsInt16(ref offset);
+                var integerValue = psMsgDevice.Payload.AsInt16(ref offset);
                 offset = 0;
 
                 return ipar0.IsIntegerFlag() ?
-                    new PvGeneric(sb, payload)
+                    new PvGeneric(sb, integerValue)
                         : new PvGeneric(psMsgDevice.Payload, ref offset);
             }
 

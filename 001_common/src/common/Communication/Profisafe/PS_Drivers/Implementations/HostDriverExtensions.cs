@@ -166,7 +166,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
                 // we have to let warnings be made, before we actually check as we cannot guarantee ordering in messages.
                 // We expect that the device does nothing initially, but check that the device will react when new contract is set
                 // if nothing happens within a minute we'll throw an exception and let higher layer handle the issue...
-                await dut.WaitForContracOkAsync();
+                await dut.WaitForContractOkAsync();
 
                 publishToken = CancellationTokenSource.CreateLinkedTokenSource(token, TimeSpan.FromMinutes(1).AsCancellationToken())
                                                .Token;
@@ -265,10 +265,10 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             bool changed = await dut.SetFparAsync(DataFormat.FPar.eNumFParam.IPar, (byte)config);
 
             ServicePortCommFParMsg fPar = await dut.ReadFParAsync().ConfigureAwait(false);
-            var argConfig = (IPar.eConfig)((DataFormat.FPar)fPar.FParam).IPar0.Value;
-            if (argConfig != config)
+            var actualConfig = (IPar.eConfig)((DataFormat.FPar)fPar.FParam).IPar0.Value;
+            if (actualConfig != config)
             {
-                throw new CommunicationException($"The Ipar is not set to device as expected. Exp: {config}. Actual: {argConfig}");
+                throw new CommunicationException($"The Ipar is not set to device as expected. Exp: {config}. Actual: {actualConfig}");
             }
 
             if (changed & reset)

@@ -59,9 +59,9 @@ namespace common.Communication
             var currentBeforeChange = new ServicePortCommFParMsg(current.Data);
             current.Operation = eServicePortOperation.Write;
             current.Destination = DefaultCommunicationSettings.Rev3_1.FPar.Destination;
-            current.Source = 1;
-            current.IPar0 = 1;
-            current.WDtimeout = 24000;
+            current.Source = DefaultCommunicationSettings.Rev3_1.FPar.Source;
+            current.IPar0 = (byte)DefaultCommunicationSettings.Rev3_1.FPar.IPar;
+            current.WDtimeout = (ushort)DefaultCommunicationSettings.Rev3_1.FPar.WatchDog;
 
             await gs01.ServicePort.WriteAndWaitForAckAsync(current).ConfigureAwait(false);
             await Task.Delay(TimeSpan.FromSeconds(2)).ConfigureAwait(false);

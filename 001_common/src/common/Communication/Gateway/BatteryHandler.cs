@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using common.Communication.GSAP.PacketFormats.Common;
+using common.Communication.ISA100.Generic;
 using common.Utilities;
 
 
@@ -57,7 +58,7 @@ namespace common.Communication.Gateway
 
 				if (_gw.IsConnected)
 				{
-					res = await _gw.IsaReadAsync(_device, 1, 103, 0, 0, token);
+					res = await _gw.IsaReadAsync(_device, eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.EnergyLeftMirror, 0, 0, token);
 				}
 			}
 			catch (Exception _e)
@@ -67,7 +68,7 @@ namespace common.Communication.Gateway
 				return;
 			}
 
-			if (res == null || res.Data.Count != 2 || res.ServiceFeedbackCode != 0)
+			if (res == null || res.Data.Count != 2 || res.ServiceFeedbackCode != eServiceFeedbackcode.SfcSuccess)
 			{
 				// bad read. not handled
 				return;

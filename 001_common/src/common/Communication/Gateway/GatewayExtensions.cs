@@ -74,7 +74,7 @@ namespace common.Communication.Gateway
                         if (device.IsJoined)
                         {
                             Logger.LogDebug("Gateway reports device is joined - issuing read request...");
-                            await gateway.IsaReadAsync(device, 1, 1, token: token).ConfigureAwait(false);
+                            await gateway.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.version, token: token).ConfigureAwait(false);
                             Logger.LogDebug("Device is joined and responded to the read request...");
                             return;
                         }
@@ -204,7 +204,7 @@ namespace common.Communication.Gateway
 
             try
             {
-                var response = await gateway.IsaReadAsync(device, 3, 6, token: ct).ConfigureAwait(false);
+                var response = await gateway.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.Concentrator, (ushort)eConcentratorAttr.ObjectAttributeIndexAndSize, token: ct).ConfigureAwait(false);
                 return PublishPacketStructure.Create(ObjectAttributeIndexAndSize.Decode(response.Data));
             }
             catch (OperationCanceledException) when (retries > 0)
@@ -226,7 +226,7 @@ namespace common.Communication.Gateway
             }
             var reqData = diag.AsBytes();
             reqData.Add(diagDurationInSeconds);
-            return await gateway.WriteAttributeToDeviceAsync(device, 1, 120, reqData, ct).ConfigureAwait(false);
+            return await gateway.WriteAttributeToDeviceAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.SimulationDiagStatus, reqData, ct).ConfigureAwait(false);
         }
 
         public static async Task<IGClientServerResponse> WriteAttributeToDeviceAsync(this IGateway gateway, IDevice device, ushort objId, ushort attrId, List<byte> reqData, CancellationToken? ct = null)
@@ -361,7 +361,7 @@ namespace common.Communication.Gateway
                         await gw.RenewLeaseAsync(device, eGsap.EnumGLeaseRequest.LeaseType.Client, tokenToUse).ConfigureAwait(false);
                         response = await gw.WriteAndWaitForResponseAsync<IGClientServerReadOrExecuteResponse>(device, request, tokenToUse).ConfigureAwait(false);
                     }
-                    if (response.Status == 0)
+                    if (response.Status == (byte)eGsap.eResponseStatusCode.SUCCESS)
                     {
                         return response.ReadResponse;
                     }

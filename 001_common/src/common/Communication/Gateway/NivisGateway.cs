@@ -21,7 +21,7 @@ namespace common.Communication.Gateway
 		{
 			get
 			{
-				return 4900;
+				return eGsap.PortNivis;
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace common.Communication.Gateway
 
             try
             {
-                return ((Pv)_sub.DecodedPacket.PickSpecificType((eIsaZalleNoObjectIds) oid, 1)).Value;
+                return ((Pv)_sub.DecodedPacket.PickSpecificType((eIsaZalleNoObjectIds) oid, (ushort)eAnalogInputAttr.Value)).Value;
             }
             catch (ArgumentOutOfRangeException exp)
             {

@@ -66,7 +66,7 @@ namespace common.Communication.Gateway {
         if (Decoded == null || PublishPacketStructure == null) return null;
         return !PublishPacketStructure.Contains(new PvMethanePacketStructure())
           ? null
-          : (GasDataFormat.PV.PvMethane) Decoded.PickSpecificType(eIsaZalleNoObjectIds.PvMethane, 1);
+          : (GasDataFormat.PV.PvMethane) Decoded.PickSpecificType(eIsaZalleNoObjectIds.PvMethane, (ushort)eAnalogInputAttr.Value);
       }
     }
 
@@ -77,7 +77,7 @@ namespace common.Communication.Gateway {
     public GasDataFormat.PV.PvPropane PvPropane {
       get {
         if (Decoded == null || PublishPacketStructure == null) return null;
-        return !PublishPacketStructure.Contains(new PvPropanePacketStructure()) ? null : (GasDataFormat.PV.PvPropane) Decoded.PickSpecificType(eIsaZalleNoObjectIds.PvPropane, 1);
+        return !PublishPacketStructure.Contains(new PvPropanePacketStructure()) ? null : (GasDataFormat.PV.PvPropane) Decoded.PickSpecificType(eIsaZalleNoObjectIds.PvPropane, (ushort)eAnalogInputAttr.Value);
       }
     }
 
@@ -140,7 +140,7 @@ namespace common.Communication.Gateway {
     eWciDiagPlain DiagStatus => DiagStatusObj?.Diag ?? eWciDiagPlain.NULL;
 
     WciDiagStatus DiagStatusObj => PublishPacketStructure != null && PublishPacketStructure.Contains(new DiagstatusPacketStructure())
-      ? (WciDiagStatus) Decoded?.PickSpecificType(eIsaZalleNoObjectIds.UAPMO, 67)
+      ? (WciDiagStatus) Decoded?.PickSpecificType(eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.DiagStatus)
       : null;
 
     public bool F => (DiagStatus & eWciDiagPlain.F) != 0;

@@ -16,7 +16,7 @@ namespace common.Communication.Gateway
             MsgFactory = new GsapMessageFactoryYokogawa();
         }
         protected override string DefaultIpAddress => CommonSettings.Default.GatewayIP(eGatewayType.YOKOGAWA);
-        public override int Port => 4901;
+        public override int Port => PortYokogawa;
         public override eGatewayType GwType => eGatewayType.YOKOGAWA;
     }
 }

@@ -89,7 +89,7 @@ namespace common.Communication.ProtocolTranslator
             }
             var structure = PublishPacketStructure.Default(requestedGasValueFormat);
             _log.LogInfo($"{_device.DeviceTag} publishes {_subscription.PublishPacketStructure} - writing {structure}");
-            var response = await _gateway.WriteAttributeToDeviceAsync(_device, 3, 6, structure.AsBytes()).ConfigureAwait(false);
+            var response = await _gateway.WriteAttributeToDeviceAsync(_device, (ushort)eIsaZalleNoObjectIds.Concentrator, (ushort)eConcentratorAttr.ObjectAttributeIndexAndSize, structure.AsBytes()).ConfigureAwait(false);
             if ((eGsap.eResponseStatusCode)response.Status != eGsap.eResponseStatusCode.SUCCESS)
             {
                 throw new CommunicationException($"Failed to write the publish structure {structure}. Response was {response}");

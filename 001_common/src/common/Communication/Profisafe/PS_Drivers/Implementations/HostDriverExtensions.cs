@@ -147,7 +147,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             {
                 Logger.LogInfo("Current publish structure does not contain safety packet - writing concentrator");
                 PublishPacketStructure config2Write = PublishPacketStructure.Default(IPar.GetDataFormat(config));
-                var pubResponse = await gw.WriteAttributeToDeviceAsync(dev, 3, 6,
+                var pubResponse = await gw.WriteAttributeToDeviceAsync(dev, (ushort)eIsaZalleNoObjectIds.Concentrator, (ushort)eConcentratorAttr.ObjectAttributeIndexAndSize,
                                           config2Write.AsBytes(), ct).ConfigureAwait(false);
                 if ((GSAP.eGsap.eResponseStatusCode)pubResponse.Status != GSAP.eGsap.eResponseStatusCode.SUCCESS)
                 {

@@ -43,13 +43,13 @@ namespace common.Communication
         private static void UpdateFpar(GS01Base gs01, ServicePortCommFParMsg servicePortCommFParMsg)
         {
             if(gs01 is IHasFpar hasFpar)
-                hasFpar.FPar = (FPar)servicePortCommFParMsg.FParam;
+                hasFpar.FPar = servicePortCommFParMsg.FParam;
         }
 
         public static async Task<FPar> GetFParAsync(this GS01Base gs01)
         {
             ServicePortCommFParMsg ret = await ReadFParAsync(gs01);
-            return (FPar)ret.FParam;
+            return ret.FParam;
         }
 
         public static async Task SetDefaultFParAsync(this GS01Base gs01, bool resetFapp = true)

@@ -235,8 +235,7 @@ namespace common.Communication.Gateway
 		public async Task<TOut> WriteAndWaitForResponseAsync<TOut>(IDevice dev, IGsapMessage genericRequest = null, CancellationToken? cancellationToken = null) where TOut : class, IGsapMessage
 		{
 			IGsapMessage request = await MakeAndSendMessageAsync(dev, genericRequest, cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
-			var response = await ReceiveAndHandleResponseAsync<TOut>(dev, cancellationToken, request).ConfigureAwait(false);
-			return response;
+			return await ReceiveAndHandleResponseAsync<TOut>(dev, cancellationToken, request).ConfigureAwait(false);
 		}
 
 		private readonly object _transactionIdLock = new object();
@@ -412,8 +411,7 @@ namespace common.Communication.Gateway
 					return leaseId;
 				}
 			}
-			var result = await RequestLeaseAsync(device, leaseType, token);
-			return result;
+			return await RequestLeaseAsync(device, leaseType, token);
 		}
 
 

@@ -20,7 +20,7 @@ namespace common.Communication.Gateway
 
         static readonly Logger Logger = new Logger("GatewayExtensions");
 
-        static readonly List<eUapmoAttr> DiagAllowedAttributes = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly });
+        static readonly List<eUapmoAttr> DiagAllowedAttributes = new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly };
 
         public static async Task<IDevice> GetDeviceAsync(this IGateway gw, string tagName, int tries = 3)
         {
@@ -252,8 +252,7 @@ namespace common.Communication.Gateway
                 switch (gw.GwType)
                 {
                     case eGsap.eGatewayType.NIVIS:
-                        var response = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
-                        return response;
+                        return await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                     case eGsap.eGatewayType.YOKOGAWA:
                         {
                             var offsetSendByte = (ushort)
@@ -261,8 +260,7 @@ namespace common.Communication.Gateway
                                                      ((entryOffset) & (0x3F)) |
                                                      ((bufferOffset << 6) & (0xFFC0))
                                                  );
-                            var response2 = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
-                            return response2;
+                            return await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                         }
                     default:
                         throw new ArgumentOutOfRangeException($"GatewayType: {gw.GwType} is not supported.");
@@ -316,8 +314,7 @@ namespace common.Communication.Gateway
                 {
                     Logger.LogWarning($"The number of bytes is: {bytes.Count}. {bytes.AsHexString()}");
                 }
-                var diagInfo = new DiagnosticInfo(bytes);
-                return diagInfo;
+                return new DiagnosticInfo(bytes);
             }
             catch (ArgumentException ex)
             {

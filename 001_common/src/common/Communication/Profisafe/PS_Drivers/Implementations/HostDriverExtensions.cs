@@ -95,7 +95,7 @@ namespace common.Communication.Profisafe.PS_Drivers.Implementations
             IPsChannel channel = new ProtocolTranslator.ProtocolTranslatorPublishSubscribe();
             await channel.ConnectAsync(gw, dev, token).ConfigureAwait(false);
 
-            DataFormat.FPar fPar = (DataFormat.FPar) (await dut.ReadFParAsync().ConfigureAwait(false)).FParam;
+            DataFormat.FPar fPar = (await dut.ReadFParAsync().ConfigureAwait(false)).FParam;
             HostDriver      driver = new HostDriver(fPar, channel);
 
             await driver.WaitForProfiSafeOkAsync(ensurecorrectPv, token);

@@ -20,7 +20,7 @@ namespace common.Communication.Gateway
 
         static readonly Logger Logger = new Logger("GatewayExtensions");
 
-        static readonly List<eUapmoAttr> DiagAllowedAttributed = new List<eUapmoAttr>(new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly });
+        static readonly List<eUapmoAttr> DiagAllowedAttributes = new List<eUapmoAttr> { eUapmoAttr.GS01DiagSnapshot, eUapmoAttr.GS01DiagHourly, eUapmoAttr.GS01DiagDaily, eUapmoAttr.GS01DiagMonthly };
 
         public static async Task<IDevice> GetDeviceAsync(this IGateway gw, string tagName, int tries = 3)
         {
@@ -74,7 +74,7 @@ namespace common.Communication.Gateway
                         if (device.IsJoined)
                         {
                             Logger.LogDebug("Gateway reports device is joined - issuing read request...");
-                            await gateway.IsaReadAsync(device, 1, 1, token: token).ConfigureAwait(false);
+                            await gateway.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.version, token: token).ConfigureAwait(false);
                             Logger.LogDebug("Device is joined and responded to the read request...");
                             return;
                         }
@@ -204,7 +204,7 @@ namespace common.Communication.Gateway
 
             try
             {
-                var response = await gateway.IsaReadAsync(device, 3, 6, token: ct).ConfigureAwait(false);
+                var response = await gateway.IsaReadAsync(device, (ushort)eIsaZalleNoObjectIds.Concentrator, (ushort)eConcentratorAttr.ObjectAttributeIndexAndSize, token: ct).ConfigureAwait(false);
                 return PublishPacketStructure.Create(ObjectAttributeIndexAndSize.Decode(response.Data));
             }
             catch (OperationCanceledException) when (retries > 0)
@@ -226,7 +226,7 @@ namespace common.Communication.Gateway
             }
             var reqData = diag.AsBytes();
             reqData.Add(diagDurationInSeconds);
-            return await gateway.WriteAttributeToDeviceAsync(device, 1, 120, reqData, ct).ConfigureAwait(false);
+            return await gateway.WriteAttributeToDeviceAsync(device, (ushort)eIsaZalleNoObjectIds.UAPMO, (ushort)eUapmoAttr.SimulationDiagStatus, reqData, ct).ConfigureAwait(false);
         }
 
         public static async Task<IGClientServerResponse> WriteAttributeToDeviceAsync(this IGateway gateway, IDevice device, ushort objId, ushort attrId, List<byte> reqData, CancellationToken? ct = null)
@@ -237,23 +237,22 @@ namespace common.Communication.Gateway
         #region Read
         public static async Task<IGsResponseDataExecuteOrRead> IsaReadDiagnosticsItemAsync(this IGateway gw, IDevice device, eIsaZalleNoObjectIds objectId, eUapmoAttr attribute, ushort entryOffset = 0, ushort bufferOffset = 0, CancellationToken? token = null, bool ignoreBypassedEx = true)
         {
-            if (objectId != eIsaZalleNoObjectIds.UAPMO || !DiagAllowedAttributed.Exists(attr => attr == attribute))
+            if (objectId != eIsaZalleNoObjectIds.UAPMO || !DiagAllowedAttributes.Exists(attr => attr == attribute))
             {
-                var attributesAsString = DiagAllowedAttributed.Aggregate("", (current, attr) => current + attr + ",");
+                var attributesAsString = DiagAllowedAttributes.Aggregate("", (current, attr) => current + attr + ",");
                 throw new ArgumentException($"This method only accept the following attributes within UAPMO objectId: {attributesAsString}");
             }
             var defaultToken = (token ?? new CancellationTokenSource(TimeSpan.FromMinutes(1)).Token);
             using var timeoutTokenSource = new CancellationTokenSource(TimeSpan.FromMinutes(2));
             using var linkedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(defaultToken, timeoutTokenSource.Token);
-            var cancellationTokens = linkedTokenSource.Token;
+            var linkedToken = linkedTokenSource.Token;
 
-            while (!cancellationTokens.IsCancellationRequested)
+            while (!linkedToken.IsCancellationRequested)
             {
                 switch (gw.GwType)
                 {
                     case eGsap.eGatewayType.NIVIS:
-                        var response = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, cancellationTokens, ignoreBypassedEx).ConfigureAwait(false);
-                        return response;
+                        return await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, entryOffset, bufferOffset, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                     case eGsap.eGatewayType.YOKOGAWA:
                         {
                             var offsetSendByte = (ushort)
@@ -261,8 +260,7 @@ namespace common.Communication.Gateway
                                                      ((entryOffset) & (0x3F)) |
                                                      ((bufferOffset << 6) & (0xFFC0))
                                                  );
-                            var response2 = await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, cancellationTokens, ignoreBypassedEx).ConfigureAwait(false);
-                            return response2;
+                            return await gw.IsaReadAsync(device, (ushort)objectId, (ushort)attribute, offsetSendByte, 0, linkedToken, ignoreBypassedEx).ConfigureAwait(false);
                         }
                     default:
                         throw new ArgumentOutOfRangeException($"GatewayType: {gw.GwType} is not supported.");
@@ -316,8 +314,7 @@ namespace common.Communication.Gateway
                 {
                     Logger.LogWarning($"The number of bytes is: {bytes.Count}. {bytes.AsHexString()}");
                 }
-                var diagInfo = new DiagnosticInfo(bytes);
-                return diagInfo;
+                return new DiagnosticInfo(bytes);
             }
             catch (ArgumentException ex)
             {
@@ -361,7 +358,7 @@ namespace common.Communication.Gateway
                         await gw.RenewLeaseAsync(device, eGsap.EnumGLeaseRequest.LeaseType.Client, tokenToUse).ConfigureAwait(false);
                         response = await gw.WriteAndWaitForResponseAsync<IGClientServerReadOrExecuteResponse>(device, request, tokenToUse).ConfigureAwait(false);
                     }
-                    if (response.Status == 0)
+                    if (response.Status == (byte)eGsap.eResponseStatusCode.SUCCESS)
                     {
                         return response.ReadResponse;
                     }
